@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HowToPlayInGame : MonoBehaviour
+{
+    public void HideScreen()
+    {
+        this.gameObject.SetActive(false);
+    }
+}
