@@ -7,31 +7,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-public enum BBDecalUVOperation {
-    UseProjector,
-    UseReceiverUV1,
-    UseReceiverUV2
-}
-
-public enum BBDecalColourOperation {
-    MeshOverwrite,
-    InstancedVertex
-}
-
-public enum BBDecalFindTargetMeshes {
-    Locked,
-    FindOnStart,
-    FindOnStartReplace,
-    FindOnSpawn,
-    FindOnSpawnReplace,
-}
-
-public enum BBDecalUpdateInterval {
-    OnStart,
-    ManualCall,
-    OnUpdate
-}
-
 [AddComponentMenu("bbDecals/Internals (here be dragons)/Decal Base")]
 [ExecuteInEditMode()]
 public class BBDecalBase : MonoBehaviour {

@@ -158,6 +158,91 @@ public static class BBDecalFunctions
         return (v1.x * v2.y) - (v1.y * v2.x);
     }
 
+    /// Inverts a bilinear interpolation: finds (s, t) with
+    /// p = (1-s)(1-t) p0 + s(1-t) p1 + (1-s)t p2 + st p3, using x and y only.
+    /// Returns how many solutions lie in the quad (s and t within 0..1, widened by EPSILON): 0, 1
+    /// or 2. uv1 holds the first found and uv2 the second; unused ones are zero.
+    public static int InverseBilerp(Vector2 p0, Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p, out Vector2 uv1, out Vector2 uv2)
+    {
+        uv1 = Vector2.zero;
+        uv2 = Vector2.zero;
+
+        // p - p0 = s e + t f + s t g; crossing with (f + s g) removes t and leaves a quadratic in
+        // s: a s^2 + b s + c = 0.
+        Vector2 e = p1 - p0;
+        Vector2 f = p2 - p0;
+        Vector2 g = p0 - p1 - p2 + p3;
+        Vector2 h = p - p0;
+
+        float a = Vector2Cross(e, g);
+        float b = Vector2Cross(e, f) - Vector2Cross(h, g);
+        float c = Vector2Cross(f, h);
+
+        float[] roots;
+        if (Mathf.Abs(a) < EPSILON * EPSILON)
+        {
+            // A parallelogram (or near one): the equation is linear.
+            if (Mathf.Abs(b) < EPSILON * EPSILON)
+            {
+                return 0;
+            }
+            roots = new float[] { -c / b };
+        }
+        else
+        {
+            float discriminant = b * b - 4f * a * c;
+            if (discriminant < 0f)
+            {
+                return 0;
+            }
+            float root = Mathf.Sqrt(discriminant);
+            roots = new float[] { (-b - root) / (2f * a), (-b + root) / (2f * a) };
+        }
+
+        int count = 0;
+        for (int i = 0; i < roots.Length; i++)
+        {
+            float s = roots[i];
+            // Solve h - s e = t (f + s g) on the axis where f + s g is larger.
+            Vector2 d = f + g * s;
+            float t;
+            if (Mathf.Abs(d.x) > Mathf.Abs(d.y))
+            {
+                t = (h.x - s * e.x) / d.x;
+            }
+            else if (Mathf.Abs(d.y) > 0f)
+            {
+                t = (h.y - s * e.y) / d.y;
+            }
+            else
+            {
+                continue;
+            }
+
+            if (!InRange(s, 0f, 1f) || !InRange(t, 0f, 1f))
+            {
+                continue;
+            }
+
+            // A double root is one solution.
+            if (count == 1 && Approximately(uv1.x - s, 0f) && Approximately(uv1.y - t, 0f))
+            {
+                continue;
+            }
+
+            if (count == 0)
+            {
+                uv1 = new Vector2(s, t);
+            }
+            else
+            {
+                uv2 = new Vector2(s, t);
+            }
+            count++;
+        }
+        return count;
+    }
+
     // Returns true if f is approximately equal to target.
     public static bool Approximately(float f, float target)
     {

@@ -50,6 +50,7 @@ public enum BBDecalColourOperation
 	UserColour,
 	ReceiverColour,
 	UserColourXReceiverColour,
+	MeshOverwrite,
 }
 
 public enum BBDecalAlphaOperation

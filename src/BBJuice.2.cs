@@ -1186,7 +1186,7 @@ public class BBJuice : MonoBehaviour
 
                     // Reaching 1 restarts the phase at 0 for Loop and PingPong; with Once the
                     // outer while ends because phase is no longer below 1.
-                    if (phase >= 1f && options.loopType != BBJuiceLoopType.Once)
+                    if (phase >= 1f && options.loopType != BBJuiceLoopType.RunOnce)
                     {
                         if (options.loopType == BBJuiceLoopType.Loop) {
                             phase = 0;

@@ -146,7 +146,7 @@ public class BBTileMap : MonoBehaviour {
 				continue;
 			}
 
-			if (tileSets[tileCells[iTileCell].tileSet].Tiles[tileCells[iTileCell].tileType].tileSetType != BBTileSetType.FullTile) {
+			if (tileSets[tileCells[iTileCell].tileSet].Tiles[tileCells[iTileCell].tileType].tileSetType != BBTileSetType.Basic) {
 				continue;
 			}
 

@@ -42,7 +42,7 @@ public class BBTileTypeDefinition : object {
 	/// hash.
 	/// </summary>
 	public BBTileCellDefinition GetTile(int adjacencyHash) {
-		if (tileSetType == BBTileSetType.FullTile) {
+		if (tileSetType == BBTileSetType.Basic) {
 			return tiles[0];
 		}
 		return tiles.Find(t=>t.adjacencyHash == adjacencyHash);

@@ -71,7 +71,7 @@ public class CameraFade : MonoBehaviour
 	{
 		return FadeCameraOut(camera, endColor, delay, duration, callback, null);
 	}
-	public static Coroutine FadeCameraOut(Camera camera, Color endColor, float delay, float duration)
+	public static Coroutine FadeCameraOut(Camera camera, Color endColor, float delay = 0, float duration = 1)
 	{
 		return FadeCameraOut(camera, endColor, delay, duration, null, null);
 	}

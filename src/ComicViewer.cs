@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ZalmeLio.Hsm;
+using Signal = ZalmeLio.Hsm.Signal;
 using UnityEngine;
 
 /// <summary>

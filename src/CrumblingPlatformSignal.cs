@@ -1,4 +1,4 @@
-using ZalmeLio.Hsm;
+using Signal = ZalmeLio.Hsm.Signal;
 using ZalmeLioInternals;
 
 /// <summary>

@@ -415,7 +415,7 @@ public class DetailObjects : MonoBehaviour {
 			// shared asset.
 			var resultMesh = Mesh.Instantiate(meshes[UnityEngine.Random.Range(0, meshes.Count)]) as Mesh;
 
-			var uvs = resultMesh.uv,
+			Vector2[] uvs = resultMesh.uv,
 			uvs2 = resultMesh.uv2;
 			
 			var iRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(minAngle,maxAngle)+baseAngle,gravityBasedNormal);

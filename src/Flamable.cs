@@ -1,4 +1,5 @@
 using UnityEngine;
+using ProfileController = ProfileController<Profiles, Profile>;
 
 /// <summary>
 /// Heat rises from lasers and nearby fires and cools over time; crossing minBurnTemperature ignites

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using ZENRITOR;
 
-using bbext;
 
 #if UNITY_IPHONE
 #endif
@@ -370,7 +369,7 @@ public class GameController : MonoBehaviour
 
   void FacebookClickedCallBack()
   {
-    if (FacebookManager.Status < FacebookStatus.Succeeded)
+    if (FacebookManager.Status < FacebookManager.FacebookStatus.LoggedIn)
     {
       Debug.LogWarning("Should show the fail screen now");
     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using bbext;
 
 public class HideWhenSwiped : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PrineLin.BackBone;
 using PelviVio;
 using UnityEngine;
 
@@ -616,7 +615,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 			{
 				if(grounded)
 				{
-					MessageTutorialAction.Send((jump.Value.x > 0f)?TutorialInfo.CloseAction.DashRight:TutorialInfo.CloseAction.DashLeft);
+					MessageTutorialAction.Send((jump.Value.x > 0f)?TutorialInfo.CloseAction.LeapRight:TutorialInfo.CloseAction.LeapLeft);
 				}
 				else
 				{

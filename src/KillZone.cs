@@ -1,4 +1,3 @@
-using BbCore;
 using UnityEngine;
 
 /// <summary>

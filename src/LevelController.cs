@@ -1,20 +1,13 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using BitBenderGames;
-using JBJoystick;
 using System;
 using Type = System.Type;
 using UESystem = System.Object;
 using ZENRITOR;
 
-using Prefabs;
 
-using UI;
 
-using Setup;
-using Scene;
-using ActorTypes;
 
 public class LevelController : MonoBehaviour
 {

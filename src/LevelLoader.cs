@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using ZalmeLioInternals;
-using ZalmeLio.Hsm;
+using Signal = ZalmeLio.Hsm.Signal;
 
 /// <summary>
 /// Levels load through a dedicated "LevelLoader" scene. LoadLevel stores the name and switches to

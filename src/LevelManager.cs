@@ -37,8 +37,8 @@ public class LevelManager : GlobalObject<LevelManager> {
 	public string comicPrefix = "Comic{0}";
 
 	public static LevelInstance GetLevel(int levelIndex){
-		// Bounded by LevelLoader.levels, not by the list length, so the two must agree.
-		if(levelIndex >= 0 && levelIndex < LevelLoader.levels){
+		// Bounded by the length of the level list.
+		if(levelIndex >= 0 && levelIndex < Instance.levels.Count){
 			return Instance.levels[levelIndex];
 		}
 		return null;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using BBUnity.Actions;
 using PelviVio;
 
 public class LevelSelectScreen : ScreenBase 

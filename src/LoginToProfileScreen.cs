@@ -1,7 +1,6 @@
 using PelviVio;
 using System.Collections;
 using UnityEngine;
-using TNTK;
 
 public class LoginToProfileScreen : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using BBUnity;
 using ZalmeLio;
 using UnityEngine.UI;
 
@@ -585,7 +584,7 @@ public class MainMenu : MonoBehaviour {
 	void FacebookClickedCallBack()
 	{
 		// Statuses ordered below Update_Success count as failure.
-		if(FacebookManager.Status < FacebookManager.UpdateStatus.Update_Success)
+		if(FacebookManager.Status < FacebookManager.FacebookStatus.LoggedIn)
 		{
 			Debug.LogWarning("Should show the fail screen now");
 		}

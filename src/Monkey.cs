@@ -1,7 +1,5 @@
 using UnityEngine;
 using ZalmeLio;
-using Bounce.ContextActions;
-using Bounce.Events;
 
 public class Monkey : JBCharacter
 {

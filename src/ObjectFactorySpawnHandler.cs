@@ -66,7 +66,7 @@ public class ObjectFactorySpawnHandler
     /// </summary>
     /// <returns>The parent.</returns>
     /// <param name="parent">Parent.</param>
-    public ObjectFactorySpawnHandler Parent (Transform parent) {
+    public ObjectFactorySpawnHandler Parent (Transform parent = null) {
 
         return Parent ( parent , false ) ;
     }

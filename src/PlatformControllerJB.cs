@@ -1,8 +1,8 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using BbUnity;
 using ZalmeLio;
+using Event = ZalmeLio.Hsm.Signal;
 
 [RequireComponent( typeof( Rigidbody ) )]
 public class PlatformControllerJB : MonoBehaviour

@@ -345,42 +345,42 @@ public class ProfileData : IJsonSerializable
 	#region Load methods (from JSON)
 	public static List<int> LoadIntData( JsonObject jsonObject, string dataName )
 	{
-		return new List< int >( jsonObject.Get<int[]>( dataName, EmptyIntData ) );
+		return new List< int >( jsonObject.Get( dataName, EmptyIntData ) );
 	}
 
 	public static List<float> LoadFloatData( JsonObject jsonObject, string dataName )
 	{
-		return new List< float >( jsonObject.Get<float[]>( dataName, EmptyFloatData ) );
+		return new List< float >( jsonObject.Get( dataName, EmptyFloatData ) );
 	}
 
 	public static List<string> LoadStringData( JsonObject jsonObject, string dataName )
 	{
-		return new List< string >( jsonObject.Get<string[]>( dataName, EmptyStringData ) );
+		return new List< string >( jsonObject.Get( dataName, EmptyStringData ) );
 	}
 
 	public static List<bool> LoadBoolData( JsonObject jsonObject, string dataName )
 	{
-		return new List< bool >( jsonObject.Get<bool[]>( dataName, EmptyBoolData ) );
+		return new List< bool >( jsonObject.Get( dataName, EmptyBoolData ) );
 	}
 
 	public static int LoadInt( JsonObject jsonObject, string dataName )
 	{
-		return jsonObject.Get<int>( dataName, 0 );
+		return jsonObject.Get( dataName, 0 );
 	}
 
 	public static float LoadFloat( JsonObject jsonObject, string dataName )
 	{
-		return jsonObject.Get<float>( dataName, 0.0f );
+		return jsonObject.Get( dataName, 0.0f );
 	}
 
 	public static string LoadString( JsonObject jsonObject, string dataName )
 	{
-		return jsonObject.Get<string>( dataName, "" );
+		return jsonObject.Get( dataName, "" );
 	}
 
 	public static bool LoadBool( JsonObject jsonObject, string dataName )
 	{
-		return jsonObject.Get<bool>( dataName, false );
+		return jsonObject.Get( dataName, false );
 	}
 	#endregion
 

@@ -1,5 +1,4 @@
 using System;
-using BBUnity.Actions;
 using UnityEngine;
 
 public class ProfileSelectScreen : MonoBehaviour 

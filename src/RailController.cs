@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Extensions;
 
 [AddComponentMenu("BoundinBox Toolkit/Controllers/RailController")]
 public class RailController : MonoBehaviour {

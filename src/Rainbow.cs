@@ -1,10 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class Rainbow : MonoBehaviour {
+public class Laser : MonoBehaviour {
 	[SerializeField]
 	private DropletType _beamType;
 	public LayerMask mask;
+	public float beamHeat = 80;
 	
 	private LineRenderer _line;
 	private BoxCollider _box;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BBUnity.Actions;
 
 public class SetUsernameLabel : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BBUnity.Actions;
 
 using System.Collections.Generic;
 using System.Linq;

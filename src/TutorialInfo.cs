@@ -11,6 +11,7 @@ public class TutorialInfo
 	public enum TutorialSide {Bottom, Right, Left}
 	public enum CloseAction
 	{
+		Nothing = 0,
 		// Ground
 		MoveLeft = 100, MoveRight,
 		// Air

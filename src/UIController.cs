@@ -193,7 +193,7 @@ public class UIController : MonoBehaviour {
         skipCinematic.onClick.RemoveAllListeners();
     }
 
-    public void Cinematic(bool isCinematic,bool animated,UnityEngine.Events.UnityAction skippable) {
+    public void Cinematic(bool isCinematic,bool animated = false,UnityEngine.Events.UnityAction skippable = null) {
         // HideSkipButton is added as a listener first, so a click clears every listener before the
         // skip action runs, and a click never fires it twice.
         if(isCinematic && skippable != null) { 

@@ -55,7 +55,7 @@ public class WeightedFollowCamera : MonoBehaviour
     {
         // Adding the same transform a second time is ignored, and the weight already stored is
         // kept.
-        if (UnityEngine.Extensions.bbArrayUtility<CameraTarget>.FindIndex(this.targets, delegate (CameraTarget item)
+        if (bbArrayUtility<CameraTarget>.FindIndex(this.targets, delegate (CameraTarget item)
         {
             return item.transform == target;
         }) >= 0)
@@ -63,12 +63,12 @@ public class WeightedFollowCamera : MonoBehaviour
             return;
         }
 
-        this.targets = UnityEngine.Extensions.bbArrayUtility<CameraTarget>.Appended(this.targets, new CameraTarget(target, weight));
+        this.targets = bbArrayUtility<CameraTarget>.Appended(this.targets, new CameraTarget(target, weight));
     }
 
     public void TargetRemove(Transform target)
     {
-        this.targets = UnityEngine.Extensions.bbArrayUtility<CameraTarget>.RemovedAll(this.targets, delegate (CameraTarget item)
+        this.targets = bbArrayUtility<CameraTarget>.RemovedAll(this.targets, delegate (CameraTarget item)
         {
             return item.transform == target;
         });
@@ -120,7 +120,7 @@ public class WeightedFollowCamera : MonoBehaviour
             orbitPosition *= 1f / orbitPositionWeight;
         }
 
-        this.orbitPositionValues = UnityEngine.Extensions.bbStatsUtility.AppendedAverage(out this.orbitPosition, this.orbitPositionValues, orbitPosition, this.cameraSmoothing);
+        this.orbitPositionValues = bbStatsUtility.AppendedAverage(out this.orbitPosition, this.orbitPositionValues, orbitPosition, this.cameraSmoothing);
 
         Quaternion cameraPitch = Quaternion.Euler(this.declinationAngle, this.bearingAngle, 0);
         Vector3 cameraDirection = cameraPitch * -Vector3.forward;

@@ -249,6 +249,43 @@ public class bbPolyLineUtility
 	}
 
 	/// <summary>
+	/// Samples one segment of the Catmull-Rom curve through the knots at argTime, 0 at knot
+	/// argSegment and 1 at the next knot, with the same neighbour rules as CatmullRomSplineSegment.
+	/// Returns false, with argOutput zero, when the segment is out of range.
+	/// </summary>
+	public static bool CatmullRomSplineSample( out Vector3 argOutput, Vector3[] argKnots, int argSegment, float argTime, bool argClosed )
+	{
+		argOutput = Vector3.zero;
+		int knotCount = argKnots.Length;
+		if( argSegment < 0 || ( argClosed == false && argSegment >= knotCount - 1 ) || ( argClosed && argSegment >= knotCount ) || knotCount == 0 )
+		{
+			return false;
+		}
+		
+		Vector3 knot0, knot1, knot2, knot3;
+		if( argClosed )
+		{
+			knot0 = argKnots[ ( argSegment > 0 ) ? argSegment - 1 : knotCount - 1 ];
+			knot1 = argKnots[ argSegment ];
+			knot2 = argKnots[ ( argSegment + 1 ) % knotCount ];
+			knot3 = argKnots[ ( argSegment + 2 ) % knotCount ];
+		}
+		else
+		{
+			knot0 = argKnots[ ( argSegment > 0 ) ? argSegment - 1 : 0 ];
+			knot1 = argKnots[ argSegment ];
+			knot2 = argKnots[ ( ( argSegment + 1 ) >= knotCount ) ? knotCount - 1 : argSegment + 1 ];
+			knot3 = argKnots[ ( ( argSegment + 2 ) >= knotCount ) ? knotCount - 1 : argSegment + 2 ];
+		}
+		
+		float t = argTime;
+		float tSq = t * t;
+		float tCube = tSq * t;
+		argOutput = 0.5f * ( 2.0f * knot1 + ( -knot0 + knot2 ) * t + ( 2.0f * knot0 - 5.0f * knot1 + 4.0f * knot2 - knot3 ) * tSq + ( -knot0 + 3.0f * knot1 - 3.0f * knot2 + knot3 ) * tCube );
+		return true;
+	}
+
+	/// <summary>
 	/// Same as the float version, applied to each component.
 	/// </summary>
 	public static void CatmullRomSplineSegment( Vector4[] argSpline, int argStartIndex, int argSegment, Vector4[] argKnots, int argStepCount, bool argClosed )

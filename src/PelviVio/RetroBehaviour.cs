@@ -64,7 +64,7 @@ namespace PelviVio
 			return StartCoroutine(method.Method.Name);
 		}
 
-		public Coroutine StartCoroutine<T>(Func<IEnumerator, T> method, T arg)
+		public Coroutine StartCoroutine<T>(Func<T, IEnumerator> method, T arg)
 		{
 			return StartCoroutine(method.Method.Name, arg);
 		}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A child of a VerletStaticRope that follows the rope after each step. Those returning true from
+/// RemoveAfterBake are removed once the rope is baked.
+/// </summary>
+public interface IVerletDependant
+{
+	void UpdateVerlet(VerletStaticRope rope);
+	bool RemoveAfterBake();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The message in which a SoundFactorySpawner starts its sound.
+/// </summary>
+public enum SoundFactorySpawnType
+{
+	Awake,
+	Enable,
+	Start
+}

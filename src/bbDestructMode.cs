@@ -1,0 +1,9 @@
+/// <summary>
+/// What bbGameObjectUtility.Destruct removes: nothing, the component, or its whole GameObject.
+/// </summary>
+public enum bbDestructMode
+{
+	None,
+	DestroyComponent,
+	DestroyGameObject
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The start-up message an InitializationMessage posts in.
+/// </summary>
+public enum bbInitializationEvent
+{
+	Awake,
+	OnEnable,
+	Start
+}

@@ -1,0 +1,141 @@
+// Stand-in for the engine's Bounds: an axis-aligned box kept as centre and extents.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Bounds
+	{
+		Vector3 m_Center;
+		Vector3 m_Extents;
+
+		public Bounds(Vector3 center, Vector3 size)
+		{
+			m_Center = center;
+			m_Extents = size * 0.5f;
+		}
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			m_Extents = (max - min) * 0.5f;
+			m_Center = min + m_Extents;
+		}
+
+		public void Encapsulate(Vector3 point)
+		{
+			SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+		}
+
+		public void Encapsulate(Bounds bounds)
+		{
+			Encapsulate(bounds.min);
+			Encapsulate(bounds.max);
+		}
+
+		public void Expand(float amount)
+		{
+			m_Extents += new Vector3(amount, amount, amount) * 0.5f;
+		}
+
+		public void Expand(Vector3 amount)
+		{
+			m_Extents += amount * 0.5f;
+		}
+
+		public bool Contains(Vector3 point)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+		}
+
+		public bool Intersects(Bounds bounds)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			Vector3 blo = bounds.min;
+			Vector3 bhi = bounds.max;
+			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
+		}
+
+		public Vector3 ClosestPoint(Vector3 point)
+		{
+			return Vector3.Min(Vector3.Max(point, min), max);
+		}
+
+		public bool IntersectRay(Ray ray)
+		{
+			float distance;
+			return IntersectRay(ray, out distance);
+		}
+
+		// Slab test; distance is where the ray enters the box (0 when it starts inside).
+		public bool IntersectRay(Ray ray, out float distance)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			Vector3 o = ray.origin;
+			Vector3 d = ray.direction;
+			float tmin = float.NegativeInfinity;
+			float tmax = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-12f)
+				{
+					if (o[i] < lo[i] || o[i] > hi[i])
+					{
+						distance = 0f;
+						return false;
+					}
+					continue;
+				}
+				float t1 = (lo[i] - o[i]) / d[i];
+				float t2 = (hi[i] - o[i]) / d[i];
+				if (t1 > t2)
+				{
+					float t = t1;
+					t1 = t2;
+					t2 = t;
+				}
+				tmin = Math.Max(tmin, t1);
+				tmax = Math.Min(tmax, t2);
+			}
+			if (tmax < 0f || tmin > tmax)
+			{
+				distance = 0f;
+				return false;
+			}
+			distance = Math.Max(tmin, 0f);
+			return true;
+		}
+
+		public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
+		public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
+
+		public override bool Equals(object other)
+		{
+			if (!(other is Bounds))
+			{
+				return false;
+			}
+			Bounds b = (Bounds)other;
+			return m_Center.Equals(b.m_Center) && m_Extents.Equals(b.m_Extents);
+		}
+
+		public override int GetHashCode()
+		{
+			return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
+		}
+
+		public override string ToString()
+		{
+			return "Center: " + m_Center + ", Extents: " + m_Extents;
+		}
+	}
+}

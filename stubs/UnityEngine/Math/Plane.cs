@@ -1,0 +1,69 @@
+// Stand-in for the engine's Plane: a unit normal and the signed distance of the origin.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Plane
+	{
+		Vector3 m_Normal;
+		float m_Distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+		}
+
+		public Plane(Vector3 inNormal, float d)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = d;
+		}
+
+		public Plane(Vector3 a, Vector3 b, Vector3 c)
+		{
+			m_Normal = Vector3.zero;
+			m_Distance = 0f;
+			Set3Points(a, b, c);
+		}
+
+		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+
+		public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
+		{
+			m_Normal = Vector3.Cross(b - a, c - a).normalized;
+			m_Distance = -Vector3.Dot(m_Normal, a);
+		}
+
+		public float GetDistanceToPoint(Vector3 point)
+		{
+			return Vector3.Dot(m_Normal, point) + m_Distance;
+		}
+
+		public bool GetSide(Vector3 point)
+		{
+			return GetDistanceToPoint(point) > 0f;
+		}
+
+		// enter is the distance along the ray to the plane; false when parallel or behind the origin.
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float along = Vector3.Dot(ray.direction, m_Normal);
+			float toPlane = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+			if (Mathf.Approximately(along, 0f))
+			{
+				enter = 0f;
+				return false;
+			}
+			enter = toPlane / along;
+			return enter > 0f;
+		}
+
+		public override string ToString()
+		{
+			return "(normal:" + m_Normal + ", distance:" + m_Distance.ToString("F1", Fmt.Inv) + ")";
+		}
+	}
+}
