@@ -13,7 +13,7 @@ public class BBTileCell : BBGridReference
 
 	public string cellID;
 
-	public List<BBTileInstanceParameter> parameters;
+	public List<BBTileInstanceParameter> parameters = new List<BBTileInstanceParameter>();
 
 	/// <summary>
 	/// 0, 1 and 2 map to x, y and z. Any other index throws.

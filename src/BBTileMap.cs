@@ -150,10 +150,10 @@ public class BBTileMap : MonoBehaviour {
 				continue;
 			}
 
-			// In a partial rebuild, only cells within one step of a dirty reference are recreated.
+			// In a partial rebuild, only the dirty cells themselves are recreated, as only their tiles were removed.
 			if (dirtyTiles != null && dirtyTiles.Count > 0 && dirtyTiles.Find(
 				delegate(BBGridReference d) {
-					return tileCells[iTileCell].gridReference.Adjacent(d, 1);
+					return tileCells[iTileCell].gridReference.Adjacent(d, 0);
 				}
 			) == null) {
 				continue;

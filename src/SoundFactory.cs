@@ -505,10 +505,8 @@ public class SoundFactory : MonoBehaviour
         else 
         {
             // Use default prefab instrad of dynamica
-            if ( dynamicFactory.defaultSourcePrefab != null ) 
+            if ( DynamicFactory.defaultSourcePrefab != null ) 
             {
-                // Reads dynamicFactory directly, not DynamicFactory, so it is never created here
-                // and may be null.
                 source = ObjectFactory.Prefetch (dynamicFactory.defaultSourcePrefab).Spawn ().GetComponent<AudioSource> () ;
                 go = source.gameObject ;
                 go.name = string.Format ("{0} - {1}" , dynamicFactory.defaultSourcePrefab.name , clip.name) ;

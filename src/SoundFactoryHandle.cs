@@ -216,6 +216,21 @@ public class SoundFactoryHandle
 		return this;
 	}
 	
+	/// <summary>
+	/// Loops the given number of times, 0 for ever, as SoundFactorySpawner asks.
+	/// </summary>
+	public SoundFactoryHandle PlayLoop(int loops)
+	{
+		if(Valid())
+		{
+			instance.gameObject.SetActive(true);
+			instance.source.enabled = true;
+			instance.SetLoops(loops);
+			instance.Play();
+		}
+		return this;
+	}
+	
 	public SoundFactoryHandle Stop()
 	{
 		if(Valid())

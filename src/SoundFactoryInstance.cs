@@ -322,10 +322,9 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 	{
 		get
 		{
-			// Playing with a nonzero time counts as paused only when not already reported as
-			// playing, so state never returns Paused or Stopped while the source plays.
+			// Not playing with a nonzero time is paused; a stopped source is back at time 0.
 			if(this.source != null)
-				return this.source.isPlaying && this.source.time > 0;
+				return !this.source.isPlaying && this.source.time > 0;
 			
 			return false;
 		}
@@ -336,7 +335,7 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 		get
 		{
 			if(this.source != null)
-				return this.source.isPlaying && this.source.time == 0;
+				return !this.source.isPlaying && this.source.time == 0;
 			
 			return false;
 		}
@@ -460,6 +459,8 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 	{
 		onSoundComplete = null;
 		onSoundLoopComplete = null;
+		// A pooled sound no longer counts towards its prototype's maxConcurrent.
+		prototype = null;
 	}
 
 	public SoundFactoryInstance Play()

@@ -11,7 +11,7 @@ namespace Game.Tests
 		static readonly int Stay = EventSignal.Define("TestStay", 1);
 
 		[Fact]
-		public void NestedStatesTakeGuardedTransitionsAndBroadcasts()
+		public void S1_NestedStatesTakeGuardedTransitionsAndBroadcasts()
 		{
 			var log = new List<string>();
 			bool open = false;
@@ -31,6 +31,53 @@ namespace Game.Tests
 			Assert.True(b.Active);
 			Assert.True(outer.Active);
 			Assert.Equal(new[] { "+Outer", "+A", "-A", "A>B", "+B" }, log);
+			hsm.Stop();
+		}
+
+		[Fact]
+		public void DeferredEventsWaitForTheNextStateAndHistoryRestoresSubstates()
+		{
+			int x = EventSignal.Define("TestDeferX");
+			int next = EventSignal.Define("TestNext"), leave = EventSignal.Define("TestLeave");
+			int back = EventSignal.Define("TestBack"), backDeep = EventSignal.Define("TestBackDeep");
+			int handled = 0;
+			var hsm = new Hsm("History");
+			IState outer = hsm.Root.CreateState("Outer");
+			IState a = outer.CreateState("A");
+			IState b = outer.CreateState("B");
+			IState b1 = b.CreateState("B1");
+			IState b2 = b.CreateState("B2");
+			IState other = hsm.Root.CreateState("Other");
+			a.DeferEvent(x);
+			a.CreateTransition(Go, b);
+			b.CreateTransition(x, () => handled++);
+			b1.CreateTransition(next, b2);
+			outer.CreateTransition(leave, other);
+			other.CreateTransition(back, outer.ShallowHistory);
+			other.CreateTransition(backDeep, outer.DeepHistory);
+			hsm.Start();
+
+			// A defers X: held once (a second copy is dropped), then handled in B after leaving A.
+			hsm.Post(x);
+			hsm.Post(x);
+			Assert.Equal(0, handled);
+			hsm.Post(Go);
+			Assert.Equal(1, handled);
+			Assert.True(b1.Active);
+
+			// Shallow history comes back to B but starts B at B1; deep history comes back to B2.
+			hsm.Post(next);
+			hsm.Post(leave);
+			Assert.True(other.Active);
+			Assert.False(outer.Active);
+			hsm.Post(back);
+			Assert.True(b.Active);
+			Assert.True(b1.Active);
+			hsm.Post(next);
+			hsm.Post(leave);
+			hsm.Post(backDeep);
+			Assert.True(b2.Active);
+			Assert.False(a.Active);
 			hsm.Stop();
 		}
 	}

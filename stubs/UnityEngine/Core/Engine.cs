@@ -17,7 +17,7 @@ namespace UnityEngine
 		static readonly List<Component> pendingStart = new List<Component>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		static readonly List<string> sceneOrder = new List<string>();
-		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		static List<GameObject> deferred;
 		static string pendingScene;
 		static AsyncOperation pendingOperation;
@@ -125,7 +125,9 @@ namespace UnityEngine
 				destroyQueue.Remove(pair);
 				pair.Key.DestroyNow();
 			}
-			if (pendingScene != null) LoadNow();
+			// A held async load (allowSceneActivation off) waits at 0.9 progress, as the engine's does.
+			if (pendingScene != null && (pendingOperation == null || pendingOperation.allowSceneActivation)) LoadNow();
+			else if (pendingScene != null) pendingOperation.progress = 0.9f;
 		}
 
 		static void Safe(Action a)
@@ -255,22 +257,22 @@ namespace UnityEngine
 			}
 		}
 
-		static MethodInfo Find(Type type, string name)
+		static MethodInfo Find(Type type, string name, bool hasArg)
 		{
-			if (methods.TryGetValue((type, name), out MethodInfo m)) return m;
+			if (methods.TryGetValue((type, name, hasArg), out MethodInfo m)) return m;
 			for (Type t = type; t != null && m == null; t = t.BaseType)
 			{
 				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 					.Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethod)
-					.OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
+					.OrderBy(x => x.GetParameters().Length == (hasArg ? 1 : 0) ? 0 : 1).FirstOrDefault();
 			}
-			return methods[(type, name)] = m;
+			return methods[(type, name, hasArg)] = m;
 		}
 
 		/// Calls a message method by name on one object, as the engine does; false when it has none.
 		internal static bool Call(object target, string name, object arg)
 		{
-			MethodInfo m = Find(target.GetType(), name);
+			MethodInfo m = Find(target.GetType(), name, arg != null);
 			if (m == null) return false;
 			ParameterInfo[] ps = m.GetParameters();
 			object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].HasDefaultValue ? ps[0].DefaultValue : null) };

@@ -73,6 +73,7 @@ namespace UnityEngine
 		internal Component AddComponentSilently(Type type)
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerialized(c, 0);
 			c.Attach(this);
 			components.Add(c);
 			return c;

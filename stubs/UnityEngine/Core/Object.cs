@@ -140,6 +140,29 @@ namespace UnityEngine
 			return dst;
 		}
 
+		// A new component's serialized lists, arrays, strings and plain classes are never null, as after a load.
+		internal static void FillSerialized(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!Serialized(f) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object v = Activator.CreateInstance(ft);
+						FillSerialized(v, depth + 1);
+						f.SetValue(o, v);
+					}
+				}
+			}
+		}
+
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
@@ -183,9 +206,9 @@ namespace UnityEngine
 				foreach (object e in (IList)v) list.Add(CopyValue(e, map, depth + 1));
 				return list;
 			}
-			if (t.IsValueType ? t.Assembly != typeof(Object).Assembly && !t.IsGenericType : t.IsSerializable && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			if (t.IsValueType ? t.Assembly != typeof(Object).Assembly && !t.IsGenericType : t.IsSerializable)
 			{
-				object copy = Activator.CreateInstance(t, true);
+				object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					if (!f.IsLiteral) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));

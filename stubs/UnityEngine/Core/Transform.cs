@@ -121,6 +121,7 @@ namespace UnityEngine
 				localScale = new Vector3(ps.x == 0 ? 0 : scl.x / ps.x, ps.y == 0 ? 0 : scl.y / ps.y, ps.z == 0 ? 0 : scl.z / ps.z);
 			}
 			if (wasActive != gameObject.activeInHierarchy) Engine.ActiveChanged(gameObject, !wasActive);
+			if (!gameObject.isAsset) gameObject.BroadcastMessage("OnTransformParentChanged", SendMessageOptions.DontRequireReceiver);
 		}
 		internal void SetParentSilently(Transform p)
 		{

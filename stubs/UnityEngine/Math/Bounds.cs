@@ -69,12 +69,6 @@ namespace UnityEngine
 			return Vector3.Min(Vector3.Max(point, min), max);
 		}
 
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
-		}
-
 		// Slab test; distance is where the ray enters the box (0 when it starts inside).
 		public bool IntersectRay(Ray ray, out float distance)
 		{

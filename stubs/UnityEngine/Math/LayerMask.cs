@@ -37,14 +37,5 @@ namespace UnityEngine
 		{
 			return Array.IndexOf(names, layerName);
 		}
-
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= 32)
-			{
-				return "";
-			}
-			return names[layer] ?? "";
-		}
 	}
 }

@@ -21,13 +21,6 @@ namespace UnityEngine
 			m_Distance = d;
 		}
 
-		public Plane(Vector3 a, Vector3 b, Vector3 c)
-		{
-			m_Normal = Vector3.zero;
-			m_Distance = 0f;
-			Set3Points(a, b, c);
-		}
-
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
