@@ -45,7 +45,7 @@ public class CursorCamera : MonoBehaviour {
             _cursorRotation = Quaternion.LookRotation(_cursorDirection);
             
             var v = _cursorRotation.eulerAngles;
-            _cursorAngleX = Mathf.Clamp(v.x, lookMinAngleX, lookMaxAngleX);
+            _cursorAngleX = Mathf.Clamp(v.x > 180f ? v.x - 360f : v.x, lookMinAngleX, lookMaxAngleX);
             _cursorAngleY = v.y;
         }
     }

@@ -39,6 +39,7 @@ public class HideWhenSwiped : MonoBehaviour
 
   void OnSwipe(BBGestureType gestureType, BBGesture.BBGestureTouch gestureTouch)
   {
+    if (gestureType != BBGestureType.Swipe) return;
     Hide(delegate()
     {
       _panel.gameObject.SetActive(false);

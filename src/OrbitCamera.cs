@@ -124,6 +124,7 @@ public class OrbitCamera : MonoBehaviour
         this.down1 = -1;
         this.down2 = -1;
         this.downDistance = -1;
+        this.downOrbitDistance = -1;
     }
 
     // Update is called once per frame

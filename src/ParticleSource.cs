@@ -329,7 +329,7 @@ public class ParticleSource : MonoBehaviour {
                 // Inclusive of t=1, so toEmit+1 particles are placed along the path from the
                 // current position back to the last one.
                 for(float t=0; t<=1f; t+=interval)
-                    Spawn( _localPosition - _deltaPosition * t );
+                    Spawn( _localPosition + _deltaPosition * t );
             }
         }
         
@@ -597,7 +597,7 @@ public class ParticleSource : MonoBehaviour {
 
     void ShapePoint( out Vector3 position, out Vector3 velocity ) {
         Vector3 p = UnityEngine.Random.onUnitSphere;
-        position = _offset;
+        position = Vector3.zero;
         velocity = ProcessVelocity(p);
     }
 
