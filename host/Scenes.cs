@@ -2,14 +2,12 @@
 // components, wired as the scripts' fields require. Art and sound are blank placeholders.
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Register()
 	{
 		Engine.RegisterScene("MainMenu", BuildMainMenu);
-	}
-
-	static void BuildMainMenu()
-	{
+		Engine.RegisterScene("LevelLoader", BuildLevelLoader);
+		Engine.RegisterScene(LevelName, BuildLevel);
 	}
 }

@@ -95,9 +95,9 @@ public class AchievementCache {
     /// </summary>
     /// <param name="achievement">Achievement.</param>
     public static void Complete( string achievement ) {
-        // If no progress has ever been queued, completion is ignored entirely.
+        // Completion is reported even when no progress was queued before.
         if( _entries == null ) 
-            return;
+            _entries = new List<AchievementEntry>();
 
         AchievementEntry entry = _entries.Find( en => en.name == achievement );
 

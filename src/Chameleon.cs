@@ -26,6 +26,23 @@ public class Chameleon : JBCharacter
 		StartCoroutine(ShootTongueCoroutine(hit, vector));
 	}
 
+	public override void ContextAction(ContextItem contextItem)
+	{
+		base.ContextAction(contextItem);
+		if(controller.inputEnabled && contextItem.type == ContextType.Tongue)
+			ContextAction(contextItem.contextObject.transform.position);
+	}
+
+	/// <summary>
+	/// Shoots the tongue towards position; it latches onto the first collider within reach.
+	/// </summary>
+	public override void ContextAction(Vector3 position)
+	{
+		Vector3 vector = (position - _tongueOrigin.position).normalized;
+		RaycastHit hit;
+		ShootTongue(Physics.Raycast(new Ray(_tongueOrigin.position, vector), out hit, _tongueLength) ? hit : (RaycastHit?)null, vector);
+	}
+
 	IEnumerator ShootTongueCoroutine(RaycastHit? hit, Vector3 vector)
 	{
 		// Default end point is full tongue length along vector, used on a miss.

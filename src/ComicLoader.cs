@@ -26,8 +26,6 @@ public class ComicLoader : MonoBehaviour {
 
 	[SerializeField] Camera _uiCamera;
 
-	public static bool skipComic = false;
-
 	bool atComicEnd;
 
 	IEnumerator startComic;
@@ -227,12 +225,12 @@ public class ComicLoader : MonoBehaviour {
 			yield return null;
 		}
 
-		// Every early exit unpauses the level loader so play can start; skipComic is reset so it
-		// only applies once.
-		if(level == null || string.IsNullOrEmpty(level.comicPanel) || skipComic) {
+		// Every early exit unpauses the level loader so play can start; LevelLoadFlow.SkipComic is
+		// reset so it only applies once.
+		if(level == null || string.IsNullOrEmpty(level.comicPanel) || LevelLoadFlow.SkipComic) {
 			LevelLoader.pause = false;
 			Debug.Log("Skipping comic");
-			skipComic = false;
+			LevelLoadFlow.SkipComic = false;
 			yield break;
 		}
 

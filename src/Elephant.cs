@@ -66,6 +66,10 @@ public class Elephant : JBCharacter
 			else if(i.type == ContextType.Collect)
 				i.enabled = i.enabled && !this.HasBuff<BubbleBuff>() && i.ContextCharacter != this;
 		});
+		list.Add(inhale);
+		list.Add(exhale);
+		inhale.enabled = _trunkContents == ElephantTrunkContents.Nothing;
+		exhale.enabled = !inhale.enabled;
 		// All items need the elephant active, input enabled and grounded.
 		list.ForEach(i => i.enabled = i.enabled && IsActive && controller.inputEnabled && controller.Grounded);
 		return list;

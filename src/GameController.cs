@@ -132,7 +132,7 @@ public class GameController : MonoBehaviour
 
       foreach (KeyValuePair<string, int> value in ProfileController<Profiles, Profile>.CurrentProfile.beatCollection.metrics)
       {
-        if (value.Value == 1)
+        if (value.Value == 0xF)
         {
           completedBEATLevels++;
         }

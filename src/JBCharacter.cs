@@ -974,6 +974,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 
 		// _dead is cleared here, before OnRespawn, so overrides see a live character.
 		_dead = false;
+		controller.SetDead(false);
 		OnRespawn();
 		
 		controller.ResetDirectionX();
@@ -1125,6 +1126,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 		SoundFactory.Prefetch("damageImpact").SetPosition(transform.position,false).Play();
 		
 		controller.inputEnabled = false;
+		controller.SetDead(true);
 		
 		
 		// All constraints are released so the body can tumble. MoveToCheckpoint restores them.

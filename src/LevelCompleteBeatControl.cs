@@ -29,26 +29,26 @@ public class LevelCompleteBeatControl : MonoBehaviour
 		{
 			Debug.LogWarning("Something went wrong");
 		}
-		// Bits 8, 4, 2 and 1 light B, E, A and T. The sound and the 0.34s wait happen for each
+		// Bits 1, 2, 4 and 8 light B, E, A and T. The sound and the 0.34s wait happen for each
 		// letter, lit or not.
-		if ((beatString & 8) != 0)
+		if ((beatString & 1) != 0)
 			beatB.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
-		if ((beatString & 4) != 0)
+		if ((beatString & 2) != 0)
 			beatE.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
 
-		if ((beatString & 2) != 0)
+		if ((beatString & 4) != 0)
 			beatA.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
 
-		if ((beatString & 1) != 0)
+		if ((beatString & 8) != 0)
 			beatT.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);

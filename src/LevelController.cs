@@ -120,15 +120,15 @@ public class LevelController : MonoBehaviour
 			Instance = this;
 		}
 		
-		// The check is on backgroundPrototype, but the spawned object is skyboxPrototype, parented
-		// under the scene's BackgroundRoot at backgroundOffset.
+		// The object factory's backgroundPrototype is spawned under the scene's BackgroundRoot at
+		// backgroundOffset.
 		if( !string.IsNullOrEmpty( backgroundPrototype ) )
 		{
 			BackgroundRoot r = FindObjectOfType< BackgroundRoot >();
 			
 			if( r != null )
 			{
-				backgroundGo = ObjectFactory.Prefetch( skyboxPrototype ).
+				backgroundGo = ObjectFactory.Prefetch( backgroundPrototype ).
 											 Parent( r.transform ).
 											 LocalIdentity().
 											 LocalPosition( backgroundOffset ).
@@ -268,6 +268,7 @@ public class LevelController : MonoBehaviour
 		if( ProfileController<Profiles,Profile>.CurrentProfile.HasSeenIntro( Application.loadedLevelName ) )
 		{
 			UIController.Instance.Cinematic( true, false, DoSkipIntro );
+			PlayerControl.Instance.gesture.AddCallback( SkipIntroCallback );
 		}
 		else
 		{
@@ -350,6 +351,7 @@ public class LevelController : MonoBehaviour
 		}
 		
 		UIController.Instance.Cinematic( false, true );
+		PlayerControl.Instance.gesture.RemoveCallback( SkipIntroCallback );
 		
 		// Input and tracking come back only after the profile is marked, whether or not the intro
 		// was skipped.

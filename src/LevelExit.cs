@@ -82,6 +82,7 @@ public class LevelExit : MonoBehaviour
 			// chose.
 			characterExit.sprite = characterSprites.Find( s => s.name.ToLower().Contains( LevelController.Instance.exits[0].character.ToString().ToLower() ) ); 
 		}
+		StartCoroutine( ShowLevelExit() );
 	}
 	
 	IEnumerator ShowLevelExit()

@@ -52,10 +52,11 @@ public class LoginToProfileScreen : MonoBehaviour
 
     private void CreateNewOnlineProfile()
     {
-        Profile profile = ProfileController<Profiles, Profile>.CreateProfile(GetComponentInParent<ProfileManagement>().CurrentProfileWidget.ProfileNumber - 1);
+        Profile profile = ProfileController<Profiles, Profile>.CreateProfile(GetComponentInParent<ProfileManagement>().CurrentProfileWidget.ProfileNumber);
         profile.OnlineProfile = true;
         profile.username = this.usernameInput.value;
         ProfileController<Profiles, Profile>.SaveProfile(profile);
+        ProfileController<Profiles, Profile>.CurrentProfileIndex = profile.index;
         // Broadcasting SelectProfile moves the menus on once the profile is saved.
         ZalmeLio.Hsm.Broadcast(Signals.SelectProfile);
         Debug.Log("created, should return to profile select");

@@ -781,9 +781,8 @@ public class PlatformControllerJB : MonoBehaviour
             // Force is the velocity change spread over _accelerationTime, with the mass raised by
             // 75% of the bodies being pushed. For example, accel 5, time 0.1 and mass 2 give 100.
             force = accel / _accelerationTime * ( body.mass + pushableMass * 0.75f );
-            // With the default _maxForce of -1, ClampMagnitude's negative limit does not leave the
-            // force unlimited.
-            body.AddForce( Vector3.ClampMagnitude( force, _maxForce ) );
+            // A negative _maxForce (the default -1) leaves the force unlimited.
+            body.AddForce( _maxForce < 0f ? force : Vector3.ClampMagnitude( force, _maxForce ) );
         }
 
         if ( _anim != null )
@@ -943,6 +942,7 @@ public class PlatformControllerJB : MonoBehaviour
             OnJumpFreeFall );
 
         alive.CreateTransition( Signal.Dead, dead );
+        dead.CreateTransition( Signal.Alive, alive );
 
         if ( _debug )
             hsm.SetVerbose();
@@ -1014,6 +1014,11 @@ public class PlatformControllerJB : MonoBehaviour
     public void MakeAirborne()
     {
         hsm.Post( Signal.AirBorne );
+    }
+
+    public void SetDead( bool dead )
+    {
+        hsm.Post( dead ? Signal.Dead : Signal.Alive );
     }
 
     public Quaternion FlatRotation
@@ -1154,7 +1159,7 @@ public class PlatformControllerJB : MonoBehaviour
                         // surface is removed, and the remaining speed is remapped so that 0.1 or
                         // less becomes 0 and 1 stays 1. For example, a dot of 0.55 gives (0.55 -
                         // 0.1) / 0.9 = 0.5.
-                        Vector3 newInertia = frontGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis, frontGroundNormal) - .1f) / 0.9f;
+                        Vector3 newInertia = frontGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, frontGroundNormal.normalized) - .1f) / 0.9f;
                         _rigidbody.velocity = newInertia;
                     }
 
@@ -1195,7 +1200,7 @@ public class PlatformControllerJB : MonoBehaviour
                     if (Vector3.Dot(minHit.Value.normal, _rigidbody.velocity.normalized) < 0)
                     {
                         Vector3 backGroundNormal = Vector3.Exclude(minHit.Value.normal, _rigidbody.velocity);
-                        Vector3 newInertia = backGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis, backGroundNormal) - .1f) / 0.9f;
+                        Vector3 newInertia = backGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, backGroundNormal.normalized) - .1f) / 0.9f;
                         _rigidbody.velocity = newInertia;
                     }
 

@@ -195,7 +195,7 @@ public class PlayerControl : Singleton<PlayerControl>
     {
         // Clears stored movement so re-enabling does not resume a stale drag.
         ClearInput();
-        _gesture.AddCallback( TouchMovement);
+        _gesture.RemoveCallback( TouchMovement);
     }
 
     void FixedUpdate()
@@ -336,7 +336,7 @@ public class PlayerControl : Singleton<PlayerControl>
                 }
 
                 screenPos = _cameraFollow.GetComponent<Camera>().WorldToScreenPoint( character.transform.position);
-                float dist = (gestureTouch.downPosition - screenPos).magnitude;
+                float dist = ((Vector2)gestureTouch.downPosition - (Vector2)screenPos).magnitude;
                 if ( dist <  bestDistance) {
                     bestCharacter = character;
                     bestDistance = dist;

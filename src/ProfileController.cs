@@ -700,6 +700,9 @@ public class ProfileController<P, T> : GlobalObject<P> where P : ProfileControll
         Debug.Log("Profile deleted. Returning.");
         // Assumes the cache exists; deleting before any profile was loaded or created throws.
         profiles[profileIndex] = null;
+        // A deleted current profile is current no more, so nothing saves its key again.
+        if (GlobalObject<P>.Instance.currentProfile == profileData)
+            GlobalObject<P>.Instance.currentProfile = null;
         return profileData;
     }
 

@@ -229,6 +229,7 @@ public class SwingingVine : MonoBehaviour
         _vineRenderer["Vine"].SetCount(3);
         SegmentRenderer.Segment segment = _vineRenderer["Vine"];
         segment.SetWidth(1f);
+        segment.enabled = true;
     }
 
     private void UpdateRenderer()

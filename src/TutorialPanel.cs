@@ -148,6 +148,7 @@ public class TutorialPanel : MonoBehaviour
         {
             TutorialInfo tutorial = _currentInfo;
             _currentInfo = null;
+            ProfileController<Profiles, Profile>.CurrentProfile.CompletedTutorial(tutorial.tutorialName);
 
             // The 0.2 second delay lets the closing action finish before the fade out;
             // _currentInfo is cleared first so actions arriving meanwhile are ignored.

@@ -117,6 +117,18 @@ namespace UnityEngine
 				|| c.wait is Coroutine n && n.done || c.wait is AsyncOperation a && a.isDone);
 			RunInvokes();
 			Broadcast("LateUpdate");
+			foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+			{
+				Camera.current = cam;
+				foreach (string message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+				{
+					foreach (MonoBehaviour m in cam.GetComponents<MonoBehaviour>())
+					{
+						if (m.enabled && m.started) Call(m, message, null);
+					}
+				}
+				Camera.current = null;
+			}
 			Resume(c => c.wait is WaitForEndOfFrame);
 			Safe(EndFrame);
 			foreach (var pair in destroyQueue.ToArray())
@@ -171,7 +183,7 @@ namespace UnityEngine
 		{
 			foreach (Component c in go.components.ToArray())
 			{
-				if (!c.destroyed && !c.awoken) Awaken(c);
+				if (!c.destroyed) Awaken(c);
 			}
 		}
 

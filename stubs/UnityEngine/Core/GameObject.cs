@@ -194,11 +194,8 @@ namespace UnityEngine
 			foreach (Transform child in trans.children.ToArray()) child.gameObject.DestroyNow();
 			bool wasActive = activeInHierarchy;
 			foreach (Component c in components.ToArray()) Engine.Disable(c, wasActive);
-			foreach (Component c in components.ToArray())
-			{
-				Engine.DestroyMessage(c, wasActive);
-				c.destroyed = true;
-			}
+			foreach (Component c in components.ToArray()) Engine.DestroyMessage(c, wasActive);
+			foreach (Component c in components) c.destroyed = true;
 			if (trans.parent != null) trans.parent.children.Remove(trans);
 			destroyed = true;
 			Engine.Unregister(this);

@@ -209,9 +209,12 @@ namespace UnityEngine
 			if (t.IsValueType ? t.Assembly != typeof(Object).Assembly && !t.IsGenericType : t.IsSerializable)
 			{
 				object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				for (Type b = t; b != null; b = b.BaseType)
 				{
-					if (!f.IsLiteral) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+					foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (!f.IsLiteral) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+					}
 				}
 				return copy;
 			}

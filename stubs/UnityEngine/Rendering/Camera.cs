@@ -22,7 +22,7 @@ namespace UnityEngine
 		}
 
 		// The camera now rendering; nothing is ever rendered here.
-		public static Camera current { get { return null; } }
+		public static Camera current { get; internal set; }
 
 		// Normalised part of the screen the camera covers.
 		public Rect rect
