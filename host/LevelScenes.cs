@@ -162,7 +162,6 @@ public static partial class Scenes
 
 		PlayerControl player = Obj<PlayerControl>("PlayerControl", null, Vector3.zero);
 		Set(player, "_gesture", gesture);
-		Set(player, "_directionMap", new List<JumpDirection>((JumpDirection[])System.Enum.GetValues(typeof(JumpDirection))));
 
 		EnvironmentController environment = Obj<EnvironmentController>("Environment", null, Vector3.zero);
 		environment.sun = sun;
@@ -374,7 +373,7 @@ public static partial class Scenes
 	static LevelExit BuildExit(Vector3 position)
 	{
 		GameObject go = Obj("LevelExit", null, position);
-		Box(go, new Vector3(2f, 4f, 4f), true).center = new Vector3(0f, 2f, 0f);
+		Box(go, new Vector3(4f, 4f, 4f), true).center = new Vector3(0f, 2f, 0f);
 		LevelExit exit = go.AddComponent<LevelExit>();
 		exit.orientation = Obj("Orientation", go.transform, Vector3.zero).transform;
 		GameObject beams = Obj("Beams", exit.orientation, Vector3.zero);

@@ -220,8 +220,8 @@ public static partial class Scenes
 			{
 				level = names[i],
 				targetLevel = i + 1 < names.Length ? names[i + 1] : "MainMenu",
-				showMap = -1,
-				comicPanel = "",
+				showMap = i == 0 ? -1 : i,
+				comicPanel = i == 0 ? "" : "Comic" + names[i],
 				ambientSound = "levelAmbient",
 				music = "levelMusic",
 				musicArrangement = "Jungle",

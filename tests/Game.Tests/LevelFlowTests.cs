@@ -25,7 +25,8 @@ namespace Game.Tests
 			Scenes.Register();
 		}
 
-		/// The level list of the host with a profile; configure changes its levels before the first load.
+		/// The host's level list, as the MainMenu scene registers it, with profile 0 current; a test may
+		/// change its levels before loading one.
 		static List<LevelManager.LevelInstance> Levels()
 		{
 			Engine.Build(Scenes.RegisterGlobals);
@@ -133,7 +134,7 @@ namespace Game.Tests
 		public void L4_ExitSavesTheLevelShowsCollectedLettersAndContinuesThroughTheMap()
 		{
 			List<LevelManager.LevelInstance> levels = Levels();
-			levels[1].showMap = 1;
+			levels[1].comicPanel = "";
 			LevelLoader.LoadLevel(Scenes.LevelName);
 			Assert.True(Play());
 
