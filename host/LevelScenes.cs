@@ -186,6 +186,19 @@ public static partial class Scenes
 		Pickup(PickupItem.BeatBlock_A, "LetterA", 18f);
 		Pickup(PickupItem.BeatBlock_T, "LetterT", 20f);
 
+		// A tutorial on the way to the bananas, closed by walking on, and a hint the character walks up to.
+		GameObject tutorialArea = Obj("TutorialTrigger", null, new Vector3(3f, 1f, 0f));
+		Box(tutorialArea, new Vector3(1f, 2f, 4f), true);
+		Set(tutorialArea.AddComponent<TutorialTrigger>(), "info", new TutorialInfo
+		{
+			tutorialName = "walk",
+			animation = "Walk",
+			userActions = new List<TutorialInfo.TutorialAction> { new TutorialInfo.TutorialAction(TutorialInfo.CloseAction.MoveRight) },
+		});
+		GameObject hintArea = Obj("Hint", null, new Vector3(12f, 1f, 0f));
+		Box(hintArea, new Vector3(1f, 2f, 4f), true);
+		Set(hintArea.AddComponent<EnvironmentalHint>(), "info", new TutorialInfo());
+
 		GameObject checkpoint = Obj("Checkpoint", null, new Vector3(26f, 2f, 0f));
 		Box(checkpoint, new Vector3(1f, 4f, 4f), true);
 		checkpoint.AddComponent<Checkpoint>();
@@ -253,7 +266,10 @@ public static partial class Scenes
 		};
 		ui.characterGrid = Ui<GridLayoutGroup>("CharacterGrid", hud);
 		CharacterToggle toggle = Ui<CharacterToggle>("CharacterToggle", ui.characterGrid.transform);
-		toggle.gameObject.AddComponent<Button>().onClick.AddListener(toggle.OnSetCharacter);
+		toggle.gameObject.AddComponent<Button>();
+		ClickCall click = toggle.gameObject.AddComponent<ClickCall>();
+		click.target = toggle;
+		click.method = "OnSetCharacter";
 		toggle.activeSprite = Ui<Image>("Active", toggle.transform);
 		toggle.activeSprite.gameObject.AddComponent<CanvasGroup>();
 		toggle.inactiveSprite = Ui<Image>("Inactive", toggle.transform);
@@ -280,6 +296,17 @@ public static partial class Scenes
 		Button("RestartButton", pause, game.ResetLevel);
 		Button("QuitButton", pause, game.GoToMainMenu);
 		ui.pauseMenu = pause.gameObject;
+
+		RectTransform tutorial = Ui("Tutorial", canvas.transform);
+		TutorialPanel tutorialPanel = tutorial.gameObject.AddComponent<TutorialPanel>();
+		Set(tutorialPanel, "_panel", tutorial.gameObject.AddComponent<CanvasGroup>());
+		Set(tutorialPanel, "_canvas", tutorial.gameObject.AddComponent<Canvas>());
+		Set(tutorialPanel, "_animator", tutorial.gameObject.AddComponent<Animator>());
+		foreach (string side in new[] { "_bottom", "_right", "_left" }) Set(tutorialPanel, side, Ui(side, tutorial));
+		tutorialPanel.arrow = Ui("Arrow", tutorial).gameObject;
+		tutorialPanel.characterButton = Ui("CharacterButton", tutorial).gameObject;
+		tutorialPanel.context = Ui("Context", tutorial).gameObject;
+		tutorialPanel.shadow = Ui("Shadow", tutorial).gameObject;
 
 		ui.cinematicPanel = Ui("CinematicPanel", canvas.transform);
 		ui.skipCinematic = Button("SkipCinematic", ui.cinematicPanel, null);
