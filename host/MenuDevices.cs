@@ -33,7 +33,7 @@ public class KeyboardField : MonoBehaviour, IPointerClickHandler
 {
 	static KeyboardField focused;
 
-	/// What the control's own change event calls, e.g. NGUI's onChange.
+	/// What the control's own change event calls, e.g. the widget plug-in's onChange.
 	public Component changeTarget;
 	public string changeMethod;
 

@@ -1,4 +1,4 @@
-// Stand-in for the native tweet sheet: no Twitter account is set up on this machine, so it answers "No Service".
+// Stand-in for the native tweet sheet: no account is set up on this machine, so it answers "No Service".
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine's base object: names, Unity's null rule, instantiate, destroy and find.
+// Stand-in for the engine's base object: names, the engine's null rule, instantiate, destroy and find.
 using System;
 using System.Collections;
 using System.Collections.Generic;

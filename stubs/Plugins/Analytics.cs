@@ -1,4 +1,4 @@
-// Stand-in for the GameAnalytics plug-in: design events are kept in a list instead of being sent.
+// Stand-in for the analytics plug-in (GA): design events are kept in a list instead of being sent.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK: no network here, so sign-in answers as a user who cancels.
+// Stand-in for the social network SDK (FB): no network here, so sign-in answers as a user who cancels.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

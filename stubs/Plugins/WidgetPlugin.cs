@@ -1,4 +1,4 @@
-// Stand-in for the NGUI user-interface plug-in: its widgets, panels, popup list and helpers as plain state.
+// Stand-in for the user-interface widget plug-in: its widgets, panels, popup list and helpers as plain state.
 using System.Collections.Generic;
 using UnityEngine;
 
