@@ -128,7 +128,7 @@ public class BabyOstrich : JBCharacter
 		{
 			if(i.type == ContextType.SpitSeed)
 			{
-				if(!_isCurled && !this.HasBuff<BubbleBuff>() && HasPickup(PickupItem.WatermelonSeed) && i.ContextCharacter != this)
+				if(i.enabled && !_isCurled && !this.HasBuff<BubbleBuff>() && HasPickup(PickupItem.WatermelonSeed) && i.ContextCharacter != this)
 					i.enabled = true;
 				else i.enabled = false;
 			}

@@ -62,6 +62,7 @@ public class Tortoise : JBCharacter {
 
 	void ValidateShell() {
 		_shellRenderer.enabled = _shell == null;
+		PushContext();
 	}
 
 	protected override List<ContextItem> FilteredContextItems () {
