@@ -511,8 +511,8 @@ public class BBDecalBase : MonoBehaviour {
             this.targetMeshes = new List<BBDecalReceiver>();
         }
 
-        // Only FindOnStartReplace clears the list; FindOnSpawnReplace adds to the existing
-        // receivers just like the non-replacing modes.
+        // Only FindOnStartReplace clears the list; the other modes add to the existing
+        // receivers.
         if (this.findTargetMeshesMethod == BBDecalFindTargetMeshes.FindOnStartReplace) {
             this.targetMeshes.Clear();
         }
