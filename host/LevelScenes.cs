@@ -308,6 +308,15 @@ public static partial class Scenes
 		tutorialPanel.context = Ui("Context", tutorial).gameObject;
 		tutorialPanel.shadow = Ui("Shadow", tutorial).gameObject;
 
+		// The banner that shows an achievement once the intro is over; pausing offers how to play.
+		AchievementNotification notification = Ui<AchievementNotification>("AchievementNotification", canvas.transform);
+		RectTransform banner = Ui("Banner", notification.transform);
+		Set(notification, "_panel", banner);
+		Set(notification, "_name", Ui<Text>("AchievementName", banner));
+		Set(notification, "_description", Ui<Text>("AchievementDescription", banner));
+		Set(notification, "_sprite", Ui<Image>("AchievementIcon", banner));
+		Button("HowToPlayInGameBack", pauseScreen.howToPlayPanel, pauseScreen.howToPlayPanel.gameObject.AddComponent<HowToPlayInGame>().HideScreen);
+
 		ui.cinematicPanel = Ui("CinematicPanel", canvas.transform);
 		ui.skipCinematic = Button("SkipCinematic", ui.cinematicPanel, null);
 		return ui;
