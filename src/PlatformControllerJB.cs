@@ -441,11 +441,9 @@ public class PlatformControllerJB : MonoBehaviour
     private void RayHit( Collider collider )
     {
         IRayCollidable ray = null;
-        // OnRayEnter receives the hit collider itself, not this character's collider as in
-        // ground1/ground2.
         if ( GetRayCollidable( collider, out ray ) )
         {
-            ray.OnRayEnter( collider );
+            ray.OnRayEnter( GetComponent<Collider>() );
         }
     }
 

@@ -116,8 +116,10 @@ public class Laser : MonoBehaviour {
 		// With no hit within the mask, the beam is drawn at its full 1000-unit reach.
 		float length = 1000f;
 		
-		if(hit.collider != null)
+		if(hit.collider != null) {
 			length = (hit.point - transform.position).magnitude;
+			hit.collider.SendMessage("OnBeamContact", this, SendMessageOptions.DontRequireReceiver);
+		}
 		
 		_targetPosition = transform.TransformPoint (Vector3.up * length);
 		

@@ -119,7 +119,7 @@ public class Trampoline : MonoBehaviour, IRayCollidable {
 			body.velocity = vel;
 			// Above the origin, the body is ignored for 2 seconds so that stay events do not
 			// launch it again.
-			BBJuice.NextThink(2, () => activebodies.RemoveAll(b => b == body));
+			BBJuice.NextThink(2f, () => activebodies.RemoveAll(b => b == body));
 		}
 	}
 
