@@ -178,44 +178,19 @@ public static partial class Scenes
 		Set(monkey, "_climbCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
 		JBCharacter hedgehog = Character<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(-3f, 0.5f, 0f));
 
-		Pickup(PickupItem.Banana, "Banana1", 6f);
-		Pickup(PickupItem.Banana, "Banana2", 8f);
-		Pickup(PickupItem.Banana, "Banana3", 10f);
-		Pickup(PickupItem.BeatBlock_B, "LetterB", 14f);
-		Pickup(PickupItem.BeatBlock_E, "LetterE", 16f);
-		Pickup(PickupItem.BeatBlock_A, "LetterA", 18f);
-		Pickup(PickupItem.BeatBlock_T, "LetterT", 20f);
+		Pickups(14f, 6f, 8f, 10f);
 
 		// A tutorial on the way to the bananas, closed by walking on, and a hint the character walks up to.
-		GameObject tutorialArea = Obj("TutorialTrigger", null, new Vector3(3f, 1f, 0f));
-		Box(tutorialArea, new Vector3(1f, 2f, 4f), true);
-		Set(tutorialArea.AddComponent<TutorialTrigger>(), "info", new TutorialInfo
-		{
-			tutorialName = "walk",
-			animation = "Walk",
-			userActions = new List<TutorialInfo.TutorialAction> { new TutorialInfo.TutorialAction(TutorialInfo.CloseAction.MoveRight) },
-		});
-		GameObject hintArea = Obj("Hint", null, new Vector3(12f, 1f, 0f));
-		Box(hintArea, new Vector3(1f, 2f, 4f), true);
-		Set(hintArea.AddComponent<EnvironmentalHint>(), "info", new TutorialInfo());
-
-		GameObject checkpoint = Obj("Checkpoint", null, new Vector3(26f, 2f, 0f));
-		Box(checkpoint, new Vector3(1f, 4f, 4f), true);
-		checkpoint.AddComponent<Checkpoint>();
-
-		GameObject spikes = Obj("Spikes", null, new Vector3(32f, 0.5f, 0f));
-		Box(spikes, new Vector3(1f, 1f, 4f), true);
-		Set(spikes.AddComponent<Hazard>(), "_type", HazardType.Spikes);
+		WalkTutorial("TutorialTrigger", new Vector3(3f, 1f, 0f), TutorialInfo.CloseAction.MoveRight);
+		Hint(new Vector3(12f, 1f, 0f));
+		Box<Checkpoint>("Checkpoint", new Vector3(26f, 2f, 0f), new Vector3(1f, 4f, 4f), true);
+		Set(Box<Hazard>("Spikes", new Vector3(32f, 0.5f, 0f), new Vector3(1f, 1f, 4f), true), "_type", HazardType.Spikes);
 
 		// A pit past the exit that reloads the level.
-		GameObject pit = Obj("Pit", null, new Vector3(84f, 0.5f, 0f));
-		Box(pit, new Vector3(4f, 1f, 4f), true);
-		Set(pit.AddComponent<Hazard>(), "_type", HazardType.GameEnding);
+		Set(Box<Hazard>("Pit", new Vector3(84f, 0.5f, 0f), new Vector3(4f, 1f, 4f), true), "_type", HazardType.GameEnding);
 
 		// A point of interest the camera frames while the active character stands in its trigger.
-		GameObject poi = Obj("CameraTarget", null, new Vector3(40f, 3f, 0f));
-		Box(poi, new Vector3(6f, 6f, 4f), true);
-		TriggerCameraTarget target = poi.AddComponent<TriggerCameraTarget>();
+		TriggerCameraTarget target = Box<TriggerCameraTarget>("CameraTarget", new Vector3(40f, 3f, 0f), new Vector3(6f, 6f, 4f), true);
 		Set(target, "points", new List<Transform> { Obj("CameraPoint", null, new Vector3(46f, 8f, 0f)).transform });
 		Set(target, "validCharacters", new List<CharacterType>());
 		Set(target, "dependants", new List<GameObject>());
@@ -297,16 +272,7 @@ public static partial class Scenes
 		Button("QuitButton", pause, game.GoToMainMenu);
 		ui.pauseMenu = pause.gameObject;
 
-		RectTransform tutorial = Ui("Tutorial", canvas.transform);
-		TutorialPanel tutorialPanel = tutorial.gameObject.AddComponent<TutorialPanel>();
-		Set(tutorialPanel, "_panel", tutorial.gameObject.AddComponent<CanvasGroup>());
-		Set(tutorialPanel, "_canvas", tutorial.gameObject.AddComponent<Canvas>());
-		Set(tutorialPanel, "_animator", tutorial.gameObject.AddComponent<Animator>());
-		foreach (string side in new[] { "_bottom", "_right", "_left" }) Set(tutorialPanel, side, Ui(side, tutorial));
-		tutorialPanel.arrow = Ui("Arrow", tutorial).gameObject;
-		tutorialPanel.characterButton = Ui("CharacterButton", tutorial).gameObject;
-		tutorialPanel.context = Ui("Context", tutorial).gameObject;
-		tutorialPanel.shadow = Ui("Shadow", tutorial).gameObject;
+		TutorialPanel(canvas.transform);
 
 		// The banner that shows an achievement once the intro is over; pausing offers how to play.
 		AchievementNotification notification = Ui<AchievementNotification>("AchievementNotification", canvas.transform);
@@ -320,6 +286,39 @@ public static partial class Scenes
 		ui.cinematicPanel = Ui("CinematicPanel", canvas.transform);
 		ui.skipCinematic = Button("SkipCinematic", ui.cinematicPanel, null);
 		return ui;
+	}
+
+	/// The tutorial panel with its three sides, its arrow and its markers.
+	internal static TutorialPanel TutorialPanel(Transform parent)
+	{
+		RectTransform tutorial = Ui("Tutorial", parent);
+		TutorialPanel panel = tutorial.gameObject.AddComponent<TutorialPanel>();
+		Set(panel, "_panel", tutorial.gameObject.AddComponent<CanvasGroup>());
+		Set(panel, "_canvas", tutorial.gameObject.AddComponent<Canvas>());
+		Set(panel, "_animator", tutorial.gameObject.AddComponent<Animator>());
+		foreach (string side in new[] { "_bottom", "_right", "_left" }) Set(panel, side, Ui(side, tutorial));
+		panel.arrow = Ui("Arrow", tutorial).gameObject;
+		panel.characterButton = Ui("CharacterButton", tutorial).gameObject;
+		panel.context = Ui("Context", tutorial).gameObject;
+		panel.shadow = Ui("Shadow", tutorial).gameObject;
+		return panel;
+	}
+
+	/// A trigger showing the "walk" tutorial, closed by the given move.
+	internal static TutorialTrigger WalkTutorial(string name, Vector3 position, TutorialInfo.CloseAction close)
+	{
+		return Set(Box<TutorialTrigger>(name, position, new Vector3(1f, 2f, 4f), true), "info", new TutorialInfo
+		{
+			tutorialName = "walk",
+			animation = "Walk",
+			userActions = new List<TutorialInfo.TutorialAction> { new TutorialInfo.TutorialAction(close) },
+		});
+	}
+
+	/// A hint the character walks up to.
+	internal static EnvironmentalHint Hint(Vector3 position)
+	{
+		return Set(Box<EnvironmentalHint>("Hint", position, new Vector3(1f, 2f, 4f), true), "info", new TutorialInfo());
 	}
 
 	static LevelCompleteScreen BuildLevelComplete(Transform canvas, Camera cam, GameController game)
@@ -344,7 +343,7 @@ public static partial class Scenes
 	/// A character standing at position (its middle; the capsule reaches 0.5 down): body, collider,
 	/// platform controller with its animator and surface-alignment verlet, and the walkable top
 	/// other characters stand on.
-	static T Character<T>(string name, CharacterType type, Vector3 position) where T : JBCharacter
+	internal static T Character<T>(string name, CharacterType type, Vector3 position) where T : JBCharacter
 	{
 		GameObject go = Obj(name, null, position);
 		go.tag = "Player";
@@ -395,15 +394,21 @@ public static partial class Scenes
 		return character;
 	}
 
-	static void Pickup(PickupItem item, string name, float x)
+	internal static Pickup Pickup(PickupItem item, string name, float x)
 	{
-		GameObject go = Obj(name, null, new Vector3(x, 1f, 0f));
-		BoxCollider box = Box(go, Vector3.one, true);
-		Pickup pickup = go.AddComponent<Pickup>();
+		Pickup pickup = Box<Pickup>(name, new Vector3(x, 1f, 0f), Vector3.one, true);
 		pickup.type = item;
-		Set(pickup, "_graphic", Obj(name + "Graphic", go.transform, Vector3.zero));
-		Set(pickup, "_colliders", new Collider[] { box });
+		Set(pickup, "_graphic", Obj(name + "Graphic", pickup.transform, Vector3.zero));
+		Set(pickup, "_colliders", new Collider[] { pickup.GetComponent<BoxCollider>() });
 		Set(pickup, "_collectSound", item == PickupItem.Banana ? "bananaCollect" : "beatBlockCollect");
+		return pickup;
+	}
+
+	/// Bananas at the given places, and the letters B, E, A and T two apart from x = letters on.
+	internal static void Pickups(float letters, params float[] bananas)
+	{
+		for (int i = 0; i < bananas.Length; i++) Pickup(PickupItem.Banana, "Banana" + (i + 1), bananas[i]);
+		for (int i = 0; i < 4; i++) Pickup(PickupItem.BeatBlock_B + i, "Letter" + "BEAT"[i], letters + 2f * i);
 	}
 
 	static LevelExit BuildExit(Vector3 position)

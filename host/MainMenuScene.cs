@@ -2,7 +2,6 @@
 // AchievementController, SoundFactory). Clickable objects are named for the host's `click`.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -18,12 +17,11 @@ public static partial class Scenes
 	{
 		RegisterGlobals();
 
-		GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
-		camera.tag = "MainCamera";
+		MainCamera("Main Camera", Vector3.zero);
 		new GameObject("EventSystem", typeof(EventSystem));
 
 		AccountManager account = new GameObject("AccountManager").AddComponent<AccountManager>();
-		MenuSet(account, "authenticationURI", SignInServer.Start());
+		Set(account, "authenticationURI", SignInServer.Start());
 		new GameObject("FacebookManager").AddComponent<FacebookManager>();
 
 		Transform canvas = MenuUi("Canvas", null);
@@ -47,32 +45,32 @@ public static partial class Scenes
 		ProfileWidget widget = template.gameObject.AddComponent<ProfileWidget>();
 		Transform filled = MenuUi("Filled", template);
 		Transform empty = MenuUi("Empty", template);
-		MenuSet(widget, "usernameLabel", MenuUi("UsernameLabel", filled).gameObject.AddComponent<Text>());
-		MenuSet(widget, "background", MenuUi("Background", template).gameObject.AddComponent<Image>());
-		MenuSet(widget, "filledContent", filled.gameObject);
-		MenuSet(widget, "emptyContent", empty.gameObject);
+		Set(widget, "usernameLabel", MenuUi("UsernameLabel", filled).gameObject.AddComponent<Text>());
+		Set(widget, "background", MenuUi("Background", template).gameObject.AddComponent<Image>());
+		Set(widget, "filledContent", filled.gameObject);
+		Set(widget, "emptyContent", empty.gameObject);
 		MenuSlotButton("NewProfileButton{0}", empty).AddComponent<AddProfileButton>();
 		MenuSlotButton("PlayProfileButton{0}", filled).AddComponent<AddProfileButton>();
 		MenuClick(MenuSlotButton("DeleteProfileButton{0}", filled), widget, "DeleteClicked");
-		MenuSet(select, "profileWidgetPrototype", widget);
-		MenuSet(select, "profileColors", new[] { Color.red, Color.green, Color.blue, Color.yellow });
+		Set(select, "profileWidgetPrototype", widget);
+		Set(select, "profileColors", new[] { Color.red, Color.green, Color.blue, Color.yellow });
 
 		// Profile management: the offline and the sign-in panel, one shown at a time.
 		Transform managePanel = MenuUi("ProfileManagementPanel", canvas);
 		ProfileManagement manage = managePanel.gameObject.AddComponent<ProfileManagement>();
 		Transform offline = MenuUi("OfflineProfilePanel", managePanel);
-		MenuSet(manage, "createOfflineProfilePanel", offline.gameObject.AddComponent<UIPanel>());
+		Set(manage, "createOfflineProfilePanel", offline.gameObject.AddComponent<UIPanel>());
 		CreateOfflineProfileScreen create = offline.gameObject.AddComponent<CreateOfflineProfileScreen>();
 		GameObject nameField = MenuUi("OfflineUsernameInput", offline).gameObject;
 		nameField.AddComponent<InputField>();
 		nameField.AddComponent<KeyboardField>();
-		MenuSet(create, "usernameInputField", nameField.GetComponent<InputField>());
+		Set(create, "usernameInputField", nameField.GetComponent<InputField>());
 		MenuCallButton("OfflineGoButton", offline, create, "GoClicked");
 		Transform login = MenuUi("LoginPanel", managePanel);
 		login.gameObject.AddComponent<UIPanel>();
 		LoginToProfileScreen loginScreen = login.gameObject.AddComponent<LoginToProfileScreen>();
-		MenuSet(loginScreen, "usernameInput", MenuTextInput("LoginUsernameInput", login));
-		MenuSet(loginScreen, "passwordInput", MenuTextInput("LoginPasswordInput", login));
+		Set(loginScreen, "usernameInput", MenuTextInput("LoginUsernameInput", login));
+		Set(loginScreen, "passwordInput", MenuTextInput("LoginPasswordInput", login));
 		MenuCallButton("LoginGoButton", login, loginScreen, "GoButtonPressed");
 		login.gameObject.SetActive(false);
 		MenuCallButton("LoginTabButton", managePanel, manage, "SwitchToPanel", login.gameObject);
@@ -101,7 +99,7 @@ public static partial class Scenes
 		GameObject buttonTemplate = MenuUi("LevelButtonTemplate", levelPanel).gameObject;
 		buttonTemplate.AddComponent<Button>();
 		map.levelButton = buttonTemplate.AddComponent<LevelButton>();
-		MenuSet(map.levelButton, "label", MenuUi("Label", buttonTemplate.transform).gameObject.AddComponent<Text>());
+		Set(map.levelButton, "label", MenuUi("Label", buttonTemplate.transform).gameObject.AddComponent<Text>());
 		buttonTemplate.AddComponent<SlotName>().format = "LevelButton{0}";
 		map.fogOfWar = MenuFog(content, group, 3);
 		map.menuItems = MenuUi("MapMenuItems", levelPanel).gameObject;
@@ -117,13 +115,13 @@ public static partial class Scenes
 			GameObject sliderObject = MenuUi(parameter + "Slider", options).gameObject;
 			Slider slider = sliderObject.AddComponent<Slider>();
 			AudioMixerVolumeSlider volume = sliderObject.AddComponent<AudioMixerVolumeSlider>();
-			MenuSet(volume, "_slider", slider);
-			MenuSet(volume, "_default", 0.8f);
-			MenuSet(volume, "_parameter", parameter);
-			MenuSet(volume, "_audioMixer", MenuMixer);
+			Set(volume, "_slider", slider);
+			Set(volume, "_default", 0.8f);
+			Set(volume, "_parameter", parameter);
+			Set(volume, "_audioMixer", MenuMixer);
 			sliderObject.AddComponent<KeyboardField>();
 		}
-		MenuSet(audio, "channels", channels);
+		Set(audio, "channels", channels);
 		foreach (VolumeChannel channel in Enum.GetValues(typeof(VolumeChannel)))
 		{
 			GameObject sliderObject = MenuUi(channel + "ChannelSlider", options).gameObject;
@@ -145,8 +143,8 @@ public static partial class Scenes
 		// How to play: two panels slide in.
 		Transform howToPlay = MenuUi("HowToPlayPanel", canvas);
 		HowToPlayMainMenu how = howToPlay.gameObject.AddComponent<HowToPlayMainMenu>();
-		MenuSet(how, "_movePanel", MenuUi("MovePanel", howToPlay).gameObject);
-		MenuSet(how, "_jumpPanel", MenuUi("JumpPanel", howToPlay).gameObject);
+		Set(how, "_movePanel", MenuUi("MovePanel", howToPlay).gameObject);
+		Set(how, "_jumpPanel", MenuUi("JumpPanel", howToPlay).gameObject);
 		MenuSignalButton("HowToPlayBackButton", howToPlay, Signals.Back);
 
 		// Achievements: one widget per achievement, cloned from the prototype.
@@ -156,47 +154,47 @@ public static partial class Scenes
 		listView.content = MenuUi("AchievementContent", listView.transform);
 		Transform row = MenuUi("AchievementWidgetTemplate", listView.content);
 		AchievementWidget rowWidget = row.gameObject.AddComponent<AchievementWidget>();
-		MenuSet(rowWidget, "_title", MenuUi("Title", row).gameObject.AddComponent<Text>());
-		MenuSet(rowWidget, "_description", MenuUi("Description", row).gameObject.AddComponent<Text>());
-		MenuSet(rowWidget, "_progressSprite", MenuUi("Progress", row).gameObject.AddComponent<Image>());
-		MenuSet(rowWidget, "_image", MenuUi("Icon", row).gameObject.AddComponent<Image>());
+		Set(rowWidget, "_title", MenuUi("Title", row).gameObject.AddComponent<Text>());
+		Set(rowWidget, "_description", MenuUi("Description", row).gameObject.AddComponent<Text>());
+		Set(rowWidget, "_progressSprite", MenuUi("Progress", row).gameObject.AddComponent<Image>());
+		Set(rowWidget, "_image", MenuUi("Icon", row).gameObject.AddComponent<Image>());
 		Image back = MenuUi("Background", row).gameObject.AddComponent<Image>();
 		back.gameObject.AddComponent<Shadow>();
-		MenuSet(rowWidget, "_background", back);
-		MenuSet(list, "_achievementPrototype", rowWidget);
-		MenuSet(list, "_scrollView", listView);
-		MenuSet(list, "_scrollBar", MenuUi("AchievementScrollbar", achievements).gameObject.AddComponent<Scrollbar>());
-		MenuSet(list, "_bottomLimit", MenuUi("BottomLimit", achievements).gameObject.AddComponent<Image>());
-		MenuSet(list, "_topLimit", MenuUi("TopLimit", achievements).gameObject.AddComponent<Image>());
+		Set(rowWidget, "_background", back);
+		Set(list, "_achievementPrototype", rowWidget);
+		Set(list, "_scrollView", listView);
+		Set(list, "_scrollBar", MenuUi("AchievementScrollbar", achievements).gameObject.AddComponent<Scrollbar>());
+		Set(list, "_bottomLimit", MenuUi("BottomLimit", achievements).gameObject.AddComponent<Image>());
+		Set(list, "_topLimit", MenuUi("TopLimit", achievements).gameObject.AddComponent<Image>());
 		MenuSignalButton("AchievementsBackButton", achievements, Signals.Back);
 
 		// Above the panels: the guard that dims what is behind, and the delete confirmation.
 		Image guard = MenuUi("MainMenuGuard", canvas).gameObject.AddComponent<Image>();
 		Transform confirm = MenuUi("DeleteProfileConfirmation", canvas);
 		DeleteProfileConfirmationScreen confirmation = confirm.gameObject.AddComponent<DeleteProfileConfirmationScreen>();
-		MenuSet(confirmation, "usernameLabel", MenuUi("Question", confirm).gameObject.AddComponent<Text>());
+		Set(confirmation, "usernameLabel", MenuUi("Question", confirm).gameObject.AddComponent<Text>());
 		MenuCallButton("ConfirmDeleteButton", confirm, confirmation, "Confirm");
 		MenuCallButton("CancelDeleteButton", confirm, confirmation, "Cancel");
 		confirm.gameObject.SetActive(false);
-		MenuSet(select, "deleteProfileConfirmationScreen", confirmation);
+		Set(select, "deleteProfileConfirmationScreen", confirmation);
 
 		// What a share that finds no service shows.
 		Transform fail = MenuUi("SocialMediaFailMessage", null);
 		SocialMediaFailMessage failMessage = fail.gameObject.AddComponent<SocialMediaFailMessage>();
-		MenuSet(failMessage, "errorMessage", "No Service");
-		MenuSet(failMessage, "errorMessageLabel", MenuUi("ErrorLabel", fail).gameObject.AddComponent<UILabel>());
+		Set(failMessage, "errorMessage", "No Service");
+		Set(failMessage, "errorMessageLabel", MenuUi("ErrorLabel", fail).gameObject.AddComponent<UILabel>());
 		MenuCallButton("SocialFailBackButton", fail, failMessage, "BackButtonClicked");
 
-		MenuSet(menu, "_profileSelectPanel", select);
-		MenuSet(menu, "_profileManagementPanel", manage);
-		MenuSet(menu, "_mainMenuPanel", mainPanel);
-		MenuSet(menu, "_levelSelectPanel", levelPanel);
-		MenuSet(menu, "_optionsPanel", options);
-		MenuSet(menu, "_howToPlayPanel", howToPlay);
-		MenuSet(menu, "_achievementsPanel", achievements);
-		MenuSet(menu, "_socialMediaFailPrefab", Engine.MakePrefab(fail.gameObject));
-		MenuSet(menu, "_mainMenuGuard", guard);
-		MenuSet(menu, "_debug", true);
+		Set(menu, "_profileSelectPanel", select);
+		Set(menu, "_profileManagementPanel", manage);
+		Set(menu, "_mainMenuPanel", mainPanel);
+		Set(menu, "_levelSelectPanel", levelPanel);
+		Set(menu, "_optionsPanel", options);
+		Set(menu, "_howToPlayPanel", howToPlay);
+		Set(menu, "_achievementsPanel", achievements);
+		Set(menu, "_socialMediaFailPrefab", Engine.MakePrefab(fail.gameObject));
+		Set(menu, "_mainMenuGuard", guard);
+		Set(menu, "_debug", true);
 	}
 
 	/// Registers, once, what the game loads by name from Resources: the global objects every scene
@@ -262,35 +260,16 @@ public static partial class Scenes
 	// A UI object: a RectTransform filling its parent.
 	static RectTransform MenuUi(string name, Transform parent)
 	{
-		RectTransform rt = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-		if (parent != null)
-		{
-			rt.SetParent(parent, false);
-		}
+		RectTransform rt = Ui(name, parent);
 		rt.anchorMin = Vector2.zero;
 		rt.anchorMax = Vector2.one;
 		return rt;
 	}
 
-	// Sets a field as the scene's saved data does, private or inherited ones too.
-	static void MenuSet(object target, string field, object value)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(target, value);
-				return;
-			}
-		}
-		throw new MissingFieldException(target.GetType().Name, field);
-	}
-
 	static GameObject MenuSignalButton(string name, Transform parent, int signal)
 	{
 		GameObject button = MenuUi(name, parent).gameObject;
-		MenuSet(button.AddComponent<EventSignalBroadcast>(), "_signal", signal);
+		Set(button.AddComponent<EventSignalBroadcast>(), "_signal", signal);
 		return button;
 	}
 
@@ -343,9 +322,9 @@ public static partial class Scenes
 		}
 		mesh.vertices = vertices;
 		FogOfWar component = fog.AddComponent<FogOfWar>();
-		MenuSet(component, "_sharedMesh", mesh);
-		MenuSet(component, "fogFields", fields);
-		MenuSet(component, "_panel", panel);
+		Set(component, "_sharedMesh", mesh);
+		Set(component, "fogFields", fields);
+		Set(component, "_panel", panel);
 		return component;
 	}
 }

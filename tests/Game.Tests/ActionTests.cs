@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -24,50 +24,6 @@ namespace Game.Tests
 		}
 
 		// --- the level ---
-
-		static T Set<T>(T target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return target;
-				}
-			}
-			throw new ArgumentException(field);
-		}
-
-		static object Get(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new ArgumentException(field);
-		}
-
-		static GameObject Obj(string name, Transform parent, Vector3 position)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.transform.localPosition = position;
-			return go;
-		}
-
-		static T Obj<T>(string name, Transform parent, Vector3 position) where T : Component
-		{
-			return Obj(name, parent, position).AddComponent<T>();
-		}
-
-		static T Ui<T>(string name, Transform parent) where T : Component
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
-		}
 
 		static T Collider<T>(GameObject go, bool trigger) where T : Collider
 		{
@@ -91,132 +47,37 @@ namespace Game.Tests
 		/// the actions spawn, and ground whose top is y = 0 from x = -30 to 30; then the level's own objects.
 		static void Level(Action more)
 		{
-			Engine.Build(() =>
+			Play(() =>
 			{
-				Profiles.profiles = null;
-				Obj<Profiles>("Profiles", null, Vector3.zero);
 				Obj<AchievementController>("AchievementController", null, Vector3.zero).achievements = new List<AchievementItem>();
-				Camera cam = Obj<Camera>("Main Camera", null, new Vector3(0f, 2f, -20f));
-				cam.tag = "MainCamera";
-				cam.gameObject.AddComponent<AudioListener>();
-				var follow = cam.gameObject.AddComponent<ZENRITOR.CameraController>();
-				var gesture = cam.gameObject.AddComponent<BBGesture>();
-				gesture.regions = new List<BBGesture.BBGestureRegion>();
-				Set(Obj<PlayerControl>("PlayerControl", null, Vector3.zero), "_gesture", gesture);
+				GameHud(Services());
 				Obj<EventSystem>("EventSystem", null, Vector3.zero);
-				var sounds = Obj<SoundFactory>("SoundFactory", null, Vector3.zero);
-				sounds.channels = new List<SoundFactoryChannel>();
-				sounds.factoryPrototypes = new List<SoundFactoryPrototype>();
-
-				var objects = Obj<ObjectFactory>("ObjectFactory", null, Vector3.zero);
-				objects.categories = new List<string> { "Default" };
-				objects.factoryPrototypes = new List<ObjectFactory.ObjectFactoryPrototype>();
 				GameObject wind = new GameObject("ElephantWindArea");
-				Collider<BoxCollider>(wind, true).size = new Vector3(6f, 2f, 2f);
+				Box(wind, new Vector3(6f, 2f, 2f), true);
 				Set(Set(wind.AddComponent<WindArea>(), "windSources", new WindArea.WindAreaSource[0]), "angledObject", Obj("Gust", wind.transform, Vector3.zero).transform);
 				GameObject seed = new GameObject("WatermelonSeed", typeof(Rigidbody), typeof(WatermelonSeed));
 				Collider<SphereCollider>(seed, true).radius = 0.1f;
 				GameObject shell = new GameObject("TortoiseShell");
 				Set(shell.AddComponent<TortoiseShell>(), "_shell", Obj<MeshRenderer>("ShellGraphic", shell.transform, Vector3.zero));
 				Context(Obj("ShellContext", shell.transform, Vector3.up * 0.5f), ContextType.EnterShell, 1.5f, CharacterType.Tortoise);
-				foreach (GameObject go in new[] { new GameObject("CurrentIndicator"), wind, seed, shell })
+				ObjectFactory objects = Objects("CurrentIndicator");
+				foreach (GameObject go in new[] { wind, seed, shell })
 					objects.factoryPrototypes.Add(new ObjectFactory.ObjectFactoryPrototype(Engine.MakePrefab(go)));
-
-				Obj<LevelManager>("LevelManager", null, Vector3.zero).levels = new List<LevelManager.LevelInstance>();
-				Canvas canvas = Ui<Canvas>("GameUI", null);
-				UIController ui = canvas.gameObject.AddComponent<UIController>();
-				ui.hud = Ui<CanvasGroup>("HUD", canvas.transform).gameObject;
-				ui.pauseMenu = Ui<CanvasGroup>("PauseMenu", canvas.transform).gameObject;
-				ui.cinematicPanel = Ui<RectTransform>("Cinematic", canvas.transform);
-				ui.skipCinematic = Ui<Button>("Skip", canvas.transform);
-				ui.hintWidget = Ui<HintWidget>("HintWidget", ui.hud.transform);
-				ui.contextButton = Ui<ContextButton>("ContextButton", ui.hud.transform);
-				ui.contextButton.widget = Ui<RectTransform>("Widget", ui.contextButton.transform);
-				ui.contextButton.sprite = Ui<Image>("Sprite", ui.contextButton.widget);
-				ui.collectables = new UIController.Collectables
-				{
-					beatB = Ui<Image>("B", ui.hud.transform), beatE = Ui<Image>("E", ui.hud.transform),
-					beatA = Ui<Image>("A", ui.hud.transform), beatT = Ui<Image>("T", ui.hud.transform),
-					bananaCount = Ui<Text>("Bananas", ui.hud.transform), bananaTotalCount = Ui<Text>("BananaTotal", ui.hud.transform)
-				};
-				var game = Obj<GameController>("GameController", null, Vector3.zero);
-				Set(game, "_gameCamera", cam);
-				Set(game, "_cameraFollow", follow);
-				Set(game, "_uiController", ui);
-				game.levelCompleteScreen = Ui<LevelCompleteScreen>("LevelComplete", canvas.transform);
-				game.levelCompleteScreen.gameObject.SetActive(false);
-
-				var ground = Obj("Ground", null, new Vector3(0f, -1f, 0f));
-				Collider<BoxCollider>(ground, false).size = new Vector3(60f, 2f, 4f);
+				Ground(-30f, 30f);
 				more();
-			});
-			PlayerControl.ForceUnlockInput();
-			Engine.RunFrames(30);
+			}, 30);
 		}
 
-		/// A character on its feet at x (its pivot 0.5 above the ground), kept there by the controller's
-		/// surface alignment, with the walkable top others stand on and its own context object.
+		/// The host's character on its feet at x, with longer jumps, a context object of its own and room for a seed.
 		static T Character<T>(string name, CharacterType type, float x) where T : JBCharacter
 		{
-			Vector3 position = new Vector3(x, 0.5f, 0f);
-			GameObject go = Obj(name, null, position);
-			go.tag = "Player";
-			go.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY;
-			CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
-			capsule.radius = 0.4f;
-			capsule.height = 1f;
-			GameObject graphic = Obj(name + "Graphic", go.transform, Vector3.zero);
-			PlatformControllerJB controller = go.AddComponent<PlatformControllerJB>();
-			Set(controller, "_graphic", graphic);
-			Set(controller, "_anim", graphic.AddComponent<Animator>());
-			Set(controller, "_groundedDampingStatic", 20f);
-			Set(controller, "_alignmentPoint1", -0.25f);
-			Set(controller, "_alignmentPoint2", 0.25f);
-			Set(controller, "_alignmentStartHeight", 0.25f);
-			Set(controller, "_surfaceAlignmentDistance", 0.75f);
-			Set(controller, "_surfaceTestDistance", 1.5f);
-			// The alignment verlet: points pinned to its transform; 2 is the pose, 3 - 4 the facing.
-			var verlet = Obj<VerletStructure>(name + "Alignment", null, position);
-			verlet.useInitialStructure = true;
-			verlet.initialPoints = new List<VerletStructure.VerletPoint>();
-			foreach (var p in new[] { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.forward, Vector3.zero })
-				verlet.initialPoints.Add(new VerletStructure.VerletPoint(p));
-			verlet.points = verlet.initialPoints;
-			verlet.initialJoints = new List<VerletStructure.VerletJoint> { new VerletStructure.VerletJoint(3, 4, verlet) };
-			verlet.modifiers = new List<VerletStructure.VerletModifier>
-			{
-				new VerletStructure.VerletModifier { effector = verlet.gameObject.AddComponent<ResetVerletPoints>(), points = new List<int> { 0, 1, 2, 3, 4 } }
-			};
-			Set(controller, "alignmentVerlet", verlet);
-			GameObject walkable = Obj(name + "Walkable", go.transform, Vector3.zero);
-			BoxCollider top = Collider<BoxCollider>(walkable, false);
-			walkable.AddComponent<Rigidbody>().isKinematic = true;
-
-			T character = go.AddComponent<T>();
-			Set(character, "_type", type);
-			Set(character, "_controller", controller);
-			Set(character, "_walkable", top);
+			T character = Scenes.Character<T>(name, type, new Vector3(x, 0.5f, 0f));
 			Set(character, "_jumpArc", new JBCharacter.JumpArc { height = 2f, distance = 3f });
 			Set(character, "_longJumpArc", new JBCharacter.JumpArc { height = 1.5f, distance = 6f });
-			Set(character, "_currentIndicatorOrigin", Obj("IndicatorOrigin", go.transform, new Vector3(0f, 2f, 0f)).transform);
-			Set(character, "_bubbleOrigin", Obj("BubbleOrigin", go.transform, new Vector3(0f, 0.75f, 0f)).transform);
-			Set(character, "_contextButtonOrigin", Obj("ContextOrigin", go.transform, new Vector3(0f, 2f, 0f)).transform);
-			character.contextObject = Obj<ContextObject>(name + "Context", go.transform, Vector3.up);
+			character.contextObject = Obj<ContextObject>(name + "Context", character.transform, Vector3.up);
 			character.contextObject.relations = new List<ContextObject.Relation>();
-			character.cameraDistance = -20f;
 			character.canPickup = new List<PickupItem> { PickupItem.WatermelonSeed };
-			character.ignoreBuffs = new List<string>();
 			return character;
-		}
-
-		static Pickup Seed(float x)
-		{
-			GameObject go = Obj("Seed", null, new Vector3(x, 1f, 0f));
-			Pickup seed = go.AddComponent<Pickup>();
-			seed.type = PickupItem.WatermelonSeed;
-			Set(seed, "_graphic", Obj("SeedGraphic", go.transform, Vector3.zero));
-			Set(seed, "_colliders", new Collider[] { Collider<BoxCollider>(go, true) });
-			return seed;
 		}
 
 		/// The button on show for the action; there is never more than one.
@@ -225,7 +86,7 @@ namespace Game.Tests
 			var shown = new List<ContextButton>();
 			foreach (ContextButton b in UnityEngine.Object.FindObjectsOfType<ContextButton>())
 			{
-				if (((ContextItem)Get(b, "contextItem")).type == type) shown.Add(b);
+				if (Get<ContextItem>(b, "contextItem").type == type) shown.Add(b);
 			}
 			Assert.True(shown.Count < 2, shown.Count + " buttons for " + type);
 			return shown.Count > 0 ? shown[0] : null;
@@ -238,14 +99,6 @@ namespace Game.Tests
 			Assert.True(button != null, type + " is not offered");
 			EventSystem.Click(button.gameObject);
 			Engine.RunFrames(1);
-		}
-
-		static void Walk(KeyCode key, int frames)
-		{
-			Input.SetKey(key, true);
-			Engine.RunFrames(frames);
-			Input.SetKey(key, false);
-			Engine.RunFrames(30);
 		}
 
 		[Fact]
@@ -265,7 +118,7 @@ namespace Game.Tests
 				Set(chameleon, "_tongueLine", tongue);
 				Set(chameleon, "_autoDisconnectTongue", true);
 
-				Seed(3f);
+				Pickup(PickupItem.WatermelonSeed, "Seed", 3f);
 				Context(Obj("Bell", null, new Vector3(10f, 4f, 0f)), ContextType.SpitSeed, 10f, CharacterType.Elephant);
 				GameObject hook = Obj("Branch", null, new Vector3(-6f, 1f, 0f));
 				Collider<BoxCollider>(hook, false);
@@ -292,7 +145,7 @@ namespace Game.Tests
 
 			// Walk over the seed, then spit it at the bell.
 			Assert.Null(Button(ContextType.SpitSeed));
-			Walk(KeyCode.D, 40);
+			Walk(KeyCode.D, 40, 30);
 			Assert.True(elephant.HasPickup(PickupItem.WatermelonSeed));
 			Press(ContextType.SpitSeed);
 			Engine.RunFrames(12);
@@ -308,10 +161,10 @@ namespace Game.Tests
 			Assert.Null(Button(ContextType.Inhale));
 			Press(ContextType.Tongue);
 			Engine.RunFrames(20);
-			Assert.True(((LineRenderer)Get(chameleon, "_tongueLine")).enabled);
+			Assert.True(Get<LineRenderer>(chameleon, "_tongueLine").enabled);
 			Engine.RunFrames(120);
 			Assert.InRange(chameleon.transform.position.x, -7.5f, -6.4f);
-			Assert.False(((LineRenderer)Get(chameleon, "_tongueLine")).enabled);
+			Assert.False(Get<LineRenderer>(chameleon, "_tongueLine").enabled);
 			Assert.True(errors.Count == 0, string.Join("\n", new HashSet<string>(errors)));
 		}
 
@@ -344,7 +197,7 @@ namespace Game.Tests
 				Set(ostrich, "_spray", spray);
 				Set(ostrich, "_animationSounds", ostrich.gameObject.AddComponent<AnimationSounds>());
 				Set(ostrich, "_rollingSounds", ostrich.gameObject.AddComponent<RollingSounds>());
-				Set(Seed(0f), "_returnable", false);
+				Set(Pickup(PickupItem.WatermelonSeed, "Seed", 0f), "_returnable", false);
 				Context(Obj("Bell", null, new Vector3(-4f, 4f, 0f)), ContextType.SpitSeed, 6f, CharacterType.BabyOstrich);
 				Context(Obj("FarBell", null, new Vector3(-25f, 4f, 0f)), ContextType.SpitSeed, 6f, CharacterType.BabyOstrich);
 				GameObject fruit = Obj("Watermelon", null, new Vector3(5f, 0.5f, 0f));
@@ -379,7 +232,7 @@ namespace Game.Tests
 			Assert.Null(Button(ContextType.SpitSeed));
 
 			// Walk up to the watermelon, curl up in it and come out again.
-			Walk(KeyCode.D, 25);
+			Walk(KeyCode.D, 25, 30);
 			Press(ContextType.EnterWatermelon);
 			Assert.True(ostrich.IsCurled);
 			Assert.True((melon.transform.position - ostrich.transform.position).magnitude < 0.3f);

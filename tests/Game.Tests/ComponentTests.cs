@@ -2,9 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -39,8 +40,8 @@ namespace Game.Tests
 				gesture.regions = new List<BBGesture.BBGestureRegion>();
 				swiper = cam.AddComponent<SwipeGesture>();
 				var hide = new GameObject("Hide").AddComponent<HideWhenSwiped>();
-				SetField(hide, "_panel", panel);
-				SetField(hide, "_gesture", gesture);
+				Set(hide, "_panel", panel);
+				Set(hide, "_gesture", gesture);
 			});
 			ProfileController<Profiles, Profile>.CurrentProfileIndex = 0;
 			var swipes = new List<SwipeGestureType>();
@@ -513,7 +514,7 @@ namespace Game.Tests
 		{
 			var block = new MaterialPropertyBlock();
 			renderer.GetPropertyBlock(block);
-			var values = (Dictionary<int, object>)typeof(MaterialPropertyBlock).GetField("m_Values", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(block);
+			var values = Get<Dictionary<int, object>>(block, "m_Values");
 			return values[Shader.PropertyToID(property)];
 		}
 
@@ -560,8 +561,8 @@ namespace Game.Tests
 				var fogGo = new GameObject("Fog", typeof(MeshFilter), typeof(MeshRenderer));
 				fogGo.transform.parent = panel.transform;
 				fog = fogGo.AddComponent<FogOfWar>();
-				SetField(fog, "_sharedMesh", shared);
-				SetField(fog, "fogFields", new List<FogOfWar.FogField> { new FogOfWar.FogField(0, 0), new FogOfWar.FogField(1, 1), new FogOfWar.FogField(2, 2) });
+				Set(fog, "_sharedMesh", shared);
+				Set(fog, "fogFields", new List<FogOfWar.FogField> { new FogOfWar.FogField(0, 0), new FogOfWar.FogField(1, 1), new FogOfWar.FogField(2, 2) });
 
 				new GameObject("Materials").AddComponent<MaterialFactory>().materials = new List<Material> { red };
 				var widget = new GameObject("Widget").AddComponent<UIWidget>();
@@ -614,11 +615,6 @@ namespace Game.Tests
 			new GameObject("Wall").AddComponent<BoxCollider>().transform.position = new Vector3(0f, 0f, 5f);
 			Engine.RunFrames(10);
 			Assert.Empty(layer.transform.Find("Flare - Red").GetComponent<MeshFilter>().sharedMesh.vertices);
-		}
-
-		static void SetStatic(Type type, string field, object value)
-		{
-			type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 		}
 
 		// --- S17 utilities ---
@@ -785,20 +781,6 @@ namespace Game.Tests
 			}
 			Input.SetTouch(finger, path[path.Length - 1], TouchPhase.Ended);
 			Engine.RunFrames(2);
-		}
-
-		static void SetField(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new ArgumentException(field);
 		}
 	}
 }

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -304,7 +305,7 @@ namespace Game.Tests
 				cloud.targetMesh = go.GetComponent<MeshFilter>();
 				cloud.instanceCount = 12;
 				cloud.instanceData = new List<DetailCloudInstanceData>();
-				SetField(cloud, "_sampleTexture", mask);
+				Set(cloud, "_sampleTexture", mask);
 				objects = child.AddComponent<DetailObjects>();
 				objects.prototypeMesh = new[] { Triangle(0.05f) };
 			});
@@ -347,9 +348,9 @@ namespace Game.Tests
 				area = both.AddComponent<DetailCloudMeshDistribute>();
 				area.targetMesh = both.GetComponent<MeshFilter>();
 				area.instanceCount = 10;
-				SetField(area, "_distributionMethod", 0);
-				SetField(area, "_useAngleLimit", true);
-				SetField(area, "_angleLimitVector", Vector3.back);
+				Set(area, "_distributionMethod", 0);
+				Set(area, "_useAngleLimit", true);
+				Set(area, "_angleLimitVector", Vector3.back);
 				area.angleLimit = 30f;
 			});
 			rays.CalculateDetails();
@@ -418,8 +419,8 @@ namespace Game.Tests
 				stream.profileSteps = 2;
 				stream.closedProfile = true;
 				stream.uvScale = Vector2.one;
-				SetField(stream, "profile", new[] { new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(-1f, 0f), new Vector2(0f, -1f) });
-				SetField(stream, "path", new List<ZENRITOR.Stream.Knot>
+				Set(stream, "profile", new[] { new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(-1f, 0f), new Vector2(0f, -1f) });
+				Set(stream, "path", new List<ZENRITOR.Stream.Knot>
 				{
 					new ZENRITOR.Stream.Knot { position = new Vector3(0f, 0f, 0f) },
 					new ZENRITOR.Stream.Knot { position = new Vector3(0f, 0f, 4f) },
@@ -543,7 +544,7 @@ namespace Game.Tests
 			var go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
 			go.GetComponent<MeshFilter>().sharedMesh = mesh;
 			var receiver = go.AddComponent<BBDecalReceiver>();
-			SetField(receiver, "_layers", (LayerMask)(-1));
+			Set(receiver, "_layers", (LayerMask)(-1));
 			return go;
 		}
 
@@ -621,9 +622,9 @@ namespace Game.Tests
 				halfType.tiles.Add(new BBTileCellDefinition { adjacencyHash = hash, variants = new List<GameObject> { Engine.MakePrefab(new GameObject("H" + hash)) } });
 			}
 			var set = ScriptableObject.CreateInstance<BBTileSet>();
-			SetField(set, "tiles", new List<BBTileTypeDefinition> { fullType, halfType });
+			Set(set, "tiles", new List<BBTileTypeDefinition> { fullType, halfType });
 			var group = ScriptableObject.CreateInstance<BBTileSetGroup>();
-			SetField(group, "tileSets", new List<BBTileSet> { set });
+			Set(group, "tileSets", new List<BBTileSet> { set });
 			var clusters = ScriptableObject.CreateInstance<BBTileClusterSet>();
 			clusters.AddCluster();
 			foreach (BBTileCell cell in cells)
@@ -637,8 +638,8 @@ namespace Game.Tests
 			{
 				map = new GameObject("Map").AddComponent<BBTileMap>();
 				map.currentClusterSetOnAwake = true;
-				SetField(map, "tileClusterSets", new List<BBTileClusterSet> { clusters });
-				SetField(map, "tileSets", group);
+				Set(map, "tileClusterSets", new List<BBTileClusterSet> { clusters });
+				Set(map, "tileSets", group);
 			});
 			return map;
 		}
@@ -658,26 +659,6 @@ namespace Game.Tests
 		static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = Eps)
 		{
 			Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + " got " + actual);
-		}
-
-		// Serialized private fields are what a scene or asset sets; reflection plays that part.
-		static void SetField(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new ArgumentException(field);
-		}
-
-		static void SetStatic(Type type, string field, object value)
-		{
-			type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
 		}
 	}
 }

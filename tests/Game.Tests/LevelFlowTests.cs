@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 using ZENRITOR;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -17,8 +17,8 @@ namespace Game.Tests
 		public LevelFlowTests()
 		{
 			ProfileController<Profiles, Profile>.profiles = null;
-			foreach (string f in new[] { "aSync", "_levelName" }) typeof(LevelLoader).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(LevelLoadFlow).GetField("_levelInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			foreach (string f in new[] { "aSync", "_levelName" }) SetStatic(typeof(LevelLoader), f, null);
+			SetStatic(typeof(LevelLoadFlow), "_levelInstance", null);
 			LevelLoadFlow.SkipMap = LevelLoadFlow.SkipComic = false;
 			MainMenu.DirectToMap = false;
 			PlayerControl.ForceUnlockInput();
@@ -215,8 +215,7 @@ namespace Game.Tests
 			CameraController cam = GameController.Instance.cameraFollow;
 			Transform monkey = GameObject.Find("Monkey").transform;
 			Assert.Same(monkey, cam.FollowTarget);
-			object fade = typeof(CameraFade).GetField("_fadeColor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cam.GetComponent<CameraFade>());
-			Assert.Equal(0f, ((Color)fade).a);
+			Assert.Equal(0f, Get<Color>(cam.GetComponent<CameraFade>(), "_fadeColor").a);
 
 			// At the left end of the level the view stops at the world bounds (x from -10).
 			Place("Monkey", 0f);

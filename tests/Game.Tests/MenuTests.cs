@@ -8,6 +8,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -22,7 +24,7 @@ namespace Game.Tests
 			ProfileController<Profiles, Profile>.profiles = null;
 			MainMenu.DirectToMap = false;
 			LevelLoadFlow.SkipMap = false;
-			typeof(LevelLoader).GetField("aSync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			SetStatic(typeof(LevelLoader), "aSync", null);
 			Application.RegisterLogCallback((text, stack, type) => log.Add(text));
 			Scenes.Register();
 			Application.LoadLevel("MainMenu");
@@ -283,7 +285,7 @@ namespace Game.Tests
 				panel.transform.SetParent(pause.transform);
 				howTo = panel.AddComponent<HowToPlayInGame>();
 				pause.howToPlayPanel = (RectTransform)panel.transform;
-				typeof(InGamePause).GetField("howToPlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(inGame, panel.GetComponent<UIPanel>());
+				Set(inGame, "howToPlay", panel.GetComponent<UIPanel>());
 			});
 			pause.start();
 			Assert.False(howTo.gameObject.activeSelf);
@@ -316,7 +318,7 @@ namespace Game.Tests
 			});
 			Engine.RunFrames(2);
 
-			typeof(AchievementCache).GetField("_entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			SetStatic(typeof(AchievementCache), "_entries", null);
 			profile.TestAchievement("[completestorymode]", 1, 1);
 			profile.TestAchievement("[elephantpips50]", 25, 50);
 			Engine.RunFrames(12);
@@ -357,11 +359,6 @@ namespace Game.Tests
 			Assert.Equal("No Service", fail.GetComponentInChildren<UILabel>().text);
 			Click("SocialFailBackButton");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<SocialMediaFailMessage>());
-		}
-
-		static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
 		}
 	}
 }

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -11,157 +12,44 @@ namespace Game.Tests
 	{
 		// --- scene pieces, wired as the scripts' fields require ---
 
-		static void Set(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new ArgumentException(field);
-		}
-
-		static T Get<T>(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new ArgumentException(field);
-		}
-
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		static T Make<T>(string name, Vector3 position) where T : Component
-		{
-			var go = new GameObject(name);
-			go.transform.position = position;
-			return go.AddComponent<T>();
-		}
-
-		static T Box<T>(string name, Vector3 position, Vector3 size, bool trigger) where T : Component
-		{
-			var box = Make<BoxCollider>(name, position);
-			box.size = size;
-			box.isTrigger = trigger;
-			return typeof(T) == typeof(BoxCollider) ? box as T : box.gameObject.AddComponent<T>();
-		}
-
-		// Ground whose top is at y = 0 from x0 to x1.
-		static T Ground<T>(string name, float x0, float x1) where T : Component
-		{
-			return Box<T>(name, new Vector3((x0 + x1) * 0.5f, -0.5f, 0f), new Vector3(x1 - x0, 1f, 4f), false);
-		}
-
 		// A thin layer on top of the ground, from x0 to x1 (separate boxes side by side would stop a walker).
 		static T Layer<T>(string name, float x0, float x1) where T : Component
 		{
 			return Box<T>(name, new Vector3((x0 + x1) * 0.5f, -0.01f, 0f), new Vector3(x1 - x0, 0.02f, 4f), false);
 		}
 
-		static T Character<T>(string name, CharacterType type, Vector3 position) where T : JBCharacter
-		{
-			var go = new GameObject(name);
-			go.tag = "Player";
-			go.transform.position = position;
-			go.AddComponent<Rigidbody>();
-			var capsule = go.AddComponent<CapsuleCollider>();
-			capsule.radius = 0.4f;
-			capsule.height = 1f;
-			GameObject graphic = Child(go, "Graphic");
-			var controller = go.AddComponent<PlatformControllerJB>();
-			Set(controller, "_graphic", graphic);
-			Set(controller, "_anim", graphic.AddComponent<Animator>());
-			Set(controller, "_alignmentPoint1", -0.25f);
-			Set(controller, "_alignmentPoint2", 0.25f);
-			Set(controller, "_alignmentStartHeight", 0.25f);
-			Set(controller, "_surfaceAlignmentDistance", 0.75f);
-			Set(controller, "_surfaceTestDistance", 1.5f);
-			var verlet = Make<VerletStructure>(name + "Alignment", position);
-			verlet.useInitialStructure = true;
-			verlet.initialPoints = new List<VerletStructure.VerletPoint>();
-			foreach (var p in new[] { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.forward, Vector3.zero })
-				verlet.initialPoints.Add(new VerletStructure.VerletPoint(p));
-			verlet.points = verlet.initialPoints;
-			verlet.initialJoints = new List<VerletStructure.VerletJoint> { new VerletStructure.VerletJoint(3, 4, verlet) };
-			var pin = verlet.gameObject.AddComponent<ResetVerletPoints>();
-			verlet.modifiers = new List<VerletStructure.VerletModifier>
-			{
-				new VerletStructure.VerletModifier { effector = pin, points = new List<int> { 0, 1, 2, 3, 4 } }
-			};
-			Set(controller, "alignmentVerlet", verlet);
-
-			GameObject walkable = Child(go, "Walkable");
-			walkable.AddComponent<BoxCollider>();
-			walkable.AddComponent<Rigidbody>().isKinematic = true;
-			T character = go.AddComponent<T>();
-			Set(character, "_type", type);
-			Set(character, "_controller", controller);
-			Set(character, "_currentIndicatorOrigin", graphic.transform);
-			Set(character, "_bubbleOrigin", graphic.transform);
-			Set(character, "_walkable", walkable.GetComponent<BoxCollider>());
-			Set(character, "_jumpArc", new JBCharacter.JumpArc { height = 2f, distance = 2f });
-			Set(character, "_longJumpArc", new JBCharacter.JumpArc { height = 2f, distance = 4f });
-			character.ignoreBuffs = new List<string>();
-			character.canPickup = new List<PickupItem>();
-			return character;
-		}
-
-		// Profile, sounds, the placeholder prefabs the objects spawn, and a camera with the player's input.
+		// Profile, sounds, a camera with the player's input, and the placeholder prefabs the objects spawn.
 		static void Basics()
 		{
-			Profiles.profiles = null;
-			new GameObject("Profiles").AddComponent<Profiles>();
-			var sounds = new GameObject("SoundFactory").AddComponent<SoundFactory>();
-			sounds.channels = new List<SoundFactoryChannel>();
-			sounds.factoryPrototypes = new List<SoundFactoryPrototype>();
-			var factory = new GameObject("ObjectFactory").AddComponent<ObjectFactory>();
-			factory.factoryPrototypes = new List<ObjectFactory.ObjectFactoryPrototype>();
-			factory.categories = new List<string> { "Default" };
-			foreach (string n in new[] { "Ice", "Mud", "Bubble", "WallHitEffect" })
+			Services();
+			var factory = Objects("WallHitEffect");
+			foreach (string n in new[] { "Ice", "Mud", "Bubble" })
 			{
 				// The ice and mud blocks and the bubble are solid.
 				var prefab = new GameObject(n);
 				if (n == "Bubble") prefab.AddComponent<SphereCollider>().gameObject.AddComponent<Bubble>();
-				if (n == "Ice" || n == "Mud") prefab.AddComponent<BoxCollider>().size = Vector3.one * 2f;
+				else prefab.AddComponent<BoxCollider>().size = Vector3.one * 2f;
 				factory.factoryPrototypes.Add(new ObjectFactory.ObjectFactoryPrototype(Engine.MakePrefab(prefab)));
 			}
-			var cam = Make<Camera>("GameCamera", new Vector3(0f, 0f, -40f));
-			var gesture = cam.gameObject.AddComponent<BBGesture>();
-			gesture.regions = new List<BBGesture.BBGestureRegion>();
-			gesture.swipeArcSets.Add(new BBGesture.BBGestureArcSet { name = "SwipeMotion" });
-			Set(Make<PlayerControl>("PlayerControl", Vector3.zero), "_gesture", gesture);
+		}
+
+		// The host's character, sliding on where the key is let go.
+		static JBCharacter Walker(string name, CharacterType type, float y)
+		{
+			JBCharacter c = Character<JBCharacter>(name, type, new Vector3(0f, y, 0f));
+			Set(c.controller, "_groundedDampingStatic", -1f);
+			return c;
 		}
 
 		static T Level<T>(Func<T> build)
 		{
 			T made = default(T);
-			Engine.Build(() =>
+			Play(() =>
 			{
 				Basics();
 				made = build();
 			});
-			PlayerControl.ForceUnlockInput();
-			Engine.RunFrames(10);
 			return made;
-		}
-
-		static void Walk(KeyCode key, int frames)
-		{
-			Input.SetKey(key, true);
-			Engine.RunFrames(frames);
-			Input.SetKey(key, false);
-			Engine.RunFrames(20);
 		}
 
 		// --- P8 buffs ---
@@ -174,10 +62,10 @@ namespace Game.Tests
 			PurgeBuffs wash = null;
 			JBCharacter c = Level(() =>
 			{
-				Ground<BoxCollider>("Ground", -10f, 60f);
+				Ground(-10f, 60f);
 				scale = Box<ScaleBuffStation>("ScaleStation", new Vector3(3f, 1f, 0f), new Vector3(1f, 2f, 4f), true);
 				Set(scale, "_animator", scale.gameObject.AddComponent<Animator>());
-				Set(scale, "pickupGraphic", Child(scale.gameObject, "Pickup"));
+				Set(scale, "pickupGraphic", Obj("Pickup", scale.transform, Vector3.zero));
 				Box<PurgeBuffs>("Shower", new Vector3(8f, 1f, 0f), new Vector3(1f, 2f, 4f), true);
 				bubble = Box<BubbleBuffStation>("BubbleStation", new Vector3(12f, 1f, 0f), new Vector3(1f, 2f, 4f), true);
 				Set(bubble, "animator", bubble.gameObject.AddComponent<Animator>());
@@ -190,9 +78,7 @@ namespace Game.Tests
 				wash = Box<PurgeBuffs>("Wash", Vector3.zero, new Vector3(4f, 20f, 4f), true);
 				wash.gameObject.SetActive(false);
 				JBCharacter h = Character<JBCharacter>("Ant", CharacterType.Ant, new Vector3(0f, 0.5f, 0f));
-				// Stops where the key is let go.
-				Set(h.controller, "_groundedDampingStatic", 20f);
-				h.graphic = h.transform.Find("Graphic").gameObject.AddComponent<MeshRenderer>();
+				h.graphic = h.transform.Find("AntGraphic").gameObject.AddComponent<MeshRenderer>();
 				h.graphic.sharedMaterial = new Material("Shader \"Character\" { }");
 				return h;
 			});
@@ -263,8 +149,7 @@ namespace Game.Tests
 		// A particle source with its system, emitting only when told.
 		static ParticleSource Particles(string name, Transform parent)
 		{
-			var source = new GameObject(name).AddComponent<ParticleSource>();
-			source.transform.SetParent(parent, false);
+			var source = Obj<ParticleSource>(name, parent, Vector3.zero);
 			source.system = source.gameObject.AddComponent<ParticleSystem>();
 			source.emissionEnabled = false;
 			source.shape = ParticleSourceShape.Point;
@@ -281,7 +166,7 @@ namespace Game.Tests
 
 		static SteamVent Vent(string name, float x)
 		{
-			var vent = Make<SteamVent>(name, new Vector3(x, 0f, 0f));
+			var vent = Obj<SteamVent>(name, null, new Vector3(x, 0f, 0f));
 			vent.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			var capsule = vent.gameObject.AddComponent<CapsuleCollider>();
 			capsule.isTrigger = true;
@@ -289,8 +174,8 @@ namespace Game.Tests
 			Set(vent, "_force", 30f);
 			Set(vent, "_openVent", Particles("Open", vent.transform));
 			Set(vent, "_closedVent", Particles("Closed", vent.transform));
-			Set(vent, "_jetVent", Child(vent.gameObject, "Jet").AddComponent<SteamJet>());
-			GameObject jet = Child(vent.gameObject, "JetForce");
+			Set(vent, "_jetVent", Obj("Jet", vent.transform, Vector3.zero).AddComponent<SteamJet>());
+			GameObject jet = Obj("JetForce", vent.transform, Vector3.zero);
 			jet.AddComponent<Rigidbody>().isKinematic = true;
 			jet.AddComponent<BoxCollider>().isTrigger = true;
 			Set(vent, "_jetForce", jet.AddComponent<TriggeredForce>());
@@ -305,8 +190,7 @@ namespace Game.Tests
 			GameObject occluder = null;
 			JBCharacter c = Level(() =>
 			{
-				Make<Camera>("Listener", Vector3.zero).gameObject.AddComponent<AudioListener>();
-				Ground<BoxCollider>("Ground", -10f, 4f);
+				Ground(-10f, 4f);
 				// A pool from x 6 to 20 whose surface is at y 0, with a current to the right.
 				water = Box<Water>("Pool", new Vector3(13f, -2f, 0f), new Vector3(14f, 4f, 4f), true);
 				water.depth = 2f;
@@ -322,7 +206,7 @@ namespace Game.Tests
 
 				// Wind blowing right from x 30 to 40, and a shield waiting to be put in it.
 				var wind = Box<WindArea>("Wind", new Vector3(35f, 2f, 0f), new Vector3(10f, 4f, 4f), true);
-				Set(wind, "angledObject", Child(wind.gameObject, "Angled").transform);
+				Set(wind, "angledObject", Obj("Angled", wind.transform, Vector3.zero).transform);
 				balloon = Body("Balloon", new Vector3(31f, 2f, 0f), 1f, false);
 				var shield = Body("Shield", new Vector3(36f, 2f, 0f), 1f, false);
 				shield.isKinematic = true;
@@ -338,7 +222,7 @@ namespace Game.Tests
 				light = Body("Light", new Vector3(54f, 1f, 0f), 1f, false);
 				// It is put on its vent a little later.
 				light.gameObject.SetActive(false);
-				return Character<JBCharacter>("Ant", CharacterType.Ant, new Vector3(0f, 0.5f, 0f));
+				return Walker("Ant", CharacterType.Ant, 0.5f);
 			});
 
 			// The crate splashes in, floats at the surface and drifts with the current.
@@ -381,23 +265,23 @@ namespace Game.Tests
 			Transform target = null;
 			JBCharacter c = Level(() =>
 			{
-				Ground<BoxCollider>("Ground", -10f, 10f);
+				Ground(-10f, 10f);
 				var trampoline = Box<Trampoline>("Mushroom", new Vector3(5f, 0.25f, 0f), new Vector3(2f, 0.5f, 4f), true);
-				trampoline.graphic = Child(trampoline.gameObject, "Graphic");
+				trampoline.graphic = Obj("Graphic", trampoline.transform, Vector3.zero);
 
 				var catapult = Box<Catapult>("Catapult", new Vector3(20f, 0.5f, 0f), new Vector3(2f, 1f, 4f), true);
 				Set(catapult, "_animator", catapult.gameObject.AddComponent<Animator>());
-				Set(catapult, "_graphic", Child(catapult.gameObject, "Graphic").transform);
-				GameObject origin = Child(catapult.gameObject, "Origin");
+				Set(catapult, "_graphic", Obj("Graphic", catapult.transform, Vector3.zero).transform);
+				GameObject origin = Obj("Origin", catapult.transform, Vector3.zero);
 				origin.transform.localPosition = new Vector3(0f, 0.5f, 0f);
 				Set(catapult, "_origin", origin.transform);
-				target = Make<Transform>("Target", new Vector3(28f, 0f, 0f));
+				target = Obj<Transform>("Target", null, new Vector3(28f, 0f, 0f));
 				Set(catapult, "_target", target);
 				Set(catapult, "_height", 4f);
-				flick = Child(catapult.gameObject, "Arm").AddComponent<CatapultLaunch>();
+				flick = Obj("Arm", catapult.transform, Vector3.zero).AddComponent<CatapultLaunch>();
 				flick.catapult = catapult;
 				crate = Body("Crate", new Vector3(20f, 1f, 0f), 1f, true);
-				return Character<JBCharacter>("Ant", CharacterType.Ant, new Vector3(0f, 0.5f, 0f));
+				return Walker("Ant", CharacterType.Ant, 0.5f);
 			});
 
 			// The catapult holds the crate on its arm until the arm flicks.
@@ -433,8 +317,8 @@ namespace Game.Tests
 		{
 			var platform = Box<CrumblingPlatform>(name, new Vector3(x, 0f, 0f), new Vector3(4f, 1f, 4f), false);
 			platform.gameObject.AddComponent<MeshRenderer>();
-			var wall = Child(platform.gameObject, "Wall").AddComponent<CrumbleWall>();
-			Set(wall, "_graphic", Child(wall.gameObject, "Graphic").AddComponent<MeshRenderer>());
+			var wall = Obj("Wall", platform.transform, Vector3.zero).AddComponent<CrumbleWall>();
+			Set(wall, "_graphic", Obj("Graphic", wall.transform, Vector3.zero).AddComponent<MeshRenderer>());
 			Set(wall, "_particleSource", Particles("Debris", wall.transform));
 			Set(wall, "_inactiveParticleSource", Particles("Dust", wall.transform));
 			return platform;
@@ -456,14 +340,14 @@ namespace Game.Tests
 				// A falling crusher over a crate, and a boulder falling into a pit.
 				Box<Crusher>("Crusher", new Vector3(50f, 4f, 0f), new Vector3(2f, 1f, 4f), false).gameObject.AddComponent<Rigidbody>();
 				crate = Box<Crushable>("Crate", new Vector3(50f, 0.5f, 0f), Vector3.one, false);
-				quarry = Make<Transform>("Quarry", new Vector3(70f, 5f, 0f));
-				var zone = Make<RecoverZone>("RecoverZone", Vector3.zero);
+				quarry = Obj<Transform>("Quarry", null, new Vector3(70f, 5f, 0f));
+				var zone = Obj<RecoverZone>("RecoverZone", null, Vector3.zero);
 				Set(zone, "_origin", quarry);
-				boulder = Make<Rigidbody>("Boulder", new Vector3(80f, 2f, 0f));
+				boulder = Obj<Rigidbody>("Boulder", null, new Vector3(80f, 2f, 0f));
 				boulder.gameObject.AddComponent<SphereCollider>();
 				Set(boulder.gameObject.AddComponent<DestroyAfterCrumble>(), "_recoverZone", zone);
 				Box<BoulderKillZone>("Pit", new Vector3(80f, -1f, 0f), new Vector3(4f, 1f, 4f), false);
-				return Character<JBCharacter>("Ant", CharacterType.Ant, new Vector3(0f, 1.2f, 0f));
+				return Walker("Ant", CharacterType.Ant, 1.2f);
 			});
 
 			// The character lands on the first platform, which crumbles under it and takes the next one with it.
@@ -492,13 +376,13 @@ namespace Game.Tests
 		// A droplet over a lamp: the light it splits leaves as a beam up its origin's up axis.
 		static Droplet Droplet(string name, DropletType type, Vector3 position)
 		{
-			var droplet = Make<SphereCollider>(name, position).gameObject.AddComponent<Droplet>();
+			var droplet = Obj<SphereCollider>(name, null, position).gameObject.AddComponent<Droplet>();
 			droplet.GetComponent<SphereCollider>().isTrigger = true;
 			Set(droplet, "_type", type);
 			Set(droplet, "_graphic", droplet.gameObject.AddComponent<MeshRenderer>());
-			Set(droplet, "origin", Child(droplet.gameObject, "Origin").transform);
+			Set(droplet, "origin", Obj("Origin", droplet.transform, Vector3.zero).transform);
 			droplet.mask = 1 << 8;
-			var lamp = Make<SphereCollider>(name + "Lamp", position + Vector3.back * 0.5f);
+			var lamp = Obj<SphereCollider>(name + "Lamp", null, position + Vector3.back * 0.5f);
 			lamp.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 			lamp.gameObject.AddComponent<LightSource>();
 			return droplet;
@@ -511,7 +395,7 @@ namespace Game.Tests
 			Rigidbody nest = null;
 			JBCharacter c = Level(() =>
 			{
-				Ground<BoxCollider>("Ground", -10f, 40f);
+				Ground(-10f, 40f);
 				Droplet("Droplet", DropletType.None, new Vector3(-5f, 2f, 0f));
 				log = Box<Flamable>("Log", new Vector3(-5f, 8f, 0f), new Vector3(3f, 1f, 4f), false);
 				log.gameObject.layer = 8;
@@ -528,7 +412,7 @@ namespace Game.Tests
 
 				Droplet("Rainbow", DropletType.Rainbow, new Vector3(5f, -0.5f, 0f));
 				Body("Rock_1", new Vector3(15f, 0.5f, 0f), 3f, false).gameObject.AddComponent<Pushable>();
-				return Character<JBCharacter>("Elephant", CharacterType.Elephant, new Vector3(0f, 0.5f, 0f));
+				return Walker("Elephant", CharacterType.Elephant, 0.5f);
 			});
 
 			// The plain beam heats the log until it burns, warming the cactus beside it, and it burns out,
@@ -568,10 +452,10 @@ namespace Game.Tests
 			Rigidbody rock = null;
 			JBCharacter c = Level(() =>
 			{
-				Ground<BoxCollider>("Ground", -20f, 40f);
+				Ground(-20f, 40f);
 				rock = Body("Rock_2", new Vector3(-5f, 0.6f, 0f), 3f, false);
 				rock.gameObject.AddComponent<Pushable>();
-				return Character<JBCharacter>("Elephant", CharacterType.Elephant, new Vector3(0f, 0.5f, 0f));
+				return Walker("Elephant", CharacterType.Elephant, 0.5f);
 			});
 			Input.SetKey(KeyCode.D, true);
 			Engine.RunFrames(60);
@@ -604,10 +488,10 @@ namespace Game.Tests
 		{
 			var exit = Box2D<Restarter>("Exit" + type, parent, new Vector3(x, 0f, 0f), new Vector3(1f, 2f, 1f), null);
 			exit.charType = type;
-			GameObject text = Child(exit.gameObject, "Text");
+			GameObject text = Obj("Text", exit.transform, Vector3.zero);
 			text.AddComponent<TextMesh>();
 			text.AddComponent<MeshRenderer>();
-			Child(exit.gameObject, "displayBox");
+			Obj("displayBox", exit.transform, Vector3.zero);
 			return exit;
 		}
 
@@ -643,7 +527,7 @@ namespace Game.Tests
 			item.gameObject.AddComponent<Rigidbody2D>();
 			item.gameObject.AddComponent<PositionReset>();
 
-			exits = Make<GroupRestarter>("Exits", Vector3.zero);
+			exits = Obj<GroupRestarter>("Exits", null, Vector3.zero);
 			exits.mustCollectAll = true;
 			exits.message = Label("Message");
 			exits.message.gameObject.SetActive(false);
@@ -651,7 +535,7 @@ namespace Game.Tests
 			Exit(CharacterType.Hedgehog, exits.transform, 12f);
 			frogExit = Exit(CharacterType.Frog, null, 14f);
 
-			things = Make<CollectibleController>("Things", Vector3.zero);
+			things = Obj<CollectibleController>("Things", null, Vector3.zero);
 			exits.collectibleController = things;
 			things.text = Label("Got");
 			Box2D<Collectible>("Thing", things.transform, new Vector3(5f, 0f, 0f), Vector3.one, null).charTypes = new[] { CharacterType.Ant };
@@ -660,7 +544,7 @@ namespace Game.Tests
 			block = Box2D<FallingBlock>("Block", null, new Vector3(30f, 0f, 0f), Vector3.one, null);
 			block.gameObject.AddComponent<MeshRenderer>();
 
-			windControl = Make<WindAreaController>("WindControl", Vector3.zero);
+			windControl = Obj<WindAreaController>("WindControl", null, Vector3.zero);
 			gust = Box<WindArea>("Gust", new Vector3(40f, 5f, 0f), Vector3.one, true);
 			Set(gust, "angledObject", gust.transform);
 			var toggled = Box<WindArea>("Draught", new Vector3(44f, 5f, 0f), Vector3.one, true);

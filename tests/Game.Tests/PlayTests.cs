@@ -1,234 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using ZalmeLio;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
 	/// Playing a level (jobs P1–P5, P10) through PlayerControl → JBCharacter → PlatformControllerJB.
 	public class PlayTests : TestWorld
 	{
-		// --- a small level of the game's own components, wired as their fields require ---
-
-		static void Set(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new ArgumentException(field);
-		}
-
-		static T Get<T>(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return (T)f.GetValue(target);
-			}
-			throw new ArgumentException(field);
-		}
-
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		static T Make<T>(string name, Vector3 position) where T : Component
-		{
-			var go = new GameObject(name);
-			go.transform.position = position;
-			return go.AddComponent<T>();
-		}
-
-		protected static JBCharacter MakeCharacter<T>(string name, CharacterType type, Vector3 position) where T : JBCharacter
-		{
-			var go = new GameObject(name);
-			go.tag = "Player";
-			go.transform.position = position;
-			go.AddComponent<Rigidbody>();
-			var capsule = go.AddComponent<CapsuleCollider>();
-			capsule.radius = 0.4f;
-			capsule.height = 1f;
-			GameObject graphic = Child(go, "Graphic");
-			var controller = go.AddComponent<PlatformControllerJB>();
-			Set(controller, "_graphic", graphic);
-			Set(controller, "_anim", graphic.AddComponent<Animator>());
-			Set(controller, "_groundedDampingStatic", 20f);
-			Set(controller, "_alignmentPoint1", -0.25f);
-			Set(controller, "_alignmentPoint2", 0.25f);
-			Set(controller, "_alignmentStartHeight", 0.25f);
-			Set(controller, "_surfaceAlignmentDistance", 0.75f);
-			Set(controller, "_surfaceTestDistance", 1.5f);
-			// The alignment verlet: points pinned to its transform; 2 is the pose, 3 − 4 the facing.
-			var verlet = Make<VerletStructure>(name + "Alignment", position);
-			verlet.useInitialStructure = true;
-			verlet.initialPoints = new List<VerletStructure.VerletPoint>();
-			foreach (var p in new[] { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.forward, Vector3.zero })
-				verlet.initialPoints.Add(new VerletStructure.VerletPoint(p));
-			verlet.points = verlet.initialPoints;
-			verlet.initialJoints = new List<VerletStructure.VerletJoint> { new VerletStructure.VerletJoint(3, 4, verlet) };
-			var pin = verlet.gameObject.AddComponent<ResetVerletPoints>();
-			verlet.modifiers = new List<VerletStructure.VerletModifier>
-			{
-				new VerletStructure.VerletModifier { effector = pin, points = new List<int> { 0, 1, 2, 3, 4 } }
-			};
-			Set(controller, "alignmentVerlet", verlet);
-
-			GameObject walkable = Child(go, "Walkable");
-			walkable.AddComponent<BoxCollider>();
-			walkable.AddComponent<Rigidbody>().isKinematic = true;
-			JBCharacter character = go.AddComponent<T>();
-			Set(character, "_type", type);
-			Set(character, "_controller", controller);
-			Set(character, "_currentIndicatorOrigin", graphic.transform);
-			Set(character, "_walkable", walkable.GetComponent<BoxCollider>());
-			Set(character, "_jumpArc", new JBCharacter.JumpArc { height = 2f, distance = 2f });
-			Set(character, "_longJumpArc", new JBCharacter.JumpArc { height = 2f, distance = 4f });
-			character.ignoreBuffs = new List<string>();
-			character.canPickup = new List<PickupItem> { PickupItem.Banana, PickupItem.BeatBlock_B, PickupItem.BeatBlock_E, PickupItem.BeatBlock_A, PickupItem.BeatBlock_T };
-			return character;
-		}
-
-		protected static BBGesture MakeCamera()
-		{
-			var cam = Make<Camera>("GameCamera", new Vector3(0f, 0f, -40f));
-			var gesture = cam.gameObject.AddComponent<BBGesture>();
-			gesture.regions = new List<BBGesture.BBGestureRegion>();
-			var arcs = new BBGesture.BBGestureArcSet { name = "SwipeMotion" };
-			foreach (string n in Enum.GetNames(typeof(JumpDirection)))
-				arcs.swipeArcs.Add(new BBGesture.BBGestureArc { name = n, weight = 1f });
-			gesture.swipeArcSets.Add(arcs);
-			var follow = cam.gameObject.AddComponent<ZENRITOR.CameraController>();
-			follow.WorldBounds = new Bounds(Vector3.zero, new Vector3(400f, 400f, 400f));
-			var control = Make<PlayerControl>("PlayerControl", Vector3.zero);
-			Set(control, "_gesture", gesture);
-			return gesture;
-		}
-
-		protected static BoxCollider MakeGround(Vector3 top, float width)
-		{
-			var ground = Make<BoxCollider>("Ground", top + Vector3.down * 0.5f);
-			ground.size = new Vector3(width, 1f, 4f);
-			return ground;
-		}
-
-		// The profile controller and a sound factory with no sounds.
-		protected static void MakeServices()
-		{
-			Profiles.profiles = null;
-			new GameObject("Profiles").AddComponent<Profiles>();
-			var sounds = new GameObject("SoundFactory").AddComponent<SoundFactory>();
-			sounds.channels = new List<SoundFactoryChannel>();
-			sounds.factoryPrototypes = new List<SoundFactoryPrototype>();
-		}
-
-		static GameObject Ui(string name, GameObject parent)
-		{
-			var go = new GameObject(name);
-			go.AddComponent<RectTransform>();
-			if (parent != null) go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		// GameController with its HUD (UIController), the level list and a blank level-complete screen.
-		protected static GameController MakeGame(Camera cam)
-		{
-			var levels = new GameObject("LevelManager").AddComponent<LevelManager>();
-			levels.levels = new List<LevelManager.LevelInstance>();
-			GameObject canvas = Ui("GameUI", null);
-			var ui = canvas.AddComponent<UIController>();
-			ui.hud = Ui("HUD", canvas);
-			ui.hud.AddComponent<CanvasGroup>();
-			ui.pauseMenu = Ui("PauseMenu", canvas);
-			ui.pauseMenu.AddComponent<CanvasGroup>();
-			ui.cinematicPanel = Ui("Cinematic", canvas).GetComponent<RectTransform>();
-			ui.skipCinematic = Ui("Skip", canvas).AddComponent<UnityEngine.UI.Button>();
-			ui.contextButton = Ui("ContextButton", ui.hud).AddComponent<ContextButton>();
-			ui.hintWidget = Ui("HintWidget", ui.hud).AddComponent<HintWidget>();
-			ui.collectables = new UIController.Collectables
-			{
-				beatB = Ui("B", ui.hud).AddComponent<UnityEngine.UI.Image>(),
-				beatE = Ui("E", ui.hud).AddComponent<UnityEngine.UI.Image>(),
-				beatA = Ui("A", ui.hud).AddComponent<UnityEngine.UI.Image>(),
-				beatT = Ui("T", ui.hud).AddComponent<UnityEngine.UI.Image>(),
-				bananaCount = Ui("Bananas", ui.hud).AddComponent<UnityEngine.UI.Text>(),
-				bananaTotalCount = Ui("BananaTotal", ui.hud).AddComponent<UnityEngine.UI.Text>(),
-			};
-			var game = new GameObject("GameController").AddComponent<GameController>();
-			Set(game, "_gameCamera", cam);
-			Set(game, "_cameraFollow", cam.GetComponent<ZENRITOR.CameraController>());
-			Set(game, "_uiController", ui);
-			// Jubilations wait switched off on inactive objects: the test reads their enabled flag.
-			GameObject joy = new GameObject("Jubilations");
-			joy.SetActive(false);
-			var banana = joy.AddComponent<BananaJubilation>();
-			var beat = joy.AddComponent<BeatJubilation>();
-			banana.enabled = beat.enabled = false;
-			Set(game, "_bananaJubilation", banana);
-			Set(game, "_beatJubilation", beat);
-			GameObject complete = Ui("LevelComplete", canvas);
-			complete.SetActive(false);
-			game.levelCompleteScreen = complete.AddComponent<LevelCompleteScreen>();
-			return game;
-		}
-
-		protected static T Trigger<T>(string name, Vector3 position, Vector3 size) where T : Component
-		{
-			var box = Make<BoxCollider>(name, position);
-			box.size = size;
-			box.isTrigger = true;
-			return box.gameObject.AddComponent<T>();
-		}
-
-		protected static Pickup MakePickup(PickupItem item, float x)
-		{
-			var pickup = Trigger<Pickup>(item.ToString() + x, new Vector3(x, 1f, 0f), Vector3.one);
-			pickup.type = item;
-			Set(pickup, "_graphic", Child(pickup.gameObject, "Graphic"));
-			Set(pickup, "_colliders", new Collider[] { pickup.GetComponent<Collider>() });
-			return pickup;
-		}
-
+		// A level: profile, camera and input, HUD, ground from x = -50 to 50, and the hedgehog at x = 0.
 		static JBCharacter BuildLevel(Action more)
 		{
-			MakeServices();
-			MakeGame(MakeCamera().GetComponent<Camera>());
-			MakeGround(Vector3.zero, 100f);
-			JBCharacter hedgehog = MakeCharacter<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(0f, 0.5f, 0f));
+			GameHud(Services());
+			Ground(-50f, 50f);
+			JBCharacter hedgehog = Character<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(0f, 0.5f, 0f));
 			more();
 			return hedgehog;
 		}
 
-		// A level: profile, camera and input, HUD, ground from x = -50 to 50, and the hedgehog at x = 0.
-		protected static JBCharacter Level(Action more)
+		static JBCharacter Level(Action more)
 		{
 			JBCharacter hedgehog = null;
-			Engine.Build(() => hedgehog = BuildLevel(more));
-			PlayerControl.ForceUnlockInput();
-			Engine.RunFrames(10);
+			Play(() => hedgehog = BuildLevel(more));
 			return hedgehog;
 		}
 
-		static void Walk(KeyCode key, int frames)
-		{
-			Input.SetKey(key, true);
-			Engine.RunFrames(frames);
-			Input.SetKey(key, false);
-			Engine.RunFrames(20);
-		}
-
 		// Records the leaf state the controller's Hsm enters last.
-		protected static List<string> Track(PlatformControllerJB controller)
+		static List<string> Track(PlatformControllerJB controller)
 		{
 			var entered = new List<string>();
 			Get<Hsm>(controller, "hsm").SubscribeStateEnter(s => entered.Add(s.Name));
@@ -278,21 +79,28 @@ namespace Game.Tests
 		{
 			JBCharacter[] pair = null;
 			ZENRITOR.CameraController cam = null;
-			Engine.Build(() =>
+			Play(() =>
 			{
-				MakeServices();
-				cam = MakeCamera().GetComponent<ZENRITOR.CameraController>();
-				MakeGround(Vector3.zero, 100f);
+				cam = Services().GetComponent<ZENRITOR.CameraController>();
+				Ground(-50f, 50f);
 				pair = new[]
 				{
-					MakeCharacter<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(0f, 0.5f, 0f)),
-					MakeCharacter<JBCharacter>("Ant", CharacterType.Ant, new Vector3(6f, 0.5f, 0f)),
+					Character<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(0f, 0.5f, 0f)),
+					Character<JBCharacter>("Ant", CharacterType.Ant, new Vector3(6f, 0.5f, 0f)),
 				};
 			});
-			PlayerControl.ForceUnlockInput();
-			Engine.RunFrames(10);
 			follow = cam;
 			return pair;
+		}
+
+		// A touch down and up where the camera shows the character.
+		static void Tap(ZENRITOR.CameraController follow, JBCharacter character)
+		{
+			Vector3 at = follow.GetComponent<Camera>().WorldToScreenPoint(character.transform.position);
+			Input.SetTouch(0, at, TouchPhase.Began);
+			Engine.RunFrames(1);
+			Input.SetTouch(0, at, TouchPhase.Ended);
+			Engine.RunFrames(1);
 		}
 
 		[Fact]
@@ -357,27 +165,14 @@ namespace Game.Tests
 			Engine.RunFrames(2);
 
 			// A tap on the other character switches to it.
-			Vector3 ant = follow.GetComponent<Camera>().WorldToScreenPoint(c[1].transform.position);
-			Input.SetTouch(0, ant, TouchPhase.Began);
-			Engine.RunFrames(1);
-			Input.SetTouch(0, ant, TouchPhase.Ended);
-			Engine.RunFrames(1);
+			Tap(follow, c[1]);
 			Assert.Same(c[1], PlayerControl.Instance.character);
 		}
 
 		[Fact]
 		public void P4_PickupsCountBananasAndBeatLettersOnTheHud()
 		{
-			JBCharacter hedgehog = Level(() =>
-			{
-				MakePickup(PickupItem.Banana, 3f);
-				MakePickup(PickupItem.Banana, 5f);
-				MakePickup(PickupItem.Banana, 40f);
-				MakePickup(PickupItem.BeatBlock_B, 7f);
-				MakePickup(PickupItem.BeatBlock_E, 9f);
-				MakePickup(PickupItem.BeatBlock_A, 11f);
-				MakePickup(PickupItem.BeatBlock_T, 13f);
-			});
+			JBCharacter hedgehog = Level(() => Pickups(7f, 3f, 5f, 40f));
 			GameController game = GameController.Instance;
 			UIController.Collectables hud = UIController.Instance.collectables;
 			Engine.RunFrames(30);
@@ -401,9 +196,9 @@ namespace Game.Tests
 			Hazard laser = null;
 			JBCharacter hedgehog = Level(() =>
 			{
-				Trigger<Checkpoint>("Checkpoint", new Vector3(4f, 2f, 0f), new Vector3(1f, 4f, 4f));
-				Trigger<Hazard>("Spikes", new Vector3(8f, 0.5f, 0f), new Vector3(1f, 1f, 4f));
-				laser = Trigger<Hazard>("Laser", new Vector3(12f, 0.5f, 0f), new Vector3(1f, 1f, 4f));
+				Box<Checkpoint>("Checkpoint", new Vector3(4f, 2f, 0f), new Vector3(1f, 4f, 4f), true);
+				Box<Hazard>("Spikes", new Vector3(8f, 0.5f, 0f), new Vector3(1f, 1f, 4f), true);
+				laser = Box<Hazard>("Laser", new Vector3(12f, 0.5f, 0f), new Vector3(1f, 1f, 4f), true);
 				laser.Type = HazardType.Laser;
 			});
 			var states = Track(hedgehog.controller);
@@ -425,44 +220,15 @@ namespace Game.Tests
 			Assert.True(hedgehog.transform.position.x < 3f);
 		}
 
-		static TutorialPanel MakeTutorialPanel()
-		{
-			GameObject root = Ui("Tutorial", null);
-			var panel = root.AddComponent<TutorialPanel>();
-			Set(panel, "_panel", root.AddComponent<CanvasGroup>());
-			Set(panel, "_canvas", root.AddComponent<Canvas>());
-			Set(panel, "_animator", root.AddComponent<Animator>());
-			Set(panel, "_touches", new List<TutorialTouch>());
-			foreach (string side in new[] { "_bottom", "_right", "_left" })
-				Set(panel, side, Ui(side, root).GetComponent<RectTransform>());
-			panel.arrow = Ui("Arrow", root);
-			panel.characterButton = Ui("CharacterButton", root);
-			panel.context = Ui("Context", root);
-			panel.shadow = Ui("Shadow", root);
-			return panel;
-		}
-
-		static TutorialTrigger MakeTutorialTrigger(float x)
-		{
-			var trigger = Trigger<TutorialTrigger>("TutorialTrigger" + x, new Vector3(x, 1f, 0f), new Vector3(1f, 2f, 4f));
-			Set(trigger, "info", new TutorialInfo
-			{
-				tutorialName = "walk",
-				animation = "Walk",
-				userActions = new List<TutorialInfo.TutorialAction> { new TutorialInfo.TutorialAction(TutorialInfo.CloseAction.MoveLeft) },
-			});
-			return trigger;
-		}
-
 		[Fact]
 		public void P10_TutorialShowsClosesOnItsActionAndIsNotShownAgain()
 		{
 			TutorialPanel panel = null;
 			JBCharacter hedgehog = Level(() =>
 			{
-				panel = MakeTutorialPanel();
-				MakeTutorialTrigger(6f);
-				MakeTutorialTrigger(-2f);
+				panel = TutorialPanel(null);
+				WalkTutorial("TutorialTrigger6", new Vector3(6f, 1f, 0f), TutorialInfo.CloseAction.MoveLeft);
+				WalkTutorial("TutorialTrigger-2", new Vector3(-2f, 1f, 0f), TutorialInfo.CloseAction.MoveLeft);
 			});
 			Assert.False(panel.Visible);
 			Walk(KeyCode.D, 45);
@@ -483,11 +249,7 @@ namespace Game.Tests
 			ZENRITOR.CameraController follow;
 			JBCharacter[] c = TwoCharacters(out follow);
 			PlayerControl.Instance.enabled = false;
-			Vector3 ant = follow.GetComponent<Camera>().WorldToScreenPoint(c[1].transform.position);
-			Input.SetTouch(0, ant, TouchPhase.Began);
-			Engine.RunFrames(1);
-			Input.SetTouch(0, ant, TouchPhase.Ended);
-			Engine.RunFrames(1);
+			Tap(follow, c[1]);
 			Assert.Same(c[0], PlayerControl.Instance.character);
 		}
 
@@ -495,7 +257,7 @@ namespace Game.Tests
 		public void GameEndingHazardReloadsTheLevel()
 		{
 			Engine.RegisterScene("PlayLevel", () => BuildLevel(() =>
-				Trigger<Hazard>("Pit", new Vector3(3f, 0.5f, 0f), new Vector3(1f, 1f, 4f)).Type = HazardType.GameEnding));
+				Box<Hazard>("Pit", new Vector3(3f, 0.5f, 0f), new Vector3(1f, 1f, 4f), true).Type = HazardType.GameEnding));
 			Application.LoadLevel("PlayLevel");
 			Engine.RunFrames(10);
 			PlayerControl.ForceUnlockInput();
@@ -512,8 +274,7 @@ namespace Game.Tests
 			EnvironmentalHint hint = null;
 			Level(() =>
 			{
-				hint = Trigger<EnvironmentalHint>("Hint", new Vector3(3f, 1f, 0f), new Vector3(1f, 2f, 4f));
-				Set(hint, "info", new TutorialInfo());
+				hint = Hint(new Vector3(3f, 1f, 0f));
 			});
 			HintWidget widget = Get<List<HintWidget>>(UIController.Instance, "hintWidgets").Find(w => w.hint == hint);
 			Assert.True(widget.enabled && widget.gameObject.activeSelf);

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using PelviVio;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using ZalmeLio;
 using ZalmeLioInternals;
 using Xunit;
+using static Scenes;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -22,11 +23,6 @@ namespace Game.Tests
 
 	public class SystemsTests : TestWorld
 	{
-		static void SetField(object target, string name, object value)
-		{
-			target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-		}
-
 		/// Clears the pools' and sound factory's static caches, which outlive the objects of a test.
 		public SystemsTests()
 		{
@@ -34,7 +30,7 @@ namespace Game.Tests
 				(typeof(SoundFactory), "dynamicFactory"), (typeof(SoundFactoryInstance), "activeSounds"), (typeof(ObjectFactory), "objectFactories"),
 				(typeof(ObjectFactory), "_prototypes"), (typeof(ObjectFactory), "_pool"), (typeof(ObjectFactory), "proxies"), (typeof(BBJuice), "loggedJuices"), (typeof(ObjectRegistry), "_instance") })
 			{
-				pair.Item1.GetField(pair.Item2, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, null);
+				SetStatic(pair.Item1, pair.Item2, null);
 			}
 		}
 
@@ -138,7 +134,7 @@ namespace Game.Tests
 			idle.CreateTransition(go, done, () => arg = ((HsmEvent<string>)hsm.CurrentEvent).Arg);
 			hsm.Start();
 			var button = new GameObject("Button").AddComponent<EventSignalBroadcast>();
-			SetField(button, "_signal", go);
+			Set(button, "_signal", go);
 			button.eventArg = "play";
 			EventSystem.Click(button.gameObject);
 			Assert.True(done.Active);
@@ -212,25 +208,25 @@ namespace Game.Tests
 			Engine.Build(() =>
 			{
 				var line = new GameObject("Line").AddComponent<SoundFactoryAudioLine>();
-				SetField(line, "_soundPrototype", "hum");
+				Set(line, "_soundPrototype", "hum");
 				line.loop = line.playOnStart = true;
 				line.worldPoint1 = new Vector3(-10f, 0f, 0f);
 				line.worldPoint2 = new Vector3(10f, 0f, 0f);
 				multi = new GameObject("Multi").AddComponent<MultiPointSoundSource>();
-				SetField(multi, "_soundPrototype", "hum");
+				Set(multi, "_soundPrototype", "hum");
 				multi.playOnStart = true;
 				multi.points.Add(new GameObject("Far").transform);
 				multi.points[0].position = new Vector3(0f, 0f, 20f);
 				multi.points.Add(new GameObject("Near").transform);
 				multi.points[1].position = new Vector3(4f, 0f, 2f);
 				spawner = new GameObject("Spawner").AddComponent<SoundFactorySpawner>();
-				SetField(spawner, "_audioName", "wind");
-				SetField(spawner, "_spawnType", SoundFactorySpawnType.Start);
-				SetField(spawner, "_volume", 1f);
-				SetField(spawner, "_playLoop", true);
-				SetField(spawner, "_loops", 3);
-				SetField(spawner, "_startFade", new SoundFactorySpawner.FadeSettings());
-				SetField(spawner, "_disableFade", new SoundFactorySpawner.FadeSettings());
+				Set(spawner, "_audioName", "wind");
+				Set(spawner, "_spawnType", SoundFactorySpawnType.Start);
+				Set(spawner, "_volume", 1f);
+				Set(spawner, "_playLoop", true);
+				Set(spawner, "_loops", 3);
+				Set(spawner, "_startFade", new SoundFactorySpawner.FadeSettings());
+				Set(spawner, "_disableFade", new SoundFactorySpawner.FadeSettings());
 				button = new GameObject("Button");
 				button.AddComponent<ButtonSoundFactory>();
 			});
