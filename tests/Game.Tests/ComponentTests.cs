@@ -468,6 +468,34 @@ namespace Game.Tests
 			Near((orbit.transform.position - face.position).normalized, face.forward);
 		}
 
+		class FogProbe : MonoBehaviour
+		{
+			public bool fog;
+			void OnPreRender() { fog = RenderSettings.fog; }
+		}
+
+		[Fact]
+		public void S15_CameraFogAndObliqueProjectionApplyAroundTheirCamerasRender()
+		{
+			FogProbe probe = null;
+			Camera cam = null;
+			Engine.Build(() =>
+			{
+				cam = new GameObject("Cam", typeof(Camera)).GetComponent<Camera>();
+				cam.gameObject.AddComponent<CameraFog>().fog = true;
+				probe = cam.gameObject.AddComponent<FogProbe>();
+				ObliqueProjection oblique = cam.gameObject.AddComponent<ObliqueProjection>();
+				oblique.custom = true;
+			});
+			RenderSettings.fog = false;
+			Engine.RunFrames(2);
+			// The camera's own fog holds while it renders and the global setting comes back after.
+			Assert.True(probe.fog);
+			Assert.False(RenderSettings.fog);
+			// The off-centre frustum: 2 near / (right - left).
+			Assert.Equal(2f * cam.nearClipPlane / 0.4f, cam.projectionMatrix[0, 0], 3);
+		}
+
 		[Fact]
 		public void S15_CursorCameraTurnsWithTheLockedMouseFromAnUpwardPitch()
 		{
