@@ -14,12 +14,6 @@ namespace PelviVio
 		[SerializeField]
 		private float m_Maximum;
 
-		public RangeFloat(float minimum, float maximum)
-		{
-			m_Minimum = minimum;
-			m_Maximum = maximum;
-		}
-
 		public float Minimum { get { return m_Minimum; } }
 		public float Maximum { get { return m_Maximum; } }
 	}

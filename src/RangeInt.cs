@@ -14,12 +14,6 @@ namespace PelviVio
 		[SerializeField]
 		private int m_Maximum;
 
-		public RangeInt(int minimum, int maximum)
-		{
-			m_Minimum = minimum;
-			m_Maximum = maximum;
-		}
-
 		public int Minimum { get { return m_Minimum; } }
 		public int Maximum { get { return m_Maximum; } }
 	}

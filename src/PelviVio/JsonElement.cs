@@ -18,14 +18,6 @@ namespace PelviVio
 			}
 		}
 
-		public bool IsJsonArray
-		{
-			get
-			{
-				return this is JsonArray;
-			}
-		}
-
 		public bool IsJsonPrimitive
 		{
 			get

@@ -17,10 +17,8 @@ namespace ZalmeLio
 		IState ShallowHistory {get;}
 
 		IState CreateState(string name, Action entryAction = null, Action exitAction = null);
-		IState CreateState(int region, string name, Action entryAction = null, Action exitAction = null);
 		void CreateTransition(int signal, Action transitionAction, Func<bool> guardCondition = null);
 		void CreateTransition(int signal, IState target, Action transitionAction = null, IState transitionScope = null, Func<bool> guardCondition = null);
 		void DeferEvent(int signal);
-		void SetInitialTransition(int region, IState target, Action transitionAction = null);
 	}
 }

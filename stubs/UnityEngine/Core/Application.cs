@@ -1,25 +1,15 @@
 // Stand-in for the engine's Application: scene loading by name, the log callback, paths and platform facts.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-
 	public static class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		static LogCallback logCallback;
 
-		public static readonly List<string> OpenedURLs = new List<string>();
-
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static bool isQuitting { get; private set; }
 
 		/// Folder for saved data; the GAME_DATA_DIR variable, or this setting, points it elsewhere.
 		public static string persistentDataPath
@@ -38,17 +28,11 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { Engine.QueueLoad(name); }
 		public static void LoadLevel(int index) { Engine.QueueLoad(Engine.SceneName(index) ?? index.ToString()); }
 		public static AsyncOperation LoadLevelAsync(string name) { return Engine.QueueLoad(name); }
-		public static AsyncOperation LoadLevelAsync(int index) { return Engine.QueueLoad(Engine.SceneName(index) ?? index.ToString()); }
 		public static bool UnloadLevel(string name) { Engine.Unload(name); return true; }
 		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.HasScene(name); }
-		public static bool CanStreamedLevelBeLoaded(int index) { return Engine.SceneName(index) != null; }
 		public static float GetStreamProgressForLevel(string name) { return Engine.HasScene(name) ? 1f : 0f; }
-		public static float GetStreamProgressForLevel(int index) { return Engine.SceneName(index) != null ? 1f : 0f; }
 
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 		internal static void Report(string condition, string stackTrace, LogType type) { logCallback?.Invoke(condition, stackTrace, type); }
-
-		public static void OpenURL(string url) { OpenedURLs.Add(url); }
-		public static void Quit() { isQuitting = true; }
 	}
 }

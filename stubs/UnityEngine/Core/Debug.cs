@@ -17,21 +17,16 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write(message, LogType.Log); }
-		public static void Log(object message, Object context) { Write(message, LogType.Log); }
 		public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
 		public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
 		public static void LogWarningFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
 		public static void LogError(object message, Object context) { Write(message, LogType.Error); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
 		public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
-		public static void Assert(bool condition) { if (!condition) Write("Assertion failed", LogType.Assert); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(message, LogType.Assert); }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void Break() { }
 	}
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			string prefix = path.Length == 0 ? "" : path.TrimEnd('/') + "/";

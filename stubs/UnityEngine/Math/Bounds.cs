@@ -69,49 +69,6 @@ namespace UnityEngine
 			return Vector3.Min(Vector3.Max(point, min), max);
 		}
 
-		// Slab test; distance is where the ray enters the box (0 when it starts inside).
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 lo = min;
-			Vector3 hi = max;
-			Vector3 o = ray.origin;
-			Vector3 d = ray.direction;
-			float tmin = float.NegativeInfinity;
-			float tmax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Math.Abs(d[i]) < 1e-12f)
-				{
-					if (o[i] < lo[i] || o[i] > hi[i])
-					{
-						distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				float t1 = (lo[i] - o[i]) / d[i];
-				float t2 = (hi[i] - o[i]) / d[i];
-				if (t1 > t2)
-				{
-					float t = t1;
-					t1 = t2;
-					t2 = t;
-				}
-				tmin = Math.Max(tmin, t1);
-				tmax = Math.Min(tmax, t2);
-			}
-			if (tmax < 0f || tmin > tmax)
-			{
-				distance = 0f;
-				return false;
-			}
-			distance = Math.Max(tmin, 0f);
-			return true;
-		}
-
-		public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
-		public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
-
 		public override bool Equals(object other)
 		{
 			if (!(other is Bounds))

@@ -35,28 +35,6 @@ namespace UnityEngine
 		GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
 		GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-		public GradientColorKey[] colorKeys
-		{
-			get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-			set
-			{
-				GradientColorKey[] k = (GradientColorKey[])value.Clone();
-				Array.Sort(k, (p, q) => p.time.CompareTo(q.time));
-				m_ColorKeys = k;
-			}
-		}
-
-		public GradientAlphaKey[] alphaKeys
-		{
-			get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-			set
-			{
-				GradientAlphaKey[] k = (GradientAlphaKey[])value.Clone();
-				Array.Sort(k, (p, q) => p.time.CompareTo(q.time));
-				m_AlphaKeys = k;
-			}
-		}
-
 		public Color Evaluate(float time)
 		{
 			Color c = Color.white;

@@ -6,17 +6,6 @@ namespace UnityEngine
 {
 	public struct AnimatorStateInfo
 	{
-		internal string state;
-
-		// Matches the full "Layer.State" path or the bare state name.
-		public bool IsName(string name)
-		{
-			if (state == null || name == null)
-				return false;
-			return name == state || Short(name) == Short(state);
-		}
-
-		static string Short(string s) { return s.Substring(s.LastIndexOf('.') + 1); }
 	}
 
 	public class StateMachineBehaviour : ScriptableObject
@@ -69,13 +58,6 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { bools[name] = value; }
 
-		public bool GetBool(string name)
-		{
-			bool value;
-			bools.TryGetValue(name, out value);
-			return value;
-		}
-
 		// Without a state machine to consume it, a trigger stays set.
 		public void SetTrigger(string name) { bools[name] = true; }
 
@@ -99,11 +81,6 @@ namespace UnityEngine
 		public bool IsInTransition(int layerIndex) { return false; }
 
 		public void Play(string stateName) { state = stateName; }
-
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo { state = layerIndex == 0 ? state : null };
-		}
 
 		// CRC-32 of the UTF-8 bytes.
 		public static int StringToHash(string name)

@@ -173,12 +173,6 @@ namespace UnityEngine
 			SetKey(KeyCode.Mouse0 + button, down);
 		}
 
-		public static void SetTouches(params Touch[] touches)
-		{
-			touchList.Clear();
-			touchList.AddRange(touches);
-		}
-
 		// Begins, moves or ends one finger; deltas are taken from its last change.
 		public static void SetTouch(int fingerId, Vector2 position, TouchPhase phase)
 		{

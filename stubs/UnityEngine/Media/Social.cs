@@ -15,7 +15,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string id { get; set; }
 		double percentCompleted { get; set; }
-		bool completed { get; }
 	}
 }
 
@@ -39,7 +38,6 @@ namespace UnityEngine
 		{
 			public string id { get; set; }
 			public double percentCompleted { get; set; }
-			public bool completed { get { return percentCompleted >= 100.0; } }
 		}
 
 		static readonly LocalUser user = new LocalUser();

@@ -144,11 +144,5 @@ namespace UnityEngine
 		public static float dpi { get { return 96f; } }
 		// -1 never sleeps, -2 follows the system setting.
 		public static int sleepTimeout { get; set; } = -2;
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_Width = width;
-			s_Height = height;
-		}
 	}
 }

@@ -44,8 +44,6 @@ namespace UnityEngine
 
 		public int particleCount { get { return m_Particles.Count; } }
 		public bool isPlaying { get { return m_Playing && !m_Paused; } }
-		public bool isPaused { get { return m_Paused; } }
-		public bool isStopped { get { return !m_Playing && !m_Paused; } }
 
 		static ParticleSystem()
 		{
@@ -99,14 +97,6 @@ namespace UnityEngine
 		public void Stop(bool withChildren = true)
 		{
 			foreach (ParticleSystem ps in Systems(withChildren)) ps.m_Playing = ps.m_Paused = false;
-		}
-
-		public void Pause(bool withChildren = true)
-		{
-			foreach (ParticleSystem ps in Systems(withChildren))
-			{
-				if (ps.m_Playing) ps.m_Paused = true;
-			}
 		}
 
 		public void Clear(bool withChildren = true)

@@ -59,7 +59,6 @@ namespace UnityEngine
 			Allocate(width, height);
 		}
 
-		public Color GetPixel(int x, int y) { return Texel(x, y); }
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
