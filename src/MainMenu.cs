@@ -583,7 +583,7 @@ public class MainMenu : MonoBehaviour {
 
 	void FacebookClickedCallBack()
 	{
-		// Statuses ordered below Update_Success count as failure.
+		// Statuses ordered below LoggedIn count as failure.
 		if(FacebookManager.Status < FacebookManager.FacebookStatus.LoggedIn)
 		{
 			Debug.LogWarning("Should show the fail screen now");
