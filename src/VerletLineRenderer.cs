@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Draws a rope's points as a world-space LineRenderer with a texture repeated along its length.
 /// </summary>
-public class VerletLineRenderer : MonoBehaviour, IVerletDependant {
+public class VerletLineRenderer : MonoBehaviour, IVerletDependant, IVerletTracker {
 	public LineRenderer lineRenderer;
 	public float width = 0.3f;
 	
@@ -61,6 +61,13 @@ public class VerletLineRenderer : MonoBehaviour, IVerletDependant {
 
 		for (int i = 0; i < rope.points.Count; i++) {
 			lineRenderer.SetPosition(i, rope.points[i].pos);
+		}
+	}
+
+	public void UpdateVerlet (VerletStructure verlet) {
+		lineRenderer.SetVertexCount(verlet.points.Count);
+		for (int i = 0; i < verlet.points.Count; i++) {
+			lineRenderer.SetPosition(i, verlet.points[i].pos);
 		}
 	}
 

@@ -305,10 +305,13 @@ namespace Game.Tests
 
 			VerletStructure structure = null;
 			VerletStaticRope baked = null, destroyed = null;
-			VerletLineRenderer bakedLine = null, destroyedLine = null;
+			VerletLineRenderer bakedLine = null, destroyedLine = null, structureLine = null;
 			Engine.Build(() =>
 			{
 				var go = new GameObject("Structure");
+				structureLine = new GameObject("StructureLine", typeof(LineRenderer)).AddComponent<VerletLineRenderer>();
+				structureLine.lineRenderer = structureLine.GetComponent<LineRenderer>();
+				structureLine.transform.parent = go.transform;
 				go.transform.position = new Vector3(0f, 10f, 0f);
 				structure = go.AddComponent<VerletStructure>();
 				structure.realtime = true;
@@ -344,6 +347,8 @@ namespace Game.Tests
 			Assert.InRange((structure.points[2].pos - new Vector3(2f, 10f, 0f)).magnitude, 0f, 0.05f);
 			Assert.True(structure.points[1].pos.y < 10f - 0.1f);
 			Assert.Equal(1f, (structure.points[1].pos - structure.points[0].pos).magnitude, 1);
+			// A line renderer under the structure tracks its points.
+			Assert.InRange(structureLine.lineRenderer.bounds.min.y, 5f, 10f - 0.1f);
 
 			Assert.False(baked.enabled);
 			Assert.Equal(sagged, baked.points[5].pos);
