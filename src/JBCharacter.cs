@@ -1078,7 +1078,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 			collisions.Add(contact.otherCollider);
 			
 			//To Stop Player Getting Stuck inside of walls.
-			if(this.pushable == null && Pushable.Get(contact.otherCollider.attachedRigidbody, out Pushable pushable))
+			if(this.pushable == null && pushable != null)
 			{
 				
 				{

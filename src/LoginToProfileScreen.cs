@@ -56,7 +56,6 @@ public class LoginToProfileScreen : MonoBehaviour
         profile.OnlineProfile = true;
         profile.username = this.usernameInput.value;
         ProfileController<Profiles, Profile>.SaveProfile(profile);
-        ProfileController<Profiles, Profile>.CurrentProfileIndex = profile.index;
         // Broadcasting SelectProfile moves the menus on once the profile is saved.
         ZalmeLio.Hsm.Broadcast(Signals.SelectProfile);
         Debug.Log("created, should return to profile select");

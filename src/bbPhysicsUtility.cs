@@ -25,8 +25,8 @@ public class bbPhysicsUtility
 		// tangent; this is its leading coefficient a = g*d^2/(2v^2).
 		float halfGSqrPerVSqr = gravity * targetMagSqr2d / ( 2.0f * speed * speed );
 		float targetMag2D = Mathf.Sqrt( targetMagSqr2d );
-		float deltaY = halfGSqrPerVSqr - targetOffset.y;
-		// This is the discriminant b^2 - 4ac, with b = -d and c = a - y. Example: v=10, g=10, d=5,
+		float deltaY = halfGSqrPerVSqr + targetOffset.y;
+		// This is the discriminant b^2 - 4ac, with b = -d and c = a + y. Example: v=10, g=10, d=5,
 		// y=0 gives a=1.25, c=1.25, so 25 - 6.25 = 18.75.
 		float quadraticResult = targetMagSqr2d - 4.0f * halfGSqrPerVSqr * deltaY;
 		float invTargetMag2D = 1.0f / targetMag2D;
@@ -43,7 +43,7 @@ public class bbPhysicsUtility
 		highArc.x = targetOffset.x * invTargetMag2D;
 		// This takes the root of larger magnitude. The y value is a tangent against a unit
 		// horizontal, so the vector is normalised afterwards.
-		highArc.y = ( -targetMag2D - Mathf.Sqrt( quadraticResult ) ) / ( 2.0f * halfGSqrPerVSqr );
+		highArc.y = ( targetMag2D + Mathf.Sqrt( quadraticResult ) ) / ( 2.0f * halfGSqrPerVSqr );
 		highArc.z = targetOffset.z * invTargetMag2D;
 		highArc.Normalize();
 		return bbTrajectoryResult.Hit;
@@ -59,7 +59,7 @@ public class bbPhysicsUtility
 		}
 		float halfGSqrPerVSqr = gravity * targetMagSqr2d / ( 2.0f * speed * speed );
 		float targetMag2D = Mathf.Sqrt( targetMagSqr2d );
-		float deltaY = halfGSqrPerVSqr - targetOffset.y;
+		float deltaY = halfGSqrPerVSqr + targetOffset.y;
 		float quadraticResult = targetMagSqr2d - 4.0f * halfGSqrPerVSqr * deltaY;
 		float invTargetMag2D = 1.0f / targetMag2D;
 		if( quadraticResult <= Mathf.Epsilon )
@@ -72,7 +72,7 @@ public class bbPhysicsUtility
 		}
 		lowArc.x = targetOffset.x * invTargetMag2D;
 		// This takes the root of smaller magnitude, the flatter arc.
-		lowArc.y = ( -targetMag2D + Mathf.Sqrt( quadraticResult ) ) / ( 2.0f * halfGSqrPerVSqr );
+		lowArc.y = ( targetMag2D - Mathf.Sqrt( quadraticResult ) ) / ( 2.0f * halfGSqrPerVSqr );
 		lowArc.z = targetOffset.z * invTargetMag2D;
 		lowArc.Normalize();
 		return bbTrajectoryResult.Hit;
@@ -116,7 +116,7 @@ public class bbPhysicsUtility
 		}
 		float halfGSqrPerVSqr = gravity * targetMagSqr2d / ( 2.0f * speed * speed );
 		float targetMag2D = Mathf.Sqrt( targetMagSqr2d );
-		float deltaY = halfGSqrPerVSqr - targetOffset.y;
+		float deltaY = halfGSqrPerVSqr + targetOffset.y;
 		float quadraticResult = targetMagSqr2d - 4.0f * halfGSqrPerVSqr * deltaY;
 		float invTargetMag2D = 1.0f / targetMag2D;
 		lowArc.x = targetOffset.x * invTargetMag2D;
@@ -133,9 +133,9 @@ public class bbPhysicsUtility
 		quadraticResult = Mathf.Sqrt( quadraticResult );
 		// The variable is reused here to hold 1/(2a), the shared divisor for both roots.
 		invTargetMag2D = 1.0f / ( 2.0f * halfGSqrPerVSqr );
-		lowArc.y = ( -targetMag2D + quadraticResult ) * invTargetMag2D;
+		lowArc.y = ( targetMag2D - quadraticResult ) * invTargetMag2D;
 		lowArc.Normalize();
-		highArc.y = ( -targetMag2D - quadraticResult ) * invTargetMag2D;
+		highArc.y = ( targetMag2D + quadraticResult ) * invTargetMag2D;
 		highArc.Normalize();
 		return bbTrajectoryResult.Hit;
 	}

@@ -745,6 +745,30 @@ namespace Game.Tests
 			Assert.Equal(2, handedOn);
 		}
 
+		// The height of a shot fired along direction at speed, where it has gone distance horizontally.
+		static float ArcHeight(Vector3 direction, float distance, float speed, float gravity)
+		{
+			float horizontal = new Vector2(direction.x, direction.z).magnitude * speed;
+			float time = distance / horizontal;
+			return direction.y * speed * time - 0.5f * gravity * time * time;
+		}
+
+		[Fact]
+		public void S17_BothFiringVectorsArcThroughTheTarget()
+		{
+			Vector3 target = new Vector3(3f, 1f, 4f);
+			Vector3 low, high, lowOnly, highOnly;
+			Assert.Equal(bbTrajectoryResult.Hit, bbPhysicsUtility.ProjectileFiringVectors(out low, out high, target, 10f, 10f));
+			Assert.Equal(bbTrajectoryResult.Hit, bbPhysicsUtility.ProjectileFiringVectorLow(out lowOnly, target, 10f, 10f));
+			Assert.Equal(bbTrajectoryResult.Hit, bbPhysicsUtility.ProjectileFiringVectorHigh(out highOnly, target, 10f, 10f));
+			Assert.True(high.y > low.y + 0.5f);
+			foreach (Vector3 arc in new[] { low, high, lowOnly, highOnly })
+			{
+				Assert.Equal(1f, ArcHeight(arc, 5f, 10f, 10f), 3);
+			}
+			Assert.Equal(bbTrajectoryResult.TooFar, bbPhysicsUtility.ProjectileFiringVectors(out low, out high, new Vector3(20f, 1f, 0f), 10f, 10f));
+		}
+
 		static IEnumerator Continue(RetroRoutine<int> routine, Action<int> done)
 		{
 			yield return null;

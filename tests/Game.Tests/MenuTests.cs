@@ -176,7 +176,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void M5_SignInCreatesAndSelectsAnOnlineProfileAndARefusalCreatesNone()
+		public void M5_SignInCreatesAnOnlineProfileInItsSlotAndARefusalCreatesNone()
 		{
 			StartMenu();
 			Click("NewProfileButton0");
@@ -193,11 +193,14 @@ namespace Game.Tests
 			Find<UIInput>("LoginPasswordInput").value = SignInServer.TestPassword;
 			Click("LoginGoButton", 0);
 			RunUntil(() => PlayerPrefs.HasKey("Profile00"));
-			Assert.Equal(0, ProfileController<Profiles, Profile>.CurrentProfileIndex);
-			Assert.Equal(SignInServer.TestUser, ProfileController<Profiles, Profile>.CurrentProfile.username);
-			Assert.True(ProfileController<Profiles, Profile>.CurrentProfile.OnlineProfile);
 			Engine.RunFrames(30);
+			Assert.Equal("SelectProfile", Last);
+			Assert.Equal(SignInServer.TestUser, Find<Text>("UsernameLabel").text);
+			Assert.True(ProfileController<Profiles, Profile>.profiles[0].OnlineProfile);
+
+			Click("PlayProfileButton0");
 			Assert.Equal("MainMenu", Last);
+			Assert.Equal(SignInServer.TestUser, ProfileController<Profiles, Profile>.CurrentProfile.username);
 		}
 
 		[Fact]

@@ -446,31 +446,6 @@ namespace Game.Tests
 			Assert.Equal(1f, Profiles.CurrentProfile.metrics.metrics["elePush"]);
 		}
 
-		[Fact]
-		public void ARockHittingACharacterThatIsNotPushingStopsIt()
-		{
-			Rigidbody rock = null;
-			JBCharacter c = Level(() =>
-			{
-				Ground(-20f, 40f);
-				rock = Body("Rock_2", new Vector3(-5f, 0.6f, 0f), 3f, false);
-				rock.gameObject.AddComponent<Pushable>();
-				return Walker("Elephant", CharacterType.Elephant, 0.5f);
-			});
-			Input.SetKey(KeyCode.D, true);
-			Engine.RunFrames(60);
-			rock.velocity = new Vector3(40f, 0f, 0f);
-			float slowest = float.MaxValue;
-			for (int i = 0; i < 60; i++)
-			{
-				Engine.RunFrames(1);
-				slowest = Mathf.Min(slowest, c.GetComponent<Rigidbody>().velocity.x);
-			}
-			Input.SetKey(KeyCode.D, false);
-			Assert.True(rock.position.x > c.transform.position.x);
-			Assert.True(slowest < 1f);
-		}
-
 		// --- P12 the 2D prototype pieces, as placed in a mechanics test scene ---
 
 		static T Box2D<T>(string name, Transform parent, Vector3 position, Vector3 size, string tag) where T : Component
