@@ -127,7 +127,7 @@ public static partial class Scenes
 		Obj<SpriteFactory>("SpriteFactory", null, Vector3.zero).sprites = new List<Sprite>
 		{
 			BlankSprite("char_monkey_active"), BlankSprite("char_monkey_inactive"),
-			BlankSprite("char_hedgehog_active"), BlankSprite("char_hedgehog_inactive")
+			BlankSprite("char_hedgehog_active"), BlankSprite("char_hedgehog_inactive"), BlankSprite("questionPOI")
 		};
 		Obj<BackgroundRoot>("Background", null, Vector3.zero);
 
@@ -282,6 +282,7 @@ public static partial class Scenes
 		Set(notification, "_description", Ui<Text>("AchievementDescription", banner));
 		Set(notification, "_sprite", Ui<Image>("AchievementIcon", banner));
 		Button("HowToPlayInGameBack", pauseScreen.howToPlayPanel, pauseScreen.howToPlayPanel.gameObject.AddComponent<HowToPlayInGame>().HideScreen);
+		pauseScreen.howToPlayPanel.gameObject.SetActive(false);
 
 		ui.cinematicPanel = Ui("CinematicPanel", canvas.transform);
 		ui.skipCinematic = Button("SkipCinematic", ui.cinematicPanel, null);
@@ -404,11 +405,12 @@ public static partial class Scenes
 		return pickup;
 	}
 
-	/// Bananas at the given places, and the letters B, E, A and T two apart from x = letters on.
+	/// Bananas at the given places, and the letters B, E, A and T two apart from x = letters on; a
+	/// death does not hand them back.
 	internal static void Pickups(float letters, params float[] bananas)
 	{
-		for (int i = 0; i < bananas.Length; i++) Pickup(PickupItem.Banana, "Banana" + (i + 1), bananas[i]);
-		for (int i = 0; i < 4; i++) Pickup(PickupItem.BeatBlock_B + i, "Letter" + "BEAT"[i], letters + 2f * i);
+		for (int i = 0; i < bananas.Length; i++) Set(Pickup(PickupItem.Banana, "Banana" + (i + 1), bananas[i]), "_returnable", false);
+		for (int i = 0; i < 4; i++) Set(Pickup(PickupItem.BeatBlock_B + i, "Letter" + "BEAT"[i], letters + 2f * i), "_returnable", false);
 	}
 
 	static LevelExit BuildExit(Vector3 position)

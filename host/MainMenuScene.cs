@@ -107,7 +107,7 @@ public static partial class Scenes
 
 		// Options: mixer volumes, channel volumes and the language.
 		Transform options = MenuUi("OptionsPanel", canvas);
-		AudioManager audio = options.gameObject.AddComponent<AudioManager>();
+		AudioManager audio = new GameObject("AudioManager").AddComponent<AudioManager>();
 		var channels = new List<AudioManager.AudioChannel>();
 		foreach (string parameter in new[] { "MusicVolume", "SFXVolume" })
 		{
@@ -237,7 +237,18 @@ public static partial class Scenes
 			new AchievementItem("completestorymode", "Story Teller", "Finish the story", "You finished the story", 50) { image = new Sprite() },
 			new AchievementItem("elephantpips50", "Pip Spitter", "Spit 50 pips as the elephant", "You spat 50 pips", 10) { image = new Sprite() },
 			new AchievementItem("walkelephant100", "Elephant Walk", "Walk 100 m as the elephant", "You walked 100 m", 10) { image = new Sprite() },
+			// What the host's level earns: its three stars, the monkey's walks and the banana counts.
+			new AchievementItem("finishfirstlevel", "First Level", "Finish the first level with three stars", "You finished the first level", 10) { image = new Sprite() },
+			new AchievementItem("collectallbananas", "Every Banana", "Collect every banana", "You collected every banana", 50) { image = new Sprite() },
 		};
+		foreach (int metres in new[] { 100, 500, 1000 })
+		{
+			achievements.achievements.Add(new AchievementItem("walkmonkey" + metres, "Monkey Walk " + metres, "Walk " + metres + " m as the monkey", "You walked " + metres + " m", 10) { image = new Sprite() });
+		}
+		foreach (int bananas in new[] { 100, 250, 500, 1000, 5000, 10000 })
+		{
+			achievements.achievements.Add(new AchievementItem("collectbananas" + bananas, bananas + " Bananas", "Collect " + bananas + " bananas", "You collected " + bananas + " bananas", 10) { image = new Sprite() });
+		}
 		Resources.Register("AchievementController", Engine.MakePrefab(achievements.gameObject));
 
 		SoundFactory sounds = new GameObject("SoundFactory").AddComponent<SoundFactory>();

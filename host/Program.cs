@@ -5,7 +5,9 @@
 //   click <object name>        frames <n>                 quit
 // End of input quits.
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -49,7 +51,15 @@ public static class Program
 				GameObject target = GameObject.Find(string.Join(" ", w, 1, w.Length - 1));
 				if (!EventSystem.Click(target)) System.Console.WriteLine("nothing to click: " + string.Join(" ", w, 1, w.Length - 1));
 				break;
-			case "frames": Engine.RunFrames(int.Parse(w[1])); break;
+			case "frames":
+				// Each frame takes its 1/60 s, as the engine's do, so what runs beside the game keeps pace.
+				Stopwatch clock = Stopwatch.StartNew();
+				for (int i = 1, n = int.Parse(w[1]); i <= n; i++)
+				{
+					Engine.RunFrames(1);
+					Thread.Sleep(Math.Max(0, (int)(i * 1000 / 60 - clock.ElapsedMilliseconds)));
+				}
+				break;
 			default: throw new ArgumentException(w[0]);
 		}
 	}

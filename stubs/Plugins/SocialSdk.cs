@@ -1,4 +1,5 @@
-// Stand-in for the social network SDK (FB): no network here, so sign-in answers as a user who cancels.
+// Stand-in for the social network SDK (FB): no network here; sign-in succeeds as a local stand-in's does,
+// and a share is kept, not sent.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,11 +23,15 @@ public static class FB
 	// Links shared through Feed, in order.
 	public static readonly List<string> Posted = new List<string>();
 
+	// Set only by a test's own call: sign-in then answers as a user who cancels.
+	public static bool CancelLogin;
+
 	static FB()
 	{
 		Engine.Resetting += () =>
 		{
 			_initialized = false;
+			CancelLogin = false;
 			Posted.Clear();
 		};
 	}
@@ -40,16 +45,15 @@ public static class FB
 
 	public static void Login(string scope, Action<FBResult> callback)
 	{
-		FBResult result = _initialized
-			? new FBResult("{\"is_logged_in\":false,\"cancelled\":true}", "Login cancelled")
-			: new FBResult("", "FB.Login called before FB.Init");
+		FBResult result = !_initialized ? new FBResult("", "FB.Login called before FB.Init")
+			: CancelLogin ? new FBResult("{\"is_logged_in\":false,\"cancelled\":true}", "Login cancelled")
+			: new FBResult("{\"is_logged_in\":true}", null);
 		if (callback != null)
 			callback(result);
 	}
 
 	public static void Feed(string link = "", string linkName = "", string linkCaption = "", string linkDescription = "", string picture = "")
 	{
-		// Nobody is ever signed in, so nothing would be posted; the request is still kept.
 		Posted.Add(link);
 	}
 }

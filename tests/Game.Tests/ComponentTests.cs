@@ -788,9 +788,18 @@ namespace Game.Tests
 				console = go.AddComponent<Console>();
 				console.maxLogs = 3;
 				fps = go.AddComponent<ZalmeLio.FPSCounter>();
+				go.AddComponent<MessageTicker>();
 				new GameObject("Watch", typeof(GUIText)).AddComponent<OnscreenValue>();
 			});
 			Engine.RunFrames(1);
+
+			// The ticker fades a message in as frames draw it.
+			MessageTicker.Write("ticker");
+			Func<float> fade = () => Get<Color>(Get<System.Collections.IList>(UnityEngine.Object.FindObjectOfType<MessageTicker>(), "messageList")[0], "color").a;
+			Engine.RunFrames(15);
+			Assert.Equal(0.5f, fade(), 1);
+			Engine.RunFrames(30);
+			Assert.Equal(1f, fade());
 
 			Debug.Log("one");
 			Debug.LogWarning("two");

@@ -128,6 +128,7 @@ namespace Game.Tests
 			Assert.True(LevelController.Instance.SkipIntro);
 			Assert.True(Play());
 			Assert.False(Active("SkipCinematic"));
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<HintWidget>(), w => w.hint != null && w.sprite.sprite != null && w.sprite.sprite.name == "questionPOI");
 		}
 
 		[Fact]
@@ -156,19 +157,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void L4_AllFourLettersCountTheLevelAmongCompletedBeatLevels()
+		public void L4_AllFourLettersAndEveryBananaGiveThreeStarsAndTheFirstLevelsBanner()
 		{
 			Levels();
 			Player.beatCollection.Set("other", 0xF);
 			LevelLoader.LoadLevel(Scenes.LevelName);
 			Assert.True(Play());
 
-			foreach (float x in new[] { 14f, 16f, 18f, 20f }) Place("Monkey", x);
+			foreach (float x in new[] { 6f, 8f, 10f, 14f, 16f, 18f, 20f }) Place("Monkey", x);
 			Place("Monkey", 70f);
 			Assert.True(RunUntil(() => Active("LevelComplete")));
 			Assert.Equal(0xF, Player.beatCollection.Get(Scenes.LevelName, 0));
 			Assert.Equal(2f / 25f, Player.AchievementProgress("[collectallbeatblocks]"), 4);
-			Assert.Equal(2, Player.stars.Get(Scenes.LevelName, 0));
+			Assert.Equal(3, Player.stars.Get(Scenes.LevelName, 0));
+			Assert.True(RunUntil(() => Active("Banner") && GameObject.Find("AchievementName").GetComponent<UnityEngine.UI.Text>().text == "First Level"));
 		}
 
 		[Fact]
@@ -187,6 +189,11 @@ namespace Game.Tests
 			Assert.Equal(0f, Time.timeScale);
 			Engine.RunFrames(30);
 			Assert.True(Active("PauseMenu"));
+			Assert.False(Active("PauseHowToPlay"));
+			Click("PauseHowToPlayButton");
+			Assert.True(Active("PauseHowToPlay"));
+			Click("HowToPlayInGameBack");
+			Assert.False(Active("PauseHowToPlay"));
 			Key(KeyCode.Escape);
 			Assert.Equal(1f, Time.timeScale);
 			Engine.RunFrames(30);

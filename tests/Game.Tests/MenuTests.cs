@@ -234,6 +234,8 @@ namespace Game.Tests
 		public void M7_OptionsKeepVolumesAndLanguageInPlayerPrefsForTheNextStart()
 		{
 			StartMenu();
+			// The scene's load gives the mixer its saved volumes, seeding the defaults.
+			Assert.Equal(0.8f, PlayerPrefs.GetFloat("SFXVolume", 0f));
 			CreateOfflineProfile(0, "Fay");
 			Assert.True(Scenes.MenuMixer.GetFloat("MusicVolume", out float db));
 			Assert.Equal(bbMath.VolumeToDB(0.8f), db);
@@ -339,21 +341,29 @@ namespace Game.Tests
 			Click("AchievementsButton");
 			Assert.Equal("Achievements", Last);
 			AchievementWidget[] rows = UnityEngine.Object.FindObjectsOfType<AchievementWidget>();
-			Assert.Equal(3, rows.Length);
+			Assert.Equal(GlobalObject<AchievementController>.Instance.achievements.Count, rows.Length);
 			AchievementWidget story = rows.Single(r => r.item.name == "[completestorymode]");
 			Assert.Equal(1f, story.GetComponentsInChildren<Text>()[0].color.a);
 			Assert.Equal(0.5f, rows.Single(r => r.item.name == "[elephantpips50]").GetComponentsInChildren<Image>()[0].fillAmount);
 		}
 
 		[Fact]
-		public void M10_SharingTriesFacebookOnTheSdkAndATweetWithoutServiceShowsTheFailMessage()
+		public void M10_SharingPostsOnFacebookOnceSignedInAndATweetWithoutServiceShowsTheFailMessage()
 		{
 			StartMenu();
 			CreateOfflineProfile(0, "Ida");
+			FB.CancelLogin = true;
 			Click("FacebookButton");
 			Assert.Equal(FacebookManager.FacebookStatus.Initialized, FacebookManager.Status);
 			Assert.Contains("Attempted a feed but couldn't log in", log);
 			Assert.Contains("Should show the fail screen now", log);
+			Assert.Empty(FB.Posted);
+
+			FB.CancelLogin = false;
+			Click("FacebookButton");
+			Assert.Equal(FacebookManager.FacebookStatus.LoggedIn, FacebookManager.Status);
+			Assert.Equal(new[] { "http://www.game-site.example/the-game/\0" }, FB.Posted);
+			Assert.Contains("Message has been sent.", log);
 
 			Click("TwitterButton");
 			Assert.Single(TweetSheet.Requested);

@@ -188,6 +188,14 @@ namespace Game.Tests
 			Assert.True(hud.beatB.enabled && hud.beatE.enabled && hud.beatA.enabled && hud.beatT.enabled);
 			Assert.True(Get<BeatJubilation>(game, "_beatJubilation").enabled);
 			Assert.False(Get<BananaJubilation>(game, "_bananaJubilation").enabled);
+
+			// A death takes the character back to the start; what it picked up stays counted once.
+			hedgehog.Kill();
+			Engine.RunFrames(120);
+			Assert.True(hedgehog.transform.position.x < 3f);
+			Walk(KeyCode.D, 100);
+			Assert.Equal(2, game.CollectedBananas);
+			Assert.Equal("2", hud.bananaCount.text);
 		}
 
 		[Fact]

@@ -129,6 +129,7 @@ namespace UnityEngine
 				}
 				Camera.current = null;
 			}
+			Broadcast("OnGUI");
 			Resume(c => c.wait is WaitForEndOfFrame);
 			Safe(EndFrame);
 			foreach (var pair in destroyQueue.ToArray())
