@@ -77,7 +77,7 @@ public class BBDecalCylinder : BBDecalBase
 			o.z = 0f;
 			
 			// The offset has its X negated and both axes halved before use. With CenterOffset (1,
-			// 0) the box moves left by half a radius.
+			// 0) the box moves left by one radius.
 			b.Encapsulate(transform.TransformPoint(Scale(o + new Vector3(0.5f, 0.5f, 0f))));
 			b.Encapsulate(transform.TransformPoint(Scale(o + new Vector3(-0.5f, 0.5f, 0f))));
 			b.Encapsulate(transform.TransformPoint(Scale(o + new Vector3(-0.5f, -0.5f, 0f))));
@@ -95,9 +95,9 @@ public class BBDecalCylinder : BBDecalBase
 
 	Vector3 Scale(Vector3 value)
 	{
-		// Every axis is scaled by the radius, so the bounds box is two radii wide and tall and one
-		// radius deep. Length takes no part here, even though the clip planes run to length on Z.
-		return value * radius;
+		// X and Y are scaled by twice the radius and Z by the length, so the bounds box is two
+		// radii wide and tall and one length deep, matching the clip planes.
+		return new Vector3(value.x * radius * 2f, value.y * radius * 2f, value.z * length);
 	}
 	
 	/// <summary>
@@ -399,8 +399,9 @@ public class BBDecalCylinder : BBDecalBase
 			}
 			
 			// Dividing by minus the count gives the average normal pointing into the surface,
-			// which is the direction the decal projects along. When the mesh has no normals, this
-			// is a division by zero.
+			// which is the direction the decal projects along. When the mesh has no normals, there
+			// is nothing to align to.
+			if (normals.Length == 0) { return; }
 			averageNormal /= (float) -normals.Length;
 			
 			transform.rotation = Quaternion.LookRotation(averageNormal, transform.up);

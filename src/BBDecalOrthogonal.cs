@@ -364,7 +364,9 @@ public class BBDecalOrthogonal : BBDecalBase
 			}
 			
 			// Dividing by minus the count turns the average so that it points into the surface,
-			// which is the direction the decal projects along.
+			// which is the direction the decal projects along. When the mesh has no normals, there
+			// is nothing to align to.
+			if (normals.Length == 0) { return; }
 			averageNormal /= (float) -normals.Length;
 			
 			transform.rotation = Quaternion.LookRotation(averageNormal, transform.up);
