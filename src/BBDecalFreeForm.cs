@@ -95,7 +95,7 @@ public class BBDecalFreeForm : BBDecalBase
 	/// </summary>
 	public override void CalculateLocalDecal()
 	{
-		BBDecalTriangle[] tris = null;
+		BBDecalTriangle[] tris = new BBDecalTriangle[0];
 
 		float cosAngle = Mathf.Cos(maxAngle * Mathf.Deg2Rad);
 		// The filter drops faces whose normal points more than maxAngle away from +Z.
@@ -208,7 +208,7 @@ public class BBDecalFreeForm : BBDecalBase
 				{
 					// When the vertex maps inside the quad made by the first four points, U comes
 					// from the inverse bilinear mapping. This needs at least four points.
-					if (BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], verts[(i * 3) + j], out u, out v) > 0)
+					if (points.Length >= 4 && BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], verts[(i * 3) + j], out u, out v) > 0)
 					{
 						uv1s[(i * 3) + j] = uv1Transform.TransformUV(u);
 					}
@@ -255,7 +255,7 @@ public class BBDecalFreeForm : BBDecalBase
 				for (int j = 0; j < 3; j++)
 				{
 					
-					if (BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], verts[(i * 3) + j], out u, out v) > 0)
+					if (points.Length >= 4 && BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], verts[(i * 3) + j], out u, out v) > 0)
 					{
 						uv2s[(i * 3) + j] = uv2Transform.TransformUV(u);
 					}
