@@ -115,16 +115,16 @@ public class BBDecalOrthogonal : BBDecalBase
 		
 		
 		BBDecalTriangle[] preCullTris = tris;
-		// With no usable receivers this returns early, and the previous mesh is left in place.
-		if (preCullTris == null) { return; }
+		// With no usable receivers this clears the mesh and returns early.
+		if (preCullTris == null) { VerifyComponents (true); meshFilter.sharedMesh = null; return; }
 		
 		tris = new BBDecalTriangle[preCullTris.Length];
 		
 		int preCullTriangleCount = 0;
 		
-		// The AABB spans X and Y from -size/2 to +size/2, and Z from 0 to size.z. Triangles whose
+		// The AABB spans X and Y by the size around the offset clip region, and Z from 0 to size.z. Triangles whose
 		// box misses it are dropped before the more costly clipping step.
-		Bounds decalbounds = new Bounds (Scale (Vector3.forward * 0.5f), Scale(Vector3.one));
+		Bounds decalbounds = new Bounds (Scale (new Vector3 (-CenterOffset.x * 0.5f, CenterOffset.y * 0.5f, 0.5f)), Scale(Vector3.one));
 		
 		Bounds triangleBounds;
 		triangleBounds = new Bounds ();
