@@ -148,6 +148,11 @@ public class BBGesture : MonoBehaviour
                 gestures[id].Update(touches[i]);
                 if (touches[i].phase == TouchPhase.Ended)
                     remove.Add(id);
+                else if (touches[i].phase == TouchPhase.Canceled)
+                {
+                    gestures[id].Clear();
+                    remove.Add(id);
+                }
             }
             else if (touches[i].phase == TouchPhase.Began)
             {

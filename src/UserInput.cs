@@ -154,7 +154,7 @@ public class UserInput : MonoBehaviour
 	}
 	public static bool Up(int index)
 	{
-		return Input.touchCount <= index ? false : Input.touches[index].phase == TouchPhase.Ended;
+		return Input.touchCount <= index ? false : Input.touches[index].phase == TouchPhase.Ended || Input.touches[index].phase == TouchPhase.Canceled;
 	}
 	public static Vector3 Position(int index)
 	{

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended }
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public enum KeyCode
 	{
@@ -91,7 +91,7 @@ namespace UnityEngine
 			for (int i = touchList.Count - 1; i >= 0; i--)
 			{
 				Touch t = touchList[i];
-				if (t.phase == TouchPhase.Ended)
+				if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
 				{
 					touchList.RemoveAt(i);
 					continue;
