@@ -391,8 +391,7 @@ public class BBJuice : MonoBehaviour
     /// </summary>
     public static void SkipAll()
     {
-        // Unlike the identifier overload, this dereferences Instance without a null check.
-        if (Instance.juices != null) {
+        if (Instance != null && Instance.juices != null) {
             Instance.juices.ForEach (s =>
             {
                 // Marking an instance only flags it; the running coroutine reacts to the state on
@@ -408,7 +407,7 @@ public class BBJuice : MonoBehaviour
     public static int SkipAll(object juiceObject)
     {
         int skippedCount = 0;
-        if (Instance.juices != null) {
+        if (Instance != null && Instance.juices != null) {
             Instance.juices.ForEach (s =>
             {
                 if (s.juiceObject == juiceObject) {
@@ -451,7 +450,7 @@ public class BBJuice : MonoBehaviour
     /// </summary>
     public static void StopAll()
     {
-        if (Instance.juices != null) {
+        if (Instance != null && Instance.juices != null) {
             Instance.juices.ForEach (s =>
             {
                 s.juiceState = BBJuiceInstance.State.Stopped;
@@ -632,9 +631,10 @@ public class BBJuice : MonoBehaviour
             // again.
             options.callbackStart = new JuiceCallback((o) => { body.isKinematic = true; }) + options.callbackStart;
             // The null check on body covers a Rigidbody destroyed before the juice ends;
-            // callbackEnd does not run when the juice is stopped or cancelled, so isKinematic then
-            // stays true.
+            // callbackEnd does not run when the juice is stopped or cancelled, so isKinematic is
+            // also restored in callbackStopped.
             options.callbackEnd = new JuiceCallback((o) => { if (body) body.isKinematic = storeKinematic; }) + options.callbackEnd;
+            options.callbackStopped = new JuiceCallback((o) => { if (body) body.isKinematic = storeKinematic; }) + options.callbackStopped;
 
             if (space == Space.Self) {
                 yield return StartCoroutine(JuiceCoroutine(gameObject, (s) => { tm.localPosition = bbMath.Lerp(startPosition, targetPosition, s); }, duration, options));
