@@ -132,7 +132,7 @@ public class BBTileInstance : MonoBehaviour
         {
             // Keys are matched by name. Cell parameters with no match are ignored, and local ones
             // with no match keep their values.
-            BBTileInstanceParameter cellparameter = cell.parameters.Find((BBTileInstanceParameter cp) => cp.Key == p.Key);
+            BBTileInstanceParameter cellparameter = cell.parameters == null ? null : cell.parameters.Find((BBTileInstanceParameter cp) => cp.Key == p.Key);
             if (cellparameter != null)
             {
                 p.Set(cellparameter);
