@@ -14,7 +14,7 @@ public class BuffableBehaviour : MonoBehaviour
 
     public static bool Get(Component component, out BuffableBehaviour buff)
     {
-        buff = component.GetComponent<BuffableBehaviour>();
+        buff = component != null ? component.GetComponent<BuffableBehaviour>() : null;
         return buff != null;
     }
 
