@@ -12,6 +12,7 @@ public class BuoyancyZone : MonoBehaviour
 	}
 	
 	private List<Bounds> bs = new List<Bounds>();
+	private int bsFrame = -1;
 	
 	/// <summary>
 	/// Returns the depth below the top of the expanded bounds when the point is inside, otherwise
@@ -21,7 +22,12 @@ public class BuoyancyZone : MonoBehaviour
 	{
 		Bounds newBounds = new Bounds(bounds.center, bounds.size);
 		newBounds.Expand(radius);
-		// Stores every tested box for gizmo drawing; the list is only cleared in OnDrawGizmos.
+		// Stores the tested boxes of the current frame for gizmo drawing; the list is also cleared in OnDrawGizmos.
+		if (bsFrame != Time.frameCount)
+		{
+			bs.Clear();
+			bsFrame = Time.frameCount;
+		}
 		bs.Add(newBounds);
 		
 		if(newBounds.Contains(transform.InverseTransformPoint(point)))
