@@ -216,7 +216,7 @@ public class CameraFollow : MonoBehaviour
     {
         get
         {
-            float maxDistance = Mathf.Min(Mathf.Abs(this.maxDistance), this.maxBoundsDistance);
+            float maxDistance = LevelController.Instance != null ? Mathf.Min(Mathf.Abs(this.maxDistance), this.maxBoundsDistance) : Mathf.Abs(this.maxDistance);
             if (_character != null)
             {
                 return -Mathf.Abs(Mathf.Clamp(Mathf.Abs(_character.cameraDistance) + this.zoomDistance, Mathf.Abs(minDistance), maxDistance));
@@ -255,13 +255,13 @@ public class CameraFollow : MonoBehaviour
 
             float nearest = bestFit * 0.5f / Mathf.Tan(GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad);
             nearest += zoomDistance;
-            // The local maxDistance already includes the bounds fit. When the group cannot fit,
-            // the top group is dropped and the one beneath is re-pushed to refresh _character,
-            // then the distance is recomputed.
-            if ((nearest - zoomDistance) > maxDistance)
+            // The local maxDistance already includes the bounds fit when a level is present. When
+            // the group cannot fit and another group lies beneath it, the top group is dropped and
+            // the one beneath is re-pushed to refresh _character, then the distance is recomputed.
+            if ((nearest - zoomDistance) > maxDistance && _targets.Count > 1)
             {
                 PopTarget();
-                PushTarget(_targets.Peek().ToArray());
+                PushTarget(PopTarget().ToArray());
                 return -Mathf.Abs(distance);
             }
             return -Mathf.Abs(Mathf.Clamp(Mathf.Abs(nearest), Mathf.Abs(minDistance), maxDistance));
@@ -292,7 +292,8 @@ public class CameraFollow : MonoBehaviour
 
     private float TestMarginY()
     {
-        return Mathf.Clamp01(MinDistance(targetPosition.y, transform.position.y - yMargin, transform.position.y + yMargin) / yPadding);
+        float aimY = transform.position.y - transform.forward.y * distance;
+        return Mathf.Clamp01(MinDistance(targetPosition.y, aimY - yMargin, aimY + yMargin) / yPadding);
     }
 
     private void TrackTarget()
