@@ -109,7 +109,7 @@ public class ColorArea : LevelBlockModifier {
 		var inPolygon = bbGeometryUtility.PointInPolygon(region.points.ToArray(), localPoint);
 
 		//distance from the side of polygon
-		float distance = DistanceFromPolygon(localPoint, region) / region.falloff;
+		float distance = DistanceFromPolygon(localPoint, region);
 
 		// Flipping twice means inside-flagged regions count points inside the polygon as positive.
 		if (region.inside) distance = -distance;
