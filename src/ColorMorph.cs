@@ -127,6 +127,11 @@ public class ColorMorph : MonoBehaviour {
 	void OnEnable() {
 		_dirty = true;
 
+		// Release the instance made by an earlier enable before a new one replaces it
+		if (mesh != null) {
+			Destroy(mesh);
+		}
+
 		SkinnedMeshRenderer	skin	= GetComponent<SkinnedMeshRenderer>();
 
 		if (skin != null) {
