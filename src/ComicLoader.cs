@@ -145,8 +145,9 @@ public class ComicLoader : MonoBehaviour {
 		if(atComicEnd) {
 			continueButton.gameObject.SetActive(true);
 			BBJuice.ScaleTo(continueButton.gameObject, Vector3.one, 0.3f, BBJuice.Options.TweenCubicOut());
-			// Paired with the RemoveListener in HideContinue; showing twice without hiding adds
-			// Continue twice.
+			// Paired with the RemoveListener in HideContinue; removed first so repeated shows
+			// register Continue only once.
+			continueButton.onClick.RemoveListener(Continue);
 			continueButton.onClick.AddListener(Continue);
 		}
 
@@ -234,7 +235,6 @@ public class ComicLoader : MonoBehaviour {
 			yield break;
 		}
 
-		ShowPanel(comicPanelGroup, null);
 		comicResource = Resources.Load<ComicViewer>("StoryPanels/" + level.comicPanel);
 
 		if(comicResource == null) {
@@ -243,6 +243,7 @@ public class ComicLoader : MonoBehaviour {
 			yield break; 
 		}
 
+		ShowPanel(comicPanelGroup, null);
 		comicViewer = Instantiate(comicResource) as ComicViewer;
 
 		// Reset local transform after parenting so the prefab sits at the page origin at unit
