@@ -178,16 +178,15 @@ public class ComicViewer : MonoBehaviour {
 
 		Vector3 scale = Scale(regions[_position].size);
 
-		// Chooses width or height fit: a region wider than tall and no wider in aspect than the
-		// parent fits width, otherwise height fits. Example: region 400x200 in a 800x600 parent
+		// Chooses width or height fit: a region at least as wide in aspect as the parent fits
+		// width, otherwise height fits. Example: region 400x200 in a 800x600 parent
 		// fits width, scale 2.
 		var rectAspect = scale.x / scale.y;
 		var aspect = _parentRect.rect.width / _parentRect.rect.height;
 
-		var s = scale.x > scale.y;
 		var a = aspect > rectAspect;
 
-		if(s && !a) {
+		if(!a) {
 			scale = Vector3.one / (scale.x / _parentRect.rect.width);
 		}else{
 			scale = Vector3.one / (scale.y / _parentRect.rect.height);
@@ -211,9 +210,9 @@ public class ComicViewer : MonoBehaviour {
 
 		// Compares the requested position, not the clamped one, so a request past the end does not
 		// post ComicEnd again.
-		if(position == regions.Count - 1 && position != lastPosition) {
+		if(position == regions.Count - 1 && (position != lastPosition || !animate)) {
 			Messenger.Post(Signals.ComicEnd);
-		}else if(position <= regions.Count - 1 && lastPosition == regions.Count - 1) {
+		}else if(position <= regions.Count - 1 && _position != lastPosition && lastPosition == regions.Count - 1) {
 			Messenger.Post(Signals.ComicLeaveEnd);
 		}
 	}
