@@ -323,7 +323,10 @@ public class CrumblingPlatform : MonoBehaviour, IDependable
 	{
 		crumblables.ForEach(c => c.Recover());
 
-		_graphic.enabled = true;
+		if (_graphic != null)
+		{
+			_graphic.enabled = true;
+		}
 
 		ShowCrumble(_recoverDuration, 0.0F, () =>
 		            {
