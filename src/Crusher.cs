@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class Crusher: MonoBehaviour
 {
@@ -8,6 +9,7 @@ public class Crusher: MonoBehaviour
 	{
 		if (collision.contacts.Length > 0)
 		{
+			HashSet<Crushable> crushed = new HashSet<Crushable>();
 			for (int i = 0; i < collision.contacts.Length; i++)
 			{
 				Crushable crushable = null;
@@ -18,7 +20,7 @@ public class Crusher: MonoBehaviour
 					Crushable.Get(collision.contacts[i].otherCollider.attachedRigidbody, out crushable))
 				{
 					// The comparison is strict: resistance equal to the force survives.
-					if (crushable.crushResistence < crushForce)
+					if (crushable.crushResistence < crushForce && crushed.Add(crushable))
 					{
 						crushable.Kill();
 					}

@@ -70,6 +70,7 @@ public class RollingSounds : MonoBehaviour
 
                 if (!string.IsNullOrEmpty(_hitGround))
                     SoundFactory.Prefetch(_hitGround).Play().SetPosition(contact.point, false).SetVolume(_hitVolume * (collision.relativeVelocity.magnitude / 15));
+                break;
             }
         }
     }
