@@ -119,6 +119,11 @@ public class DetailCloudMeshDistribute : DetailCloud
 						uvSamples = new Vector2[uvSamplesRequired];
 						alphaSamples = new float[uvSamplesRequired];
 						//prepare a readable texture
+						if (_readableSampleTexture != null)
+						{
+								DestroyImmediate (_readableSampleTexture);
+								_readableSampleTexture = null;
+						}
 						if (_readableSampleTexture == null)
 						{
 								RenderTexture tempTexture = RenderTexture.GetTemporary (_sampleTexture.width, _sampleTexture.height);
@@ -142,6 +147,10 @@ public class DetailCloudMeshDistribute : DetailCloud
 										indices.Add (p);
 								}
 						}
+						if (indices.Count == 0)
+						{
+								uvSamplesRequired = 0;
+						}
 						// The loop always runs once per sample, so this cap is never the first
 						// limit reached.
 						safetyFlag = uvSamplesRequired * 5;
@@ -156,11 +165,15 @@ public class DetailCloudMeshDistribute : DetailCloud
 								//shuffle indices to avoid patterns
 								if (indicesListIndex == 0)
 								{
-										indices.Sort (delegate(int a, int b) {
-												return UnityEngine.Random.Range (-1, 1);
-										});
+										for (int s = indices.Count - 1; s > 0; s--)
+										{
+												int r = UnityEngine.Random.Range (0, s + 1);
+												int tmp = indices [s];
+												indices [s] = indices [r];
+												indices [r] = tmp;
+										}
 								}
-								// Throws if no pixel reaches the cutoff, because indices is empty.
+								// indices is not empty here, as an empty list leaves no samples required.
 								alphaSamples [i] = Mathf.InverseLerp (_sampleTextureCutoff, 1, pixels [indices[indicesListIndex]].a);
 								// transform texture space coordinate to UVspace
 								uvSamples [i] = new Vector2 (indices [indicesListIndex] % tw * texelX, indices[indicesListIndex] / tw * texelY);
@@ -348,6 +361,21 @@ public class DetailCloudMeshDistribute : DetailCloud
 				// Rejections by the mask or angle limit eat into this budget, so masked meshes can
 				// end with fewer instances.
 				int raySafetyCount = samplesRequired * 100;
+
+				//prepare a readable texture
+				if (_sampleTexture != null)
+				{
+						if (_readableSampleTexture != null)
+						{
+								DestroyImmediate (_readableSampleTexture);
+						}
+						RenderTexture tempTexture = RenderTexture.GetTemporary (_sampleTexture.width, _sampleTexture.height);
+						Graphics.Blit (_sampleTexture, tempTexture);
+						_readableSampleTexture = new Texture2D (_sampleTexture.width, _sampleTexture.height, TextureFormat.ARGB32, false);
+						RenderTexture.active = tempTexture;
+						_readableSampleTexture.ReadPixels (new Rect (0, 0, _sampleTexture.width, _sampleTexture.height), 0, 0);
+						RenderTexture.ReleaseTemporary(tempTexture);
+				}
 				
 				u = 1.0f;
 				triID = -1;
@@ -372,7 +400,7 @@ public class DetailCloudMeshDistribute : DetailCloud
 						if (_sampleTexture != null)
 						{
 								// GetPixelBilinear requires a readable texture.
-								Color col = _sampleTexture.GetPixelBilinear (uvSample.x, uvSample.y);
+								Color col = _readableSampleTexture.GetPixelBilinear (uvSample.x, uvSample.y);
 								if (col.a < _sampleTextureCutoff)
 								{
 										continue;
