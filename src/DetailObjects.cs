@@ -238,7 +238,7 @@ public class DetailObjects : MonoBehaviour {
 				// rebuild for the same seed.
 				UnityEngine.Random.seed = simpleSeed + c;
 
-				localCount = UnityEngine.Random.Range(minPrototype , maxPrototype);
+				localCount = UnityEngine.Random.Range(minPrototype , maxPrototype) - 1;
 
 				for (int i = 0; i < localCount; i++) {
 					sInstanceData.Add(new DetailCloudInstanceData(
@@ -381,7 +381,7 @@ public class DetailObjects : MonoBehaviour {
 
 			// The angle to the reference up, divided by falloffAngle in radians, gives the curve
 			// input; 45 degrees with a 90 degree falloff samples at 0.5.
-			iScale *= angleSizeFalloff.Evaluate((Mathf.Acos(Vector3.Dot(gravityBasedNormal, referenceUp)))/(falloffAngle*Mathf.Deg2Rad));
+			iScale *= angleSizeFalloff.Evaluate((Vector3.Angle(gravityBasedNormal, referenceUp)*Mathf.Deg2Rad)/(falloffAngle*Mathf.Deg2Rad));
 		}
 		#endregion
 
