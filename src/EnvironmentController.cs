@@ -101,6 +101,7 @@ public class EnvironmentController: MonoBehaviour
 			                     {
 				GameObject.Destroy(h.instance.gameObject);
 			});
+			musicHandles.Clear();
 		}
 	}
 
