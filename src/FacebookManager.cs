@@ -11,7 +11,7 @@ public class FacebookManager : Singleton<FacebookManager>
 		LoggedIn
 	}
 	
-	public const string Link = "http://www.game-site.example/game/\0";
+	public const string Link = "http://www.game-site.example/game/";
 	public const string LinkName = "Jungle Beat";
 	public const string LinkCaption = "Jungle Beat";
 	public const string LinkDescription = "Check out this cool game I have been playing!";

@@ -347,7 +347,7 @@ public class GameController : MonoBehaviour
   {
     StartCoroutine(
       FacebookManager.Feed(
-        "http://www.game.example/play/\0", 
+        "http://www.game.example/play/", 
         "Jungle Beat",
         "Jungle Beat",
         "Check out this cool game I have been playing!", 

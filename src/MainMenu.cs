@@ -456,7 +456,7 @@ public class MainMenu : MonoBehaviour {
 
 	public void FacebookClicked() {
 		Debug.Log("Clicked facebook button");
-		StartCoroutine(FacebookManager.Feed("http://www.game-site.example/the-game/\0", "Jungle Beat", "Jungle Beat", "Check out this cool game I have been playing!", string.Empty, FacebookClickedCallBack));
+		StartCoroutine(FacebookManager.Feed("http://www.game-site.example/the-game/", "Jungle Beat", "Jungle Beat", "Check out this cool game I have been playing!", string.Empty, FacebookClickedCallBack));
 	}
 
 	void SetInitialPanelPositions() {

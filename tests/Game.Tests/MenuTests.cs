@@ -362,7 +362,7 @@ namespace Game.Tests
 			FB.CancelLogin = false;
 			Click("FacebookButton");
 			Assert.Equal(FacebookManager.FacebookStatus.LoggedIn, FacebookManager.Status);
-			Assert.Equal(new[] { "http://www.game-site.example/the-game/\0" }, FB.Posted);
+			Assert.Equal(new[] { "http://www.game-site.example/the-game/" }, FB.Posted);
 			Assert.Contains("Message has been sent.", log);
 
 			Click("TwitterButton");
