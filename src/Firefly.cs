@@ -10,7 +10,7 @@ public class Firefly : JBCharacter
 	private bool 		_whiteLight;
 
 	public bool whiteLight
-	{ get { return _whiteLight; } set { _whiteLight = value; if(_whiteLight) ValidateWhiteLight(); } }
+	{ get { return _whiteLight; } set { _whiteLight = value; ValidateWhiteLight(); } }
 
 	protected override void OnEnable ()
 	{
