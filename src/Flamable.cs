@@ -146,7 +146,9 @@ public class Flamable : MonoBehaviour {
 	}
 	
 	void OnExtinguish(bool byWater){
-		_fireParticleSource.emissionEnabled = false;
+		if (_fireParticleSource){
+			_fireParticleSource.emissionEnabled = false;
+		}
 		_isOnFire = false;
 
 		if (_extinguishParticleSource != null) {
