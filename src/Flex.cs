@@ -66,6 +66,12 @@ public class Flex : MonoBehaviour {
 	void OnEnable() {
 		SkinnedMeshRenderer	skin	= GetComponent<SkinnedMeshRenderer>();
 
+		// Release the instance made by a previous enable before making a new one
+		if (mesh != null) {
+			Destroy(mesh);
+			mesh = null;
+		}
+
 		if (skin != null) {
 			// Initialize mesh
 			if (sharedMesh == null) {
@@ -103,6 +109,15 @@ public class Flex : MonoBehaviour {
 		vertices			= mesh.vertices;
 		baseVertices		= sharedMesh.vertices;
 		Validate();
+
+		// The new instance starts from the base shape, so every shape must be applied again
+		if (values != null) {
+			for (int i=0; i<values.Length; i++) {
+				if (values[i] != null) {
+					values[i].dirty	= true;
+				}
+			}
+		}
 	}
 
 	void OnBecameInvisible() {
