@@ -68,7 +68,9 @@ public class FreezeBuff : Buff {
 
             System.Action<Crushable> onCrush = null;
             onCrush = delegate(Crushable cr) {
-                AnimateUnfreeze(_character);
+                if (_character != null) {
+                    AnimateUnfreeze(_character);
+                }
                 // Unsubscribes itself so that one crush unfreezes only once.
                 cr.onCrush -= onCrush;
             };
