@@ -134,9 +134,6 @@ public class GlobalObject<T> : MonoBehaviour where T : UnityEngine.MonoBehaviour
     protected virtual void Awake()
     {
         DontDestroyOnLoad(this.gameObject);
-        // Clearing first means whichever object awakes last becomes the instance, and
-        // ValidateInstance then always takes the empty branch.
-        GlobalObject<T>._instance = null;
         ValidateInstance();
     }
 
