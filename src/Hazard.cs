@@ -118,6 +118,7 @@ public class Hazard : MonoBehaviour
 			if (!affectedBodies.Contains(collision.collider.attachedRigidbody))
 			{
 				Damage(collision.collider.attachedRigidbody);
+				break;
 			}
 		}
 	}
