@@ -246,9 +246,9 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
       return;
     }
 
-    // When custom colours are off, an empty property block is set so earlier overrides are
-    // cleared. This reads data without a null check.
-    if(!overrideMaterialColors || !data.allowCustomColors) {
+    // When custom colours are off, or there is no block data, an empty property block is set so
+    // earlier overrides are cleared.
+    if(!overrideMaterialColors || data == null || !data.allowCustomColors) {
       if(meshRenderer != null) {
         block = new MaterialPropertyBlock();
         meshRenderer.SetPropertyBlock(block);
@@ -539,13 +539,13 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
   				float testX = start.x + width / 2f - EdgeTileSize;
   				// Converts a block-local x into a centre-tile column, counted from the inside of
   				// the left edge. The +1 applied later makes column 0 the left edge cell.
-  				int sx = Mathf.CeilToInt(testX / centerScale.x * tileSize);
+  				int sx = Mathf.CeilToInt(testX / (centerScale.x * tileSize));
 
   				testX = end.x + width / 2f - EdgeTileSize;
-  				int ex = Mathf.CeilToInt(testX / centerScale.x * tileSize);
+  				int ex = Mathf.CeilToInt(testX / (centerScale.x * tileSize));
 
   				float testY = start.y + height / 2f - EdgeTileSize;
-  				int sy = Mathf.CeilToInt(testY / centerScale.y);
+  				int sy = Mathf.CeilToInt(testY / (centerScale.y * tileSize));
 
   				// Features that would land on the top or bottom border row, or outside the block,
   				// are dropped.
