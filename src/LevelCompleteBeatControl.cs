@@ -71,6 +71,8 @@ public class LevelCompleteBeatControl : MonoBehaviour
 		beatE.SetActive(false);
 		beatA.SetActive(false);
 		beatT.SetActive(false);
+		for (int i = 0; i < beats.Length; i++)
+			beats[i].SetActive(false);
 	}
 
 	void Show(GameObject beat)
