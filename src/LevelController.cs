@@ -189,13 +189,14 @@ public class LevelController : MonoBehaviour
 				
 				if( chars[j] == chars[i] )
 				{
-					// Inserting at the front keeps deleteChars in descending order, so RemoveAt
+					// deleteChars is sorted into descending order before removal, so RemoveAt
 					// below never shifts an index that is still to be removed.
 					deleteChars.Insert( 0, j );
 				}
 			}
 		}
 		
+		deleteChars.Sort( ( a, b ) => b.CompareTo( a ) );
 		deleteChars.ForEach( r => chars.RemoveAt( r ) );
 			
 		PlayerControl.SetList( chars );
