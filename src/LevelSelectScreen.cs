@@ -164,15 +164,15 @@ public class LevelSelectScreen : ScreenBase
 
         for (int i = 0; i < levelButtons.Count; i++)
         {
-            // Slots with no level behind them fall to the else branch and are activated here, even
-            // though creation left them inactive.
+            // Slots with no level behind them fall to the else branch and stay inactive, as
+            // creation left them.
             if ((LevelManager.Instance.levels.Count > i) && !ProfileController<Profiles, Profile>.CurrentProfile.IsLevelUnlocked(i))
             {
                 levelButtons[i].gameObject.SetActive(false);
             }
             else
             {
-                levelButtons[i].gameObject.SetActive(true);
+                levelButtons[i].gameObject.SetActive(LevelManager.Instance.levels.Count > i);
             }
             levelButtons[i].enabled = enabled;
         }
