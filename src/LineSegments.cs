@@ -24,6 +24,7 @@ public class LineSegments : MonoBehaviour
 
         public void WriteToMesh(Mesh mesh)
         {
+            mesh.Clear();
             mesh.vertices   = this.vertices;
             mesh.triangles  = this.triangles;
             mesh.uv         = this.uv;
