@@ -18,14 +18,15 @@ public class MaterialFactory : MonoBehaviour
         get
         {
             // The combined list is rebuilt when empty or after any factory enables or disables.
-            // AddRange appends to the existing list without clearing it, so the same materials can
-            // appear more than once; Find still returns the first match.
+            // The existing list is cleared before AddRange, so only enabled factories contribute;
+            // Find returns the first match.
             if ((_globalMaterials == null) || (_globalMaterials.Count == 0) || dirty)
             {
                 if (_globalMaterials == null)
                 {
                     _globalMaterials = new List<Material>();
                 }
+                _globalMaterials.Clear();
 
                 if (factories != null)
                 {
