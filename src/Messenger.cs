@@ -355,16 +355,24 @@ public class Messenger : MonoBehaviour
 		}
 	}
 	
+	// True for a null listener or one whose instance target is gone or destroyed. Static handlers are kept.
+	private static bool IsDeadListener(HandledListener s)
+	{
+		if (s == null) return true;
+		if (s.handler.Method.IsStatic) return false;
+		object target = s.handler.Target;
+		return target == null || (target is UnityEngine.Object && (UnityEngine.Object)target == null);
+	}
+
 	public void DispatchMessage(Message message)
 	{
 		Type messageType = message.GetType();
 		
 		if ((handledListeners != null) && handledListeners.ContainsKey(messageType)) 
 		{
-			// Listeners with a null target are purged before each dispatch. Static-method handlers
-			// are therefore dropped the first time a message goes out, and only instance handlers
-			// survive.
-			handledListeners [messageType].RemoveAll(s => s==null || s.handler.Target == null);
+			// Listeners whose target is missing or destroyed are purged before each dispatch.
+			// Static-method handlers are kept.
+			handledListeners [messageType].RemoveAll(IsDeadListener);
 			
 			if (debug)    Debug.Log(messageType + " (receivers "+handledListeners [messageType].Count+")");
 
@@ -396,7 +404,7 @@ public class Messenger : MonoBehaviour
 		
 		if ((handledListeners != null) && handledListeners.ContainsKey(messageType)) 
 		{
-			handledListeners [messageType].RemoveAll(s => s==null || s.handler.Target == null);
+			handledListeners [messageType].RemoveAll(IsDeadListener);
 			
 			if (debug)    
 				Debug.Log(messageType + " (receivers "+handledListeners [messageType].FindAll(l => l.signal == signal).Count+")");
