@@ -317,12 +317,12 @@ public class ObjectRegistry : ScriptableObject
     }
     
     /// <summary>
-    /// Exits early when the table already exists with a different count from the array, or when
+    /// Exits early when the table already exists with the same count as the array, or when
     /// there are no registers.
     /// </summary>
     private void HashRegister()
     {
-        if (_registers != null && _registers.Count != registers.Length || registers == null)
+        if (registers == null || _registers != null && _registers.Count == registers.Length)
         {
             return;
         }
