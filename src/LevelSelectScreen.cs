@@ -27,6 +27,7 @@ public class LevelSelectScreen : ScreenBase
     private         BBGesture.BBGestureTouch _touch2;
     private         bool _zooming;
     private         float _lastZoom;
+    private         float _downDelta;
 
     public          float   ZoomLevel
     {
@@ -498,6 +499,7 @@ public class LevelSelectScreen : ScreenBase
         if (!wasZooming && _zooming)
         {
             _lastZoom = _zoomLevel;
+            _downDelta = (_touch1.position - _touch2.position).magnitude;
         }
 
         if ((_touch1 != null) && (_touch2 != null))
@@ -506,10 +508,10 @@ public class LevelSelectScreen : ScreenBase
             {
                 if (touch.phase == TouchPhase.Moved)
                 {
-                    // The pinch compares current finger spacing with spacing at touch-down. The
+                    // The pinch compares current finger spacing with spacing at zoom start. The
                     // result is divided by sensitivity, so e.g. a 0.05 spacing gain at 0.1 adds
                     // 0.5 to zoom before clamping.
-                    float   lastDelta = (_touch1.downPosition - _touch2.downPosition).magnitude;
+                    float   lastDelta = _downDelta;
                     float   delta     = (_touch1.position     - _touch2.position).magnitude;
 
                     ZoomLevel = _lastZoom + (delta - lastDelta) / _zoomSensitivity;

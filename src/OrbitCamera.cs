@@ -310,9 +310,9 @@ public class OrbitCamera : MonoBehaviour
                 if (this.down1 >= 0 && this.down2 >= 0) {
                     if (this.downDistance < 0)
                     {
-                        // The start distance uses the positions captured when each finger went
-                        // down, not the positions at the moment the second finger arrives.
-                        this.downDistance = (this.downPosition2 - this.downPosition1).magnitude;
+                        // The start distance uses the positions at the moment both fingers are
+                        // down, not the positions captured when each finger went down.
+                        this.downDistance = (UserInput.PositionByID(this.down2) - UserInput.PositionByID(this.down1)).magnitude;
                     }
                     if (this.downOrbitDistance < 0)
                     {
