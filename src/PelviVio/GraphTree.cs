@@ -89,7 +89,7 @@ namespace PelviVio
 
             // Walks backwards because RemoveEdge shrinks this same live read-only list while it is
             // being iterated.
-            for(int i = edges.Count - 1; i >= 0; i--)
+            for(int i = edges.Count - 1; i >= 0; i = Mathf.Min(i - 1, edges.Count - 1))
                 RemoveEdge(edges[i]);
 
             // Dictionaries are cleared only after the edges go, since RemoveEdge needs both nodes
