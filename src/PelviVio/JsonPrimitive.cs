@@ -292,7 +292,7 @@ namespace PelviVio
 			{
 				return ((bool)_value) ? _TRUE_STRING : _FALSE_STRING;
 			}
-			return _value.ToString();
+			return Convert.ToString(_value, CultureInfo.InvariantCulture);
 		}
 
 		internal override void Append(StringBuilder builder)
@@ -309,7 +309,7 @@ namespace PelviVio
 				builder.Append(((bool)_value) ? _TRUE_STRING : _FALSE_STRING);
 				return;
 			}
-			builder.Append(_value);
+			builder.Append(Convert.ToString(_value, CultureInfo.InvariantCulture));
 		}
 	}
 }
