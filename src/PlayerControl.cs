@@ -116,7 +116,7 @@ public class PlayerControl : Singleton<PlayerControl>
         // RemoveAll drops every duplicate reference, not just the first.
         _characterList.RemoveAll(c => c == character);
         // A negative index makes SetCharacter pick the last entry in the list.
-        if (Instance != null && _characterList.Count > 1)
+        if (Instance != null && _characterList.Count > 0)
             Instance.SetCharacter(-1);
     }
 
