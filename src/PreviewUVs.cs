@@ -114,6 +114,9 @@ public class PreviewUVs : MonoBehaviour
 				channelColors[channel].a = _brightness;
 				Gizmos.color = channelColors[channel];
 
+				if (uvs[channel].Length == 0)
+					continue;
+
 				// Every three indices form one triangle.
 				for (int i = 0; i < triangles.Length; i += 3)
 				{
