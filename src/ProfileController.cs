@@ -582,9 +582,9 @@ public class ProfileController<P, T> : GlobalObject<P> where P : ProfileControll
 
 	public static T GetProfile(int profileIndex, bool createIfMissing = false)
 	{
-		// Assumes profileIndex is within maxProfiles when the cache exists; a larger index throws
-		// here before any range check.
-		if(profiles != null && profiles[profileIndex] != null)
+		// The cache is only read for indices within it; other indices fall through to the range
+		// check in LoadProfile.
+		if(profiles != null && profileIndex >= 0 && profileIndex < profiles.Length && profiles[profileIndex] != null)
 		{
 			return profiles[profileIndex];
 		}
