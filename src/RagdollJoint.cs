@@ -35,7 +35,7 @@ public class RagdollJoint : MonoBehaviour {
 		SetFreezeForce(argForce);
 
 		_joint.configuredInWorldSpace	= false;
-		_joint.connectedBody			= lastJoint.connectedBody;
+		_joint.connectedBody			= lastJoint != null ? lastJoint.connectedBody : null;
 	}
 	
 	public void Unfreeze() {
