@@ -17,9 +17,9 @@ public class RandomRotation : MonoBehaviour {
 	public float RandomValue {
 		get {
 			if(_quantize > 0) {
-				// With quantize set, keeps only the fractional part of the scaled value, giving a
-				// result of magnitude below 1/quantize.
-				return ((Random.Range(-180f, 180f) * _quantize) % 1) / _quantize;
+				// With quantize set, rounds the scaled value to a whole number, giving a
+				// result that is a multiple of 1/quantize.
+				return Mathf.Round(Random.Range(-180f, 180f) * _quantize) / _quantize;
 			}
 			return Random.Range(-180f, 180f);
 		}
