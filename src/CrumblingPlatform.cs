@@ -193,20 +193,21 @@ public class CrumblingPlatform : MonoBehaviour, IDependable
 	{
 		DestroyAfterCrumble destroyCrumble = null;
 
-		for (int i = 0; i < collision.contacts.Length; ++i)
+		// Exit events carry no contacts; the collider itself then stands for one contact.
+		for (int i = 0; i < Mathf.Max(collision.contacts.Length, 1); ++i)
 		{
 			if (!_onlyDestroyByInitiator || DestroyAfterCrumble.Get(collision.collider, out destroyCrumble))
 			{
 				// Contacts at or below the pivot height are ignored, so only hits from above
 				// count.
-				if (_onlyCrumbleFromTop && (collision.contacts[i].point.y <= transform.position.y))
+				if (_onlyCrumbleFromTop && ((collision.contacts.Length > 0 ? collision.contacts[i].point.y : collision.collider.transform.position.y) <= transform.position.y))
 					continue;
 
-				if (string.IsNullOrEmpty(_colliderTag) || collision.contacts[i].otherCollider.CompareTag(_colliderTag))
+				if (string.IsNullOrEmpty(_colliderTag) || collision.collider.CompareTag(_colliderTag))
 				{
 					// A body without a rigidbody, or a maximum mass of zero or less, always
 					// passes; otherwise the body must be heavier than the maximum.
-					if (collision.contacts[i].otherCollider.attachedRigidbody == null || _maximumMass <= 0 || collision.contacts[i].otherCollider.attachedRigidbody.mass > _maximumMass)
+					if (collision.collider.attachedRigidbody == null || _maximumMass <= 0 || collision.collider.attachedRigidbody.mass > _maximumMass)
 					{
 						Crumble();
 

@@ -102,19 +102,16 @@ public class RollingSounds : MonoBehaviour
 
     private void OnCollisionExit(Collision collision)
     {
-        foreach (var contact in collision.contacts)
+        // Leaving the tracked ground ends the roll loop; leaving any other collider leaves it
+        // running.
+        if (collision.collider == _grounded)
         {
-            // Leaving the tracked ground ends the roll loop; leaving any other collider leaves it
-            // running.
-            if (contact.otherCollider == _grounded)
-            {
-                _grounded = null;
+            _grounded = null;
 
-                if (_rollHandle != null)
-                {
-                    _rollHandle.Remove();
-                    _rollHandle = null;
-                }
+            if (_rollHandle != null)
+            {
+                _rollHandle.Remove();
+                _rollHandle = null;
             }
         }
     }
