@@ -245,8 +245,7 @@ public class SegmentRenderer : MonoBehaviour {
         UpdateMesh();
     }
 
-    void OnPreRender() {
-		Debug.Log(Camera.current);
+    void OnWillRenderObject() {
         if(_constantUpdate) {
             UpdateMesh();
         }
