@@ -90,11 +90,7 @@ public class SoundFactoryPrototype
 			// in a new order.
 			if(randomizeList && cycleIncrement + 1 >= clips.Count)
 			{
-				clips.Sort(delegate(AudioClip x, AudioClip y){
-					// A random comparer is not consistent, so this gives an irregular order rather
-					// than a uniform shuffle.
-					return UnityEngine.Random.Range(-1, 2);
-				});
+				ShuffleClips();
 			}
 			cycleIncrement = (cycleIncrement + 1) % clips.Count;
 			return result;
@@ -132,9 +128,18 @@ public class SoundFactoryPrototype
 		cycleIncrement = 0;
 		if(randomizeList)
 		{
-			clips.Sort(delegate(AudioClip x, AudioClip y){
-				return UnityEngine.Random.Range(-1, 2);
-			});
+			ShuffleClips();
+		}
+	}
+
+	private void ShuffleClips()
+	{
+		for(int i = clips.Count - 1; i > 0; i--)
+		{
+			int j = UnityEngine.Random.Range(0, i + 1);
+			AudioClip tmp = clips[i];
+			clips[i] = clips[j];
+			clips[j] = tmp;
 		}
 	}
 }
