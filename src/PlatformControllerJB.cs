@@ -1531,6 +1531,7 @@ public class PlatformControllerJB : MonoBehaviour
     }
     void UpdatePushableMass()
     {
+        pushable.RemoveAll( p => p == null );
         pushableMass = 0f;
         pushable.ForEach( p => pushableMass += p.mass );
     }

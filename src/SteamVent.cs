@@ -143,6 +143,7 @@ public class SteamVent : MonoBehaviour
 			// body takes the jet branch and gets pushed.
 			if (!other.isTrigger && !_localBodies.Contains(component))
 			{
+				_localBodies.RemoveAll((Rigidbody l) => l == null);
 				_localBodies.Add(component);
 				_localBodies.Sort(SortRigidbodiesByMass);
 				if (_primaryBody == null || primaryBody != _localBodies[0])
@@ -174,7 +175,8 @@ public class SteamVent : MonoBehaviour
 	{
 		// A body that is disabled or deactivated never raises OnTriggerExit, so it is dropped here
 		// by hand.
-		if (primaryBody != null && (!primaryBody.GetComponent<Collider>().enabled || !primaryBody.gameObject.activeInHierarchy))
+		Collider bodyCollider = primaryBody != null ? primaryBody.GetComponentInChildren<Collider>() : null;
+		if (primaryBody != null && (bodyCollider == null || !bodyCollider.enabled || !primaryBody.gameObject.activeInHierarchy))
 		{
 			_localBodies.RemoveAll((Rigidbody b) => b == primaryBody);
 			primaryBody = ((_localBodies.Count <= 0) ? null : _localBodies[0]);
