@@ -307,6 +307,7 @@ public class SwipeGesture : MonoBehaviour {
 		// DETECT TOUCHES
 		if(UserInput.Down()) 
 		{
+			down = UserInput.Position();
 			SendTouch(SwipeGestureType.TouchDown);
 		}
 
