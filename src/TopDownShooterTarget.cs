@@ -32,7 +32,7 @@ public class TopDownShooterTarget : MonoBehaviour {
 			this.reticuleCamera = Camera.main;
 		}
 	}
-	private void FixedUpdate() {
+	private void Update() {
 		// Mouse input
 		if (Cursor.lockState == CursorLockMode.Locked) {
 			this.UpdateMouse();
@@ -73,7 +73,7 @@ public class TopDownShooterTarget : MonoBehaviour {
 		this.reticuleCameraRay = this.reticuleCamera.ScreenPointToRay(this.reticuleScreenPosition);
 		// The aiming plane is horizontal at the originator's height minus the offset, or at y =
 		// -offset when there is no originator.
-		this.reticulePlane.distance = (null == this.origionator ? 0 : this.origionator.transform.position.y) - this.origionatorPlaneOffset;
+		this.reticulePlane.distance = this.origionatorPlaneOffset - (null == this.origionator ? 0 : this.origionator.transform.position.y);
 		float reticuleCameraRayTravel;
 		// When the ray misses the plane, the reticule keeps its last position.
 		if (this.reticulePlane.Raycast(this.reticuleCameraRay, out reticuleCameraRayTravel)) {
