@@ -82,11 +82,13 @@ public class Tortoise : JBCharacter {
 	public override void OnDamage(Hazard hazard) {
 		base.OnDamage(hazard);
 
-		// Damage forces the tortoise back into its shell, though the renderer stays hidden here
-		// since ValidateShell is not called.
+		// Damage forces the tortoise back into its shell and shows the shell renderer again.
 		if(_shell != null) {
 			_shell.EnterShell(this);
 			_shell = null;
+
+			// show the shell renderer
+			ValidateShell();
 		}
 	}
 }
