@@ -55,7 +55,7 @@ public class Trampoline : MonoBehaviour, IRayCollidable {
                     player = collider.GetComponentInParent<JBCharacter>();
             }
 
-            Vector3 vel = body.velocity;
+            Vector3 vel = body != null ? body.velocity : Vector3.zero;
 
             if (player != null) {
                 // Firefly characters never bounce.
@@ -86,7 +86,8 @@ public class Trampoline : MonoBehaviour, IRayCollidable {
             graphic.transform.localScale = Vector3.one;
             BBJuice.ScaleFrom(graphic, new Vector3(1.7f, 0.6f, 1.7f), 1f, BBJuice.Options.TweenElasticOut().Single("bounce"));
 
-            Launch(body, vel);
+            if (body != null)
+                Launch(body, vel);
         }
 	}
 
