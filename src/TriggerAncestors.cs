@@ -25,19 +25,19 @@ public class TriggerAncestors : MonoBehaviour {
 
 	void OnTriggerEnter(Collider other) 
 	{
-		if(!string.IsNullOrEmpty(triggerEnter))
+		if(enabled && !string.IsNullOrEmpty(triggerEnter))
 			parent.SendMessage(triggerEnter, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnTriggerExit(Collider other) 
 	{
-		if(!string.IsNullOrEmpty(triggerExit))
+		if(enabled && !string.IsNullOrEmpty(triggerExit))
 			parent.SendMessage(triggerExit, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnTriggerStay(Collider other) 
 	{
-		if(!string.IsNullOrEmpty(triggerStay))
+		if(enabled && !string.IsNullOrEmpty(triggerStay))
 			parent.SendMessage(triggerStay, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
