@@ -59,7 +59,7 @@ public class TriggerGameObjectActive : MonoBehaviour
     void OnDisable()
     {
         // Disabling replays an exit for each collider still inside, so exit effects still run.
-        _triggerColliders.ForEach(c =>
+        new List<Collider>(_triggerColliders).ForEach(c =>
         {
             OnTriggerExit(c);
         });
@@ -85,7 +85,6 @@ public class TriggerGameObjectActive : MonoBehaviour
     }
     void OnTriggerStay(Collider other)
     {
-        Test(other, onTriggerStay);
         if(_requiresAllIncomingTargets)
         {
             Test(_triggerColliders, onTriggerStay);
@@ -97,7 +96,6 @@ public class TriggerGameObjectActive : MonoBehaviour
     }
     void OnTriggerExit(Collider other)
     {
-        Test(other, onTriggerExit);
         // RemoveAll drops every copy, so the tracked list no longer holds the collider that left.
         _triggerColliders.RemoveAll(c => c == other);
         if(_requiresAllIncomingTargets)
@@ -112,7 +110,6 @@ public class TriggerGameObjectActive : MonoBehaviour
 
     void OnCollisionEnter(Collision collision)
     {
-        Test(collision.collider, onCollisionEnter);
         if(!_collisionColliders.Contains(collision.collider))
         {
             _collisionColliders.Add(collision.collider);
@@ -128,7 +125,6 @@ public class TriggerGameObjectActive : MonoBehaviour
     }
     void OnCollisionStay(Collision collision)
     {
-        Test(collision.collider, onCollisionStay);
         if(_requiresAllIncomingTargets)
         {
             Test(_collisionColliders, onCollisionStay);
@@ -140,7 +136,6 @@ public class TriggerGameObjectActive : MonoBehaviour
     }
     void OnCollisionExit(Collision collision)
     {
-        Test(collision.collider, onCollisionExit);
         _collisionColliders.RemoveAll(c => c == collision.collider);
         if(_requiresAllIncomingTargets)
         {
