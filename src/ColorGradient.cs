@@ -18,10 +18,11 @@ public class ColorGradient : LevelBlockModifier {
 		/// <summary>
 		/// Returns 0 at or behind point1 and 1 at or beyond point2, measured along the direction
 		/// point1 to point2. Example: points 0 and 10 apart, point 4 along gives 0.4. Equal points
-		/// give a zero length and a division by zero.
+		/// give 0.
 		/// </summary>
 		public float Position(Vector3 localPoint) {
 			var length = (point2 - point1).magnitude;
+			if (length <= 0f) return 0f;
 			var plane1 = new Plane((point2 - point1) / length, point1);
 			var distToPoint = plane1.GetDistanceToPoint(localPoint);
 			return Mathf.Clamp01(distToPoint / length);

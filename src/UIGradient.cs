@@ -77,7 +77,7 @@ using UnityEngine.UI;
                 var vert = verts[i];
                 distance = plane.GetDistanceToPoint(vert.position);
                 
-                dFrac = distance / sqrMagnitude;
+                dFrac = sqrMagnitude > 0f ? distance / sqrMagnitude : 0f;
                 // Clamp holds colours past either end, Repeat restarts the gradient each line
                 // length, PingPong runs it back and forth; any other type leaves dFrac unclamped
                 // for Lerp, which clamps it.
