@@ -247,14 +247,12 @@ public class UserInput : MonoBehaviour
 	{
 		get
 		{
-			// When there are no touches, the last converted array is returned again. Callers can
-			// therefore see the previous frame's touches after all fingers lift. The array is
-			// empty only before any touch has been seen.
+			// When there are no touches, an empty array is returned.
 			if(Input.touches.Length > 0)
 			{
 				// Convert Touches to wrapped struct
 				_touches = new List<Touch>(Input.touches).ConvertAll( i => new bbTouch(i)).ToArray();
-			}else if (_touches == null)
+			}else
 			{
 				_touches = new bbTouch[0];
 			}

@@ -16,8 +16,6 @@ namespace Game.Tests
 		public ComponentTests()
 		{
 			ProfileController<Profiles, Profile>.profiles = null;
-			// UserInput hands on the last touches it saw while none are down; start from none.
-			SetStatic(typeof(UserInput), "_touches", null);
 			Cursor.lockState = CursorLockMode.None;
 		}
 
