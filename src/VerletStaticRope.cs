@@ -243,7 +243,7 @@ public class VerletStaticRope : MonoBehaviour
 
         // Unlike VerletStructure, modifiers is read without a null check here, and no effector is
         // initialized.
-        if (modifiers.Count > 0)
+        if (modifiers.Count > 0 && joints != null)
         {
             joints.ForEach(j => j.onResolveJoint = null);
         }
