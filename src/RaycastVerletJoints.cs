@@ -22,7 +22,7 @@ public class RaycastVerletJoints : VerletEffector {
 	{
 		foreach(var id in modifier.joints) {
 			// Skip the joint if the id is out of bounds
-			if(id >= verlet.joints.Count) continue;
+			if(verlet.joints == null || id >= verlet.joints.Count) continue;
 			verlet.joints[id].onResolveJoint += OnRaycastResolve;
 		}
 	}

@@ -76,7 +76,7 @@ public class VerletStaticRope : MonoBehaviour
 
             var deltaJoint = rope.points[index2].pos - rope.points[index1].pos;
             var deltaPos = deltaJoint.magnitude;
-            float difference = (deltaPos - length) / (deltaPos * (rope.points[index1].mass + rope.points[index2].mass));
+            float difference = deltaPos > 0f ? (deltaPos - length) / (deltaPos * (rope.points[index1].mass + rope.points[index2].mass)) : 0f;
 
             rope.points[index1].pos += rope.points[index1].mass * deltaJoint * difference;
             rope.points[index2].pos -= rope.points[index2].mass * deltaJoint * difference;

@@ -101,7 +101,7 @@ public class VerletStructure : MonoBehaviour
             // stretched to 2, masses 1 and 1 gives (2-1)/(2*2)=0.25, so each end moves 0.25*2=0.5
             // and the joint returns to 1. A pinned point (mass 0) does not move and the other
             // takes the whole correction. Points at the same position make deltaPos zero.
-            float difference = (deltaPos - length) / (deltaPos * (verlet.points[index1].mass + verlet.points[index2].mass));
+            float difference = deltaPos > 0f ? (deltaPos - length) / (deltaPos * (verlet.points[index1].mass + verlet.points[index2].mass)) : 0f;
             
             verlet.points[index1].pos += verlet.points[index1].mass * deltaJoint * difference;
             verlet.points[index2].pos -= verlet.points[index2].mass * deltaJoint * difference;
@@ -250,7 +250,8 @@ public class VerletStructure : MonoBehaviour
             // Clears joint callbacks before effectors initialize so no callback from an earlier
             // setup stays attached. If modifiers exist but there are no initial joints, joints is
             // still null at this point.
-            joints.ForEach(j => j.onResolveJoint = null);
+            if (joints != null)
+                joints.ForEach(j => j.onResolveJoint = null);
             modifiers.ForEach(e => e.Initialize(this));
         }
 
