@@ -10,6 +10,8 @@ public class WindAreaSwitch : MonoBehaviour
 	[SerializeField]
 	public bool isBlocked;
 
+	private int itemCount;
+
 	void OnTriggerEnter2D(Collider2D coll)
 	{
 		if (coll.gameObject.tag == "Item")
@@ -28,6 +30,7 @@ public class WindAreaSwitch : MonoBehaviour
 			}
 
 			// Any "Item" counts as blocking, even one not listed as a deactivator.
+			itemCount++;
 			isBlocked = true;
 			
 			// The switch expects its parent to hold the WindAreaController.
@@ -50,7 +53,8 @@ public class WindAreaSwitch : MonoBehaviour
 				}
 			}
 
-			isBlocked = false;
+			itemCount--;
+			isBlocked = itemCount > 0;
 			transform.parent.GetComponent<WindAreaController>().CheckWindBlockers();
 		}
 	}
