@@ -179,7 +179,7 @@ namespace ZENRITOR
 			else
 			{
 				// Calculate the clampped camera dollies based on zoom/height distance commands.
-				_dolly = Mathf.Clamp(_dolly + Zoom, _dollyMin, _dollyMax);
+				_dolly = Mathf.Clamp(_poiList.Count > 0 ? _dolly + Zoom : _dolly, _dollyMin, _dollyMax);
 			}
 			// Smoothly update the final dolly to create a zoom-in/zoom-out effect.
 			_smoothedDolly = Mathf.Clamp(Smoothed(_dolly, _smoothedDolly), _dollyMin, _dollyLimit);
