@@ -179,7 +179,7 @@ namespace ZENRITOR
 			// on the existing filter.
 			mesh.Clear();
 
-			if (path == null || path.Count == 0)
+			if (path == null || path.Count < 2)
 				return;
 
 			Vector3[] pathPoints = PathPoints;
