@@ -57,7 +57,7 @@ namespace ZalmeLio
 		
 		public static void Broadcast(int signal)
 		{
-			foreach(Hsm hsm in _all)
+			foreach(Hsm hsm in _all.ToList())
 			{
 				hsm.PostFiFo(new HsmEvent(signal));
 			}
@@ -65,7 +65,7 @@ namespace ZalmeLio
 
 		public static void Broadcast <TEventArg> (int signal, TEventArg eventArg)
 		{
-			foreach(Hsm hsm in _all)
+			foreach(Hsm hsm in _all.ToList())
 			{
 				hsm.PostFiFo(new HsmEvent<TEventArg>(signal, eventArg));
 			}
