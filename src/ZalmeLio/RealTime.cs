@@ -67,9 +67,9 @@ namespace ZalmeLio
                 lastTime = Time.realtimeSinceStartup;
             }
 
-            // This is frames per second since startup, not a delta: e.g. 600 frames at 10 s gives
-            // 60.
-            _smoothDeltaTime = Time.frameCount / Time.realtimeSinceStartup;
+            // This is the mean delta per frame since startup: e.g. 10 s over 600 frames gives
+            // about 0.0167.
+            _smoothDeltaTime = Time.realtimeSinceStartup / Time.frameCount;
         }
     }
 }
