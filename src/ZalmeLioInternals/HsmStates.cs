@@ -363,10 +363,10 @@ namespace ZalmeLioInternals
                         return true;
                     }
                 }
-                // Once a signal's candidates are used up, the event counts as handled even when
-                // every guard failed or it was only deferred.
+                // Once a signal's candidates are used up, the event counts as handled only when it
+                // was deferred; otherwise enclosing states get it.
                 if (++findIndex >= _transition.Length || _transition[findIndex].Signal != executedEvent.Signal) {
-                    return true;
+                    return eventRegister.DeferMax >= 0;
                 }
             }
             return false;
@@ -578,7 +578,8 @@ namespace ZalmeLioInternals
             while (sourceScope != null) {
                 for (; targetParent != null; targetParent = targetParent.Superstate) {
                     if (sourceScope == targetParent) {
-                        AssertParentRegion(scopeSource, scopeTarget);
+                        if (scopeSource != sourceScope && scopeTarget != targetParent)
+                            AssertParentRegion(scopeSource, scopeTarget);
                         return sourceScope;
                     }
                     scopeTarget = targetParent;

@@ -211,10 +211,10 @@ namespace bbHsmFrameworkInternals {
 					}
 				}
 
-				// Once entries matched the signal the event counts as consumed even if every guard
-				// failed or it was only deferred.
+				// Once every entry for the signal has been tried without a transition firing, the
+				// event is left for enclosing states unless this state deferred it.
 				if (++tIndex >= _transition.Length || _transition[tIndex].Signal != currentEvent.Signal) {
-					return true;
+					return eventRegister.DeferMax >= 0;
 				}
 			}
 
@@ -436,7 +436,8 @@ namespace bbHsmFrameworkInternals {
 					if (sourceAncestor == targetAncestor) {
 						// (A)[A(B)] or (A(B))[A] = A (local transition)
 						// (A(B))[A(A(B))] = A[B]
-						AssertParentRegion(sourceParent, targetParent);
+						if (sourceParent != sourceAncestor && targetParent != targetAncestor)
+							AssertParentRegion(sourceParent, targetParent);
 						return sourceAncestor;
 					}
 					// Traverse outward surface of target path
