@@ -404,19 +404,17 @@ public class bbPolyLineUtility
 		
 		float legLength = 1.0f;
 		
-		// Distances are compared squared. Subtracting squared leg lengths is not the same as
-		// subtracting distances, so a walk that crosses waypoints travels a different length than
-		// argDistance.
-		float remainingDist = argDistance * argDistance;
+		// Distance still to travel along the path.
+		float remainingDist = argDistance;
 		argPosition = argStartPosition;
 		argDirection = Vector3.forward;
 		while( remainingDist > Mathf.Epsilon && wayPointIndex < waypointsLength )
 		{
 			argDirection = argWaypoints[ wayPointIndex ] - argPosition;
-			legLength = argDirection.sqrMagnitude;
+			legLength = argDirection.magnitude;
 			if( legLength > remainingDist )
 			{
-				argPosition = argPosition + argDirection * Mathf.Sqrt( remainingDist / legLength );
+				argPosition = argPosition + argDirection * ( remainingDist / legLength );
 				break;
 			}
 			argPosition = argWaypoints[ wayPointIndex ];
@@ -425,16 +423,18 @@ public class bbPolyLineUtility
 			// Move up an index to the next waypoint.
 			++wayPointIndex;
 		}
-		// If argStartPosition already sits on a waypoint and no step happened, legLength can be 0,
-		// and this division gives infinity or NaN.
-		argDirection = argDirection * ( 1.0f / Mathf.Sqrt( legLength ) );
+		// If the last leg walked has zero length, legLength is 0 and the direction stays a zero vector.
+		if( legLength > 0.0f )
+		{
+			argDirection = argDirection * ( 1.0f / legLength );
+		}
 		
 		return wayPointIndex - argStartIndex;
 	}
 
 	static public Vector3[] BezierSpline( Vector3[] knots, int stepCount, bool closed )
 	{
-		int segmentCount = knots.Length - ( closed ? 0 : 1 );
+		int segmentCount = knots.Length / 4;
 		if( segmentCount < 1 )
 		{
 			return new Vector3[ 0 ];
@@ -451,8 +451,7 @@ public class bbPolyLineUtility
 
 	/// <summary>
 	/// Treats the knots as independent groups of four cubic Bezier control points, so segment s
-	/// uses knots 4s to 4s+3. The counts in BezierSpline assume one segment per knot, so most
-	/// segment calls there hit the range warning and return.
+	/// uses knots 4s to 4s+3. BezierSpline uses one segment per group of four knots.
 	/// </summary>
 	static public void BezierSplineSegment( Vector3[] spline, int startIndex, int segment, Vector3[] knots, int stepCount, bool closed )
 	{
@@ -559,9 +558,8 @@ public class bbPolyLineUtility
 		
 		for( int i = 0; i < count; ++i )
 		{
-			// Dividing the whole vector scales both x and y by maxX. Because of this, the sampled
-			// y values are also divided by maxX. A maxX of 0 gives infinity or NaN.
-			knots[ i ] /= maxX;
+			// Only x is divided by maxX; y is kept as it is. A maxX of 0 gives infinity or NaN.
+			knots[ i ] = new Vector2( knots[ i ].x / maxX, knots[ i ].y );
 		}
 
 		// loop the time around so that it's between the clipping x values.
