@@ -434,6 +434,13 @@ namespace Game.Tests
 			follow.PopTarget();
 			Engine.RunFrames(2);
 			Near(new Vector3(4f, 1f, -10f), follow.transform.position);
+			// A lone group too wide for the bounds stays, seen from as far as the bounds allow.
+			var wide = new GameObject("Wide").transform;
+			wide.position = new Vector3(120f, 1f, 0f);
+			follow.ClearTargets();
+			follow.PushTarget(a, wide);
+			Engine.RunFrames(60);
+			Assert.Equal(-follow.maxBoundsDistance, follow.transform.position.z, 1);
 
 			// Orbit: 20 behind the orbit point at 60 degrees down, looking at it.
 			Vector3 start = orbit.transform.position;

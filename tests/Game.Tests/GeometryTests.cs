@@ -230,7 +230,8 @@ namespace Game.Tests
 				block.width = 4f;
 				block.height = 3f;
 				block.useTopProfile = true;
-				block.topProfileCurve = new CatmullRomCurve { Keys = new[] { new Vector2(0f, 1f), new Vector2(1f, 1f) } };
+				// The profile's keys run to x 2; only x is scaled to the block, the height stays 1.
+				block.topProfileCurve = new CatmullRomCurve { Keys = new[] { new Vector2(0f, 1f), new Vector2(2f, 1f) } };
 				var gradient = go.AddComponent<ColorGradient>();
 				gradient.gradients = new List<ColorGradient.Gradient>
 				{

@@ -20,18 +20,39 @@ namespace Game.Tests
 			IState a = outer.CreateState("A", () => log.Add("+A"), () => log.Add("-A"));
 			IState b = outer.CreateState("B", () => log.Add("+B"), () => log.Add("-B"));
 			a.CreateTransition(Go, b, () => log.Add("A>B"), null, () => open);
+			// What A's closed guard leaves goes on to Outer.
+			outer.CreateTransition(Go, () => log.Add("Outer"));
 			hsm.Start();
 			Assert.Equal(new[] { "+Outer", "+A" }, log);
 
 			hsm.Post(Go);
 			Assert.True(a.Active);
 
+			// A machine that stops on the broadcast does not cut it short for the others.
+			var stopping = new Hsm("Stopping");
+			stopping.Root.CreateState("S").CreateTransition(Go, () => stopping.Stop());
+			stopping.Start();
 			open = true;
 			Hsm.Broadcast(Go);
 			Assert.True(b.Active);
 			Assert.True(outer.Active);
-			Assert.Equal(new[] { "+Outer", "+A", "-A", "A>B", "+B" }, log);
+			Assert.Equal(new[] { "+Outer", "+A", "Outer", "-A", "A>B", "+B" }, log);
 			hsm.Stop();
+
+			// Transitions reach down to a grandchild and back up to a grandparent.
+			var deep = new Hsm("Deep");
+			IState g = deep.Root.CreateState("G");
+			IState p = g.CreateState("P");
+			IState c = p.CreateState("C");
+			IState o = p.CreateState("O");
+			g.CreateTransition(Go, o);
+			o.CreateTransition(Stay, g);
+			deep.Start();
+			deep.Post(Go);
+			Assert.True(o.Active);
+			deep.Post(Stay);
+			Assert.True(c.Active);
+			deep.Stop();
 		}
 
 		[Fact]

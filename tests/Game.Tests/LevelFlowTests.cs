@@ -100,6 +100,25 @@ namespace Game.Tests
 			Click("ComicContinue");
 			Assert.True(RunUntil(() => Application.loadedLevelName == Scenes.LevelName));
 			Assert.True(Play());
+
+			// A comic of one page ends as soon as it shows, and paging it leaves nothing.
+			int ends = 0, leaves = 0;
+			Messenger.AddListener(ComicViewer.Signals.ComicEnd, m => ends++);
+			Messenger.AddListener(ComicViewer.Signals.ComicLeaveEnd, m => leaves++);
+			var page = new GameObject("Page").AddComponent<RectTransform>();
+			page.sizeDelta = new Vector2(800f, 600f);
+			RectTransform single = new GameObject("Single").AddComponent<RectTransform>();
+			single.SetParent(page, false);
+			single.sizeDelta = page.sizeDelta;
+			single.gameObject.AddComponent<CanvasGroup>();
+			var viewer = single.gameObject.AddComponent<ComicViewer>();
+			viewer.Regions = new List<Rect> { new Rect(0f, 0f, 1f, 1f) };
+			Engine.RunFrames(3);
+			viewer.PreviousPage();
+			viewer.NextPage();
+			Engine.RunFrames(3);
+			Assert.Equal(1, ends);
+			Assert.Equal(0, leaves);
 		}
 
 		[Fact]
@@ -230,6 +249,12 @@ namespace Game.Tests
 			float halfWidth = 20f * Mathf.Tan(30f * Mathf.Deg2Rad) * cam.GetComponent<Camera>().aspect;
 			Assert.Equal(-10f + halfWidth, cam.transform.position.x, 1);
 			Assert.Equal(-20f, cam.transform.position.z, 1);
+			// A pinch's zoom is added to the follow distance once.
+			cam.Zoom = 5f;
+			Place("Monkey", 20f);
+			Engine.RunFrames(180);
+			Assert.Equal(cam.FollowDolly + 5f, cam.Dolly, 3);
+			cam.Zoom = 0f;
 
 			// In the trigger the camera frames the character and the point of interest.
 			Place("Monkey", 40f);

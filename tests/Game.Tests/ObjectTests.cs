@@ -222,8 +222,15 @@ namespace Game.Tests
 				light = Body("Light", new Vector3(54f, 1f, 0f), 1f, false);
 				// It is put on its vent a little later.
 				light.gameObject.SetActive(false);
+				// A lone vent under a body whose collider is on a child.
+				Vent("VentC", 60f);
+				var rig = Obj("Rig", null, new Vector3(60f, 1f, 0f)).AddComponent<Rigidbody>();
+				rig.useGravity = false;
+				Obj("Hull", rig.transform, Vector3.zero).AddComponent<BoxCollider>();
 				return Walker("Ant", CharacterType.Ant, 0.5f);
 			});
+			var errors = new List<string>();
+			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text); });
 
 			// The crate splashes in, floats at the surface and drifts with the current.
 			Engine.RunFrames(30);
@@ -255,6 +262,8 @@ namespace Game.Tests
 			// A character walking into the pool is in water.
 			Walk(KeyCode.D, 40);
 			Assert.True(c.controller.inWater);
+			Application.RegisterLogCallback(null);
+			Assert.Empty(errors);
 		}
 
 		[Fact]

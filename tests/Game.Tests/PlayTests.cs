@@ -123,6 +123,11 @@ namespace Game.Tests
 			Assert.InRange(c[0].transform.position.x, -0.1f, 0.1f);
 			Assert.True(c[1].transform.position.x < 3f);
 			Assert.InRange(follow.transform.position.x, c[1].transform.position.x - 3f, c[1].transform.position.x + 3f);
+
+			// Taking the active character out hands control to the one left.
+			c[1].gameObject.SetActive(false);
+			Engine.RunFrames(1);
+			Assert.Same(c[0], PlayerControl.Instance.character);
 		}
 
 		[Fact]

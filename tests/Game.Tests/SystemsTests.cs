@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PelviVio;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -169,6 +170,14 @@ namespace Game.Tests
 			Assert.Equal(90f, box.transform.eulerAngles.y, 3);
 			Assert.Equal(2f, box.transform.position.x, 2);
 			Assert.Equal(2f, box.transform.localScale.y, 4);
+
+			// A move that is stopped gives the body back to physics.
+			BBJuice.MoveTo(box, Vector3.zero, 0.5f);
+			Engine.RunFrames(5);
+			Assert.True(body.isKinematic);
+			Assert.Equal(1, BBJuice.StopAll(box));
+			Engine.RunFrames(2);
+			Assert.False(body.isKinematic);
 		}
 
 		[Fact]
@@ -407,6 +416,10 @@ namespace Game.Tests
 		[Fact]
 		public void S3_ProfileJsonIsWrittenParsedBackAndRead()
 		{
+			// Written where the decimal separator is a comma, numbers still come out as JSON numbers.
+			CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			CultureInfo.CurrentCulture = comma;
 			var profile = new Profile();
 			profile.username = "Zed \"Z\" Smith";
 			profile.metrics.Set("jumps", 2.5f);
@@ -415,6 +428,7 @@ namespace Game.Tests
 			profile.unlockedLevels.Add(2);
 			profile.seenTutorials.Add("jump");
 			string text = profile.ToJsonObject().ToString();
+			CultureInfo.CurrentCulture = culture;
 
 			JsonElement parsed = Json.DeserializeToElement(text);
 			Assert.Equal(text, parsed.ToString());
