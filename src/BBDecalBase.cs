@@ -269,14 +269,14 @@ public class BBDecalBase : MonoBehaviour {
         // Each pass takes the renderer of the first remaining triangle, moves all its triangles
         // into one group and removes them, so the groups follow first-appearance order and every
         // renderer appears once.
-        List<BBDecalTriangle> sorce = new List<BBDecalTriangle>(triangles);
+        List<BBDecalTriangle> remaining = new List<BBDecalTriangle>(triangles);
 
-        while (sorce.Count > 0) {
-            MeshRenderer refRenderer = sorce[0].sourceRenderer;
-            var matchList = sorce.FindAll((s) => s.sourceRenderer == refRenderer);
+        while (remaining.Count > 0) {
+            MeshRenderer refRenderer = remaining[0].sourceRenderer;
+            var matchList = remaining.FindAll((s) => s.sourceRenderer == refRenderer);
 
             result.Add(matchList);
-            sorce.RemoveAll((s) => s.sourceRenderer == refRenderer);
+            remaining.RemoveAll((s) => s.sourceRenderer == refRenderer);
 
         }
 
@@ -312,15 +312,15 @@ public class BBDecalBase : MonoBehaviour {
             normals[i] = tm.MultiplyVector(objectMatrix.MultiplyVector(normals[i]));
         }
 
-        Vector3 temp;
+        Vector3 tangent;
 
         // Only xyz of each tangent is moved into decal space; w keeps its handedness sign.
         if (tangents != null && tangents.Length > 0) {
             for (int i = 0; i < tangents.Length; i++) {
-                temp = tm.MultiplyVector(objectMatrix.MultiplyVector(tangents[i]));
-                tangents[i].x = temp.x;
-                tangents[i].y = temp.y;
-                tangents[i].z = temp.z;
+                tangent = tm.MultiplyVector(objectMatrix.MultiplyVector(tangents[i]));
+                tangents[i].x = tangent.x;
+                tangents[i].y = tangent.y;
+                tangents[i].z = tangent.z;
             }
         }
 
@@ -713,7 +713,7 @@ public class BBDecalBase : MonoBehaviour {
 
     protected void WeldAndOffset(ref Vector3[] vertices, ref Vector3[] normals) {
         int lastVertex = 0;
-        int[] globalIndicies = new int[vertices.Length];
+        int[] groupIndices = new int[vertices.Length];
         Vector3 unitedNormal;
         Vector3 uniteVertex;
         // The offset is given in world units and divided by local Z scale so it stays that size
@@ -733,7 +733,7 @@ public class BBDecalBase : MonoBehaviour {
 
             unitedNormal = normals[i];
             uniteVertex = vertices[i];
-            globalIndicies[0] = i;
+            groupIndices[0] = i;
             lastVertex = 1;
 
             for (int j = i + 1; j < vertices.Length; j++) {
@@ -744,7 +744,7 @@ public class BBDecalBase : MonoBehaviour {
                 if (Approximately(vertices[i], vertices[j])) {
                     unitedNormal += normals[j];
                     uniteVertex += vertices[j];
-                    globalIndicies[lastVertex] = j;
+                    groupIndices[lastVertex] = j;
                     usedVerticies[j] = true;
                     lastVertex++;
                 }
@@ -761,9 +761,9 @@ public class BBDecalBase : MonoBehaviour {
                     if (this.smoothNormals) {
                         // With smoothNormals off the normals stay per-face, but positions are
                         // still welded and pushed out along the averaged normal.
-                        normals[globalIndicies[j]] = unitedNormal;
+                        normals[groupIndices[j]] = unitedNormal;
                     }
-                    vertices[globalIndicies[j]] = uniteVertex + unitedNormal * absoluteOffset;
+                    vertices[groupIndices[j]] = uniteVertex + unitedNormal * absoluteOffset;
                 }
             }
         }

@@ -70,7 +70,7 @@ public class BBDecalCylinder : BBDecalBase
 		{
 			Bounds b = new Bounds(transform.position, Vector3.zero);
 			
-			Vector3 o = (Vector3)CenterOffset;
+			Vector3 o = CenterOffset;
 			
 			o.x *= -0.5f;
 			o.y *= 0.5f;
@@ -210,7 +210,7 @@ public class BBDecalCylinder : BBDecalBase
 		int index;
 		
 		// This is maxAngle as a fraction of half a turn. For example, 90 degrees gives 0.5.
-		float fareder = maxAngle * Mathf.Deg2Rad / Mathf.PI;
+		float maxAngleFraction = maxAngle * Mathf.Deg2Rad / Mathf.PI;
 		
 		for (int i = 0; i < tris.Length; i++)
 		{
@@ -242,7 +242,7 @@ public class BBDecalCylinder : BBDecalBase
 					// The alpha fades from 1 for faces turned straight at the projector to 0 at
 					// maxAngle. Above maxAngle, Pow of a ratio greater than 1 makes the alpha
 					// negative.
-					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / fareder, fadeAtMaxAngle);
+					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / maxAngleFraction, fadeAtMaxAngle);
 				}
 			}
 		}
@@ -402,7 +402,7 @@ public class BBDecalCylinder : BBDecalBase
 			// which is the direction the decal projects along. When the mesh has no normals, there
 			// is nothing to align to.
 			if (normals.Length == 0) { return; }
-			averageNormal /= (float) -normals.Length;
+			averageNormal /= -normals.Length;
 			
 			transform.rotation = Quaternion.LookRotation(averageNormal, transform.up);
 			

@@ -165,7 +165,7 @@ public class BBDecalFreeForm : BBDecalBase
 		
 		int index = 0;
 		
-		float fareder = maxAngle * Mathf.Deg2Rad / Mathf.PI;
+		float maxAngleFraction = maxAngle * Mathf.Deg2Rad / Mathf.PI;
 		
 		for (int i = 0; i < tris.Length; i++)
 		{
@@ -192,7 +192,7 @@ public class BBDecalFreeForm : BBDecalBase
 				
 				if (fadeAtMaxAngle > 0f)
 				{
-					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / fareder, fadeAtMaxAngle);
+					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / maxAngleFraction, fadeAtMaxAngle);
 				}
 			}
 		}

@@ -141,9 +141,7 @@ public static class BBDecalFunctions
         // end, and a zero-length line divides by zero.
         float tVal = ((point.x - lineStart.x) * (lineEnd.x - lineStart.x) + (point.y - lineStart.y) * (lineEnd.y - lineStart.y) + (point.z - lineStart.z) * (lineEnd.z - lineStart.z)) / (magnitude * magnitude);
 
-        Vector3 closest = Vector3.Lerp(lineStart, lineEnd, tVal);
-       
-        return closest;
+        return Vector3.Lerp(lineStart, lineEnd, tVal);
     }
 
     //MathsUtil versions of the below functions, but without EDITOR_DECAL_METHODS tags.

@@ -37,8 +37,7 @@ public class BBDecalLibrary : ScriptableObject {
     /// </summary>
     public List<BBDecalData> Regions {
         get {
-            var composite = new List<BBDecalData>(regions);
-            return composite;
+            return new List<BBDecalData>(regions);
         }
     }
     #endregion

@@ -47,7 +47,7 @@ public class BBDecalOrthogonal : BBDecalBase
 		{
 			Bounds b = new Bounds(transform.position, Vector3.zero);
 			
-			Vector3 o = (Vector3)CenterOffset;
+			Vector3 o = CenterOffset;
 			
 			o.x *= -0.5f;
 			o.y *= 0.5f;
@@ -216,7 +216,7 @@ public class BBDecalOrthogonal : BBDecalBase
 		
 		int index;
 		
-		float fareder = maxAngle * Mathf.Deg2Rad / Mathf.PI;
+		float maxAngleFraction = maxAngle * Mathf.Deg2Rad / Mathf.PI;
 		
 		for (int i = 0; i < tris.Length; i++)
 		{
@@ -245,7 +245,7 @@ public class BBDecalOrthogonal : BBDecalBase
 				
 				if (fadeAtMaxAngle > 0f)
 				{
-					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / fareder, fadeAtMaxAngle);
+					colors[index].a = 1f - Mathf.Pow(Mathf.Acos(Vector3.Dot(normals[index], -Vector3.forward)) / Mathf.PI / maxAngleFraction, fadeAtMaxAngle);
 				}
 			}
 		}
@@ -367,7 +367,7 @@ public class BBDecalOrthogonal : BBDecalBase
 			// which is the direction the decal projects along. When the mesh has no normals, there
 			// is nothing to align to.
 			if (normals.Length == 0) { return; }
-			averageNormal /= (float) -normals.Length;
+			averageNormal /= -normals.Length;
 			
 			transform.rotation = Quaternion.LookRotation(averageNormal, transform.up);
 			
