@@ -16,9 +16,9 @@ namespace PelviVio
 		/// Built through the implicit conversion below, so the instance owns its own copy of the
 		/// linear curve's keys.
 		/// </summary>
-		public static readonly JsonAnimationCurve DefaultLinear = (JsonAnimationCurve)AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		public static readonly JsonAnimationCurve DefaultLinear = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
-		public static readonly JsonAnimationCurve DefaultEase = (JsonAnimationCurve)AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+		public static readonly JsonAnimationCurve DefaultEase = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 
 		public JsonAnimationCurve()
 		{
@@ -47,16 +47,15 @@ namespace PelviVio
 		public JsonObject ToJsonObject()
 		{
 			JsonArray jsonArray = new JsonArray(m_Value.keys.Length);
-			Keyframe[] keys = m_Value.keys;
-			foreach (Keyframe element in keys)
+			foreach (Keyframe element in m_Value.keys)
 			{
-				jsonArray.Add((IJsonSerializable)(JsonKeyframe)element);
+				jsonArray.Add((JsonKeyframe)element);
 			}
 			return new JsonObject
 			{
 				{
 					"keys",
-					(JsonElement)jsonArray
+					jsonArray
 				}
 			};
 		}

@@ -101,7 +101,7 @@ namespace PelviVio
 		{
 			foreach (string value in values)
 			{
-				_elements.Add((value != null) ? new JsonPrimitive(value) : (JsonElement)JsonNull.Instance);
+				_elements.Add((value != null) ? new JsonPrimitive(value) : JsonNull.Instance);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace PelviVio
 		/// </summary>
 		public void Add(IJsonSerializable value)
 		{
-			_elements.Add((value != null) ? value.ToJsonObject() : (JsonElement)JsonNull.Instance);
+			_elements.Add((value != null) ? value.ToJsonObject() : JsonNull.Instance);
 		}
 
 		public IEnumerator<JsonElement> GetEnumerator()

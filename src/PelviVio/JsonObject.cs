@@ -94,17 +94,17 @@ namespace PelviVio
 		public JsonObject(ICollection<KeyValuePair<string, JsonElement>> keyCollection)
 		{
 			_elements = new Dictionary<string, JsonElement>(keyCollection.Count);
-			foreach (KeyValuePair<string, JsonElement> key in keyCollection)
+			foreach (KeyValuePair<string, JsonElement> pair in keyCollection)
 			{
 				// Dictionary.Add throws on a duplicate key. A null value in the source collection
 				// throws here too, because DeepCopy is called on it.
-				_elements.Add(key.Key, key.Value.DeepCopy());
+				_elements.Add(pair.Key, pair.Value.DeepCopy());
 			}
 		}
 
 		public IEnumerator<KeyValuePair<string, JsonElement>> GetEnumerator()
 		{
-			return (IEnumerator<KeyValuePair<string, JsonElement>>)_elements.GetEnumerator();
+			return _elements.GetEnumerator();
 		}
 
 		/// <summary>
@@ -137,11 +137,11 @@ namespace PelviVio
 		/// </summary>
 		public void CopyTo(KeyValuePair<string, JsonElement>[] array, int arrayIndex)
 		{
-			int num = 0;
+			int offset = 0;
 			foreach (KeyValuePair<string, JsonElement> element in _elements)
 			{
-				array[arrayIndex + num] = new KeyValuePair<string, JsonElement>(element.Key, element.Value.DeepCopy());
-				num++;
+				array[arrayIndex + offset] = new KeyValuePair<string, JsonElement>(element.Key, element.Value.DeepCopy());
+				offset++;
 			}
 		}
 
@@ -449,9 +449,9 @@ namespace PelviVio
 			if (_elements.TryGetValue(key, out value) && value.IsJsonObject)
 			{
 				JsonObject jsonObject = value.AsJsonObject();
-				T val = default(T) == null ? Activator.CreateInstance<T>() : default(T);
-				val.FromJsonObject(jsonObject);
-				return val;
+				T result = default(T) == null ? Activator.CreateInstance<T>() : default(T);
+				result.FromJsonObject(jsonObject);
+				return result;
 			}
 			return defaultValue;
 		}
@@ -493,17 +493,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid bool values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid bool values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid bool values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid bool values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -522,17 +522,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid byte values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid byte values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid byte values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid byte values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -551,17 +551,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid char values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid char values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid char values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid char values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -580,17 +580,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid float values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid float values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid float values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid float values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -609,17 +609,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid double values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid double values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid double values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid double values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -638,17 +638,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid short values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid short values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid short values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid short values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -667,17 +667,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid int values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid int values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid int values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid int values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -696,17 +696,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid long values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid long values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid long values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid long values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -725,17 +725,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid string values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid string values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid string values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid string values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -758,17 +758,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -791,17 +791,17 @@ namespace PelviVio
 				{
 					Debug.LogWarning($"Element at key value {key} is not a JsonArray.\nException: {exception}");
 				}
-				catch (InvalidOperationException exception2)
+				catch (InvalidOperationException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception2}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception}");
 				}
-				catch (NotSupportedException exception3)
+				catch (NotSupportedException exception)
 				{
-					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception3}");
+					Debug.LogWarning($"Not all JsonArray elements at key value {key} were valid {typeof(T)} values.\nException: {exception}");
 				}
-				catch (Exception exception4)
+				catch (Exception exception)
 				{
-					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception4}");
+					Debug.LogWarning($"Failed to get expected array values from JsonObject at key {key}.\nException: {exception}");
 				}
 			}
 			return defaultValue;
@@ -847,7 +847,7 @@ namespace PelviVio
 		internal override void Append(StringBuilder builder)
 		{
 			builder.Append("{");
-			int num = 0;
+			int index = 0;
 			foreach (KeyValuePair<string, JsonElement> element in _elements)
 			{
 				builder.Append("\"");
@@ -856,11 +856,11 @@ namespace PelviVio
 				element.Value.Append(builder);
 				// A comma goes after every entry except the last. For three entries, commas follow
 				// indices 0 and 1 only.
-				if (num != _elements.Count - 1)
+				if (index != _elements.Count - 1)
 				{
 					builder.Append(",");
 				}
-				num++;
+				index++;
 			}
 			builder.Append("}");
 		}
