@@ -186,14 +186,14 @@ public class BBGesture : MonoBehaviour
 			return;
 		}
 
-		bool flag = false;
+		bool found = false;
 
 		for(int i = 0, iMax = regions.Count; i < iMax; i++)
 		{
 			if(regions[i].name.Equals(name))
 			{
 				regions[i].AddCallback(callback);
-				flag = true;
+				found = true;
 
 				// Without enforced unique names every region with the name gets the callback; with
 				// it, only the first.
@@ -202,7 +202,7 @@ public class BBGesture : MonoBehaviour
 			}
 		}
 
-		if(!flag)
+		if(!found)
 			Debug.Log(string.Format("BBGesture.RemoveCallback: '{0}' not found in {1}", name, this.name));
 	}
 
@@ -214,18 +214,18 @@ public class BBGesture : MonoBehaviour
             return;
         }
 
-        bool flag = false;
+        bool found = false;
 
         for (int i = 0, iMax = regions.Count; i < iMax; i++)
         {
             if (regions[i].name.Equals(name))
             {
                 regions[i].RemoveCallback(callback);
-                flag = true;
+                found = true;
             }
         }
 
-        if (!flag)
+        if (!found)
             Debug.Log(string.Format("BBGesture.RemoveCallback: {0} not found in {1}", name, this.name));        
     }
 
@@ -328,10 +328,10 @@ public class BBGesture : MonoBehaviour
 		public BBGestureTouch(bbTouch touch, BBGesture parentGesture)
 		{
 			fingerId = touch.fingerId;
-			deltaPosition = (Vector2)touch.deltaPosition;
+			deltaPosition = touch.deltaPosition;
 			deltaTime = touch.deltaTime;
 			phase = touch.phase;
-			downPosition = position = (Vector2)touch.position;
+			downPosition = position = touch.position;
             fullDelta = Vector3.zero;
 			downTime = Time.realtimeSinceStartup;
 			gesture = parentGesture;
@@ -347,8 +347,8 @@ public class BBGesture : MonoBehaviour
 		public void Update(bbTouch touch)
 		{
 			phase = touch.phase;
-			position = (Vector2)touch.position;
-			deltaPosition = (Vector2)touch.deltaPosition;
+			position = touch.position;
+			deltaPosition = touch.deltaPosition;
 			deltaTime = touch.deltaTime;
             
             fullDelta = position - downPosition;

@@ -1409,7 +1409,7 @@ juiceCleanup:
                 float a = (time = (t - 0.54545456f));
                 return time = c*(7.5625f*time*a + 0.75f);
             } else {
-                if ((double) time < 0.9090909090909091) {
+                if (time < 0.9090909090909091) {
                     float a = ((time = (t - 0.8181818f)));
                     return time = c*(7.5625f*time*a + 0.9375f);
                 }
@@ -1570,22 +1570,12 @@ juiceCleanup:
         } else {
             s = p/(2f*Mathf.PI)*Mathf.Asin(1f/a);
         }
-        float c2;
         if (time < 1f) {
-            float c1 = -0.5f;
-            float c3 = a;
-            float t = 2f;
-            float t1 = 10f;
-            float t2 = time-=1f;
-            time = t2;
-            return c1*(c3 * Mathf.Pow(t, t1*t2) * Mathf.Sin((time*1f-s)*(2f*Mathf.PI)/p));
+            time -= 1f;
+            return -0.5f*(a * Mathf.Pow(2f, 10f*time) * Mathf.Sin((time*1f-s)*(2f*Mathf.PI)/p));
         }
-        c2 = a;
-        float t3 = 2f;
-        float t4 = -10f;
-        float t5 = time-=1f;
-        time = t5;
-        return c2 * Mathf.Pow(t3, t4*t5) * Mathf.Sin((time*1f-s)*(2f*Mathf.PI)/p) * 0.5f + 1f;
+        time -= 1f;
+        return a * Mathf.Pow(2f, -10f*time) * Mathf.Sin((time*1f-s)*(2f*Mathf.PI)/p) * 0.5f + 1f;
     }
 
     public static float TweenExpoIn(ref float time)

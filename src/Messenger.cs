@@ -208,7 +208,7 @@ public class Messenger : MonoBehaviour
 		
 		
 		// If the handler hasn't already been added, add it 
-		if (handledListeners [listenerType].FindIndex(s => s.handler == (MulticastDelegate)handler) < 0) 
+		if (handledListeners [listenerType].FindIndex(s => s.handler == handler) < 0) 
 		{
 			// -1 marks a typed listener that has no signal filter.
 			handledListeners [listenerType].Add(new HandledListener(handler, order, listenerType, -1));
@@ -259,7 +259,7 @@ public class Messenger : MonoBehaviour
 		
 		
 		// If the handler hasn't already been added, add it 
-		if (handledListeners [listenerType].FindIndex(s => s.handler == (MulticastDelegate)handler && s.signal == signal) < 0) 
+		if (handledListeners [listenerType].FindIndex(s => s.handler == handler && s.signal == signal) < 0) 
 		{
 			handledListeners [listenerType].Add(new HandledListener(handler, order, listenerType, signal));
 		}
@@ -310,7 +310,7 @@ public class Messenger : MonoBehaviour
 		}
 		
 		// Remove the handled listener handler based on the listener
-		handledListeners[messageType].RemoveAll(s=>s.handler == (MulticastDelegate)handler);
+		handledListeners[messageType].RemoveAll(s=>s.handler == handler);
 	}
 
 	public void ListenerRemove(int signal, Action<MessageSignal> handler)
@@ -325,7 +325,7 @@ public class Messenger : MonoBehaviour
 		}
 		
 		// Remove the handled listener handler based on the listener
-		handledListeners[messageType].RemoveAll(s=>s.handler == (MulticastDelegate)handler && s.signal == signal);
+		handledListeners[messageType].RemoveAll(s=>s.handler == handler && s.signal == signal);
 	}
 	
 	public void ListenerClear<T>()

@@ -479,23 +479,23 @@ namespace ZalmeLioInternals
         private void TransitionAdd (IStateTransition transition)
         {
             IStateTransition[] copyFrom = _transition;
-            int from = 0,
-                to = 0,
+            int writeIndex = 0,
+                readIndex = 0,
                 length = copyFrom == null ? 0 : copyFrom.Length;
 
             _transition = new IStateTransition[length + 1];
 
-            while (to < length) {
-                if (copyFrom[to].Signal > transition.Signal) {
+            while (readIndex < length) {
+                if (copyFrom[readIndex].Signal > transition.Signal) {
                     break;
                 }
-                _transition[from++] = copyFrom[to++];
+                _transition[writeIndex++] = copyFrom[readIndex++];
             }
 
-            _transition[from++] = transition;
+            _transition[writeIndex++] = transition;
 
-            while (to < length) {
-                _transition[from++] = copyFrom[to++];
+            while (readIndex < length) {
+                _transition[writeIndex++] = copyFrom[readIndex++];
             }
         }
 
