@@ -306,7 +306,7 @@ public class CameraFollow : MonoBehaviour
 
         if (follow)
         {
-            Vector3 localVelocity = transform.position;
+            Vector3 newPosition = transform.position;
 
             // Rotation is set before the offset is taken from the forward axis, so the offset
             // always uses the current pitch.
@@ -330,12 +330,12 @@ public class CameraFollow : MonoBehaviour
             Vector3 offset = transform.TransformDirection(Vector3.forward).normalized * distance;
             Watch.Value("Distance", distance);
 
-            localVelocity.x = Mathf.Lerp(localVelocity.x, targetPos.x + offset.x, bbMath.Lerp(smooth.x * Time.deltaTime, 1, x));
-            localVelocity.y = Mathf.Lerp(localVelocity.y, targetPos.y + offset.y, bbMath.Lerp(smooth.y * Time.deltaTime, 1, y));
+            newPosition.x = Mathf.Lerp(newPosition.x, targetPos.x + offset.x, bbMath.Lerp(smooth.x * Time.deltaTime, 1, x));
+            newPosition.y = Mathf.Lerp(newPosition.y, targetPos.y + offset.y, bbMath.Lerp(smooth.y * Time.deltaTime, 1, y));
             // Depth follows the parent's z, not the targets, so the camera must have a parent.
-            localVelocity.z = Mathf.Lerp(localVelocity.z, transform.parent.position.z + offset.z, smooth.z * Time.deltaTime);
+            newPosition.z = Mathf.Lerp(newPosition.z, transform.parent.position.z + offset.z, smooth.z * Time.deltaTime);
 
-            MoveCamera(localVelocity);
+            MoveCamera(newPosition);
         }
     }
 

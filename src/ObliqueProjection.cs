@@ -26,7 +26,7 @@ public class ObliqueProjection : MonoBehaviour {
         var result          = new Matrix4x4();
         var w               = (argRight - argLeft);
         var h               = (argTop - argBottom);
-        float y             = argFar - argNear;
+        float depth         = argFar - argNear;
 
         result[0,0]         = ((argNear * 2.0f) / w);
         result[0,1]         = 0.0f;
@@ -40,8 +40,8 @@ public class ObliqueProjection : MonoBehaviour {
 
         result[2,0]         = 0.0f;
         result[2,1]         = 0.0f;
-        result[2,2]         = -((argNear + argFar) / y);
-        result[2,3]         = -((2.0f * argNear * argFar) / y);
+        result[2,2]         = -((argNear + argFar) / depth);
+        result[2,3]         = -((2.0f * argNear * argFar) / depth);
 
         result[3,0]         = 0.0f;
         result[3,1]         = 0.0f;
@@ -83,10 +83,10 @@ public class ObliqueProjection : MonoBehaviour {
             float height = 2.0f * Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad) * _camera.nearClipPlane;
             float width = height * _camera.aspect;
             
-            float w     = -offset.x * width;
-            float h     = -(1-offset.y) * height;
+            float nearLeft   = -offset.x * width;
+            float nearBottom = -(1-offset.y) * height;
             
-            _camera.projectionMatrix = PerspectiveMatrix(w, h+height, w+width, h, _camera.nearClipPlane, _camera.farClipPlane);
+            _camera.projectionMatrix = PerspectiveMatrix(nearLeft, nearBottom+height, nearLeft+width, nearBottom, _camera.nearClipPlane, _camera.farClipPlane);
         }
     }
 

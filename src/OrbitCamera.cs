@@ -414,29 +414,29 @@ public class OrbitCamera : MonoBehaviour
     /// </summary>
     public void RelocateOrbit()
     {
-        Quaternion cameraPitch = Quaternion.Euler(this.declinationAngle, this.bearingAngle, 0);
-        Vector3 cameraDirection = cameraPitch * Vector3.forward;
+        Quaternion cameraRotation = Quaternion.Euler(this.declinationAngle, this.bearingAngle, 0);
+        Vector3 cameraDirection = cameraRotation * Vector3.forward;
         this.orbitPosition = this.transform.position + (cameraDirection * this.orbitDistance);
         this.PlaceOnTerrain();
     }
 
     private void TranslateCamera()
     {
-        Quaternion cameraPitch = Quaternion.Euler(this.declinationAngle, this.bearingAngle, 0);
+        Quaternion cameraRotation = Quaternion.Euler(this.declinationAngle, this.bearingAngle, 0);
 
         if (this.rotateSpeed <= 0)
         {
-            this.transform.rotation = cameraPitch;
+            this.transform.rotation = cameraRotation;
         }
         else
         {
             // rotateSpeed is a per-frame interpolation fraction, not a rate. A value of 1 snaps,
             // and values between 0 and 1 move that fraction of the remaining gap each frame.
-            this.transform.rotation = Quaternion.Slerp(this.transform.rotation, cameraPitch, this.rotateSpeed);
+            this.transform.rotation = Quaternion.Slerp(this.transform.rotation, cameraRotation, this.rotateSpeed);
         }
 
         // The camera sits behind the orbit point, opposite to where it looks.
-        Vector3 cameraDirection = cameraPitch * -Vector3.forward;
+        Vector3 cameraDirection = cameraRotation * -Vector3.forward;
         Vector3 cameraPosition = this.orbitPosition + (cameraDirection * this.orbitDistance);
 
 

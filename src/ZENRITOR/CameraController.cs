@@ -261,9 +261,9 @@ namespace ZENRITOR
 			if(_followTarget != null)
 			{
 				// Calculate the velocity of the target.
-				Vector3 height = _targPositionPrev - _targPosition;
+				Vector3 velocity = _targPositionPrev - _targPosition;
 				// Apply the target root drift and lead.
-				ConstrainToRange(ref _targDrift, ref _targLead, _followTarget.position, DriftRange, _driftLead, height);
+				ConstrainToRange(ref _targDrift, ref _targLead, _followTarget.position, DriftRange, _driftLead, velocity);
 				// The previous position is saved before the new one is computed, so next step's
 				// velocity uses one step of motion.
 				_targPositionPrev = _targPosition;
@@ -304,12 +304,12 @@ namespace ZENRITOR
 			Bounds bounds = new Bounds(start, Vector3.zero);
 			if(_poiList != null)
 			{
-				foreach(Transform go in _poiList)
+				foreach(Transform poi in _poiList)
 				{
 					// Destroyed POIs are skipped, not removed, so they remain in the list.
-					if(go != null)
+					if(poi != null)
 					{
-						bounds.Encapsulate(go.position);
+						bounds.Encapsulate(poi.position);
 					}
 				}
 			}
