@@ -224,7 +224,7 @@ public class BBTileMap : MonoBehaviour {
 							if (offsetIndices[iOffset] < 0) {
 								continue;
 							}
-							adjacencyHash |= (1 << (iOffset & 31));
+							adjacencyHash |= (1 << iOffset);
 						}
 						offsetIndices.RemoveAll(r=>r < 0);
 
@@ -313,8 +313,7 @@ public class BBTileMap : MonoBehaviour {
 		if (dirtyTiles != null && dirtyTiles.Count > 0) {
 			tiles.RemoveAll(t=>t == null);
 			for (int iTile=0; iTile < tiles.Count; iTile++) {
-				foreach(BBGridReference t in dirtyTiles) {
-					BBGridReference	d		= t;
+				foreach(BBGridReference d in dirtyTiles) {
 
 					if (d.z <= Int32.MinValue) {
 						Debug.Log(d);

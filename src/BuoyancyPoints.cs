@@ -59,28 +59,28 @@ public class BuoyancyPoints : MonoBehaviour
 		float height = 0;
 		float a;
 
-		Vector3 f;
+		Vector3 point;
 		Vector3 buoyancy;
 		
-		float totalRadius = 0;
-		float totalVolume = 0;
+		float totalArea = 0;
+		float wetArea = 0;
 		
 		foreach (BuoyantPoint buoyant in spheres)
 		{
-			f = _transform.TransformPoint (buoyant.pos);
+			point = _transform.TransformPoint (buoyant.pos);
 			
 			if(!useBuoyancyZones)
 			{
-				height = waterLevel - f.y + buoyant.radius;
+				height = waterLevel - point.y + buoyant.radius;
 			}
 			else
 			{
-				height = zone.TestPoint(f, buoyant.radius);
+				height = zone.TestPoint(point, buoyant.radius);
 			}
 			
-			// Accumulates the total sphere surface area despite its name, which is later used to
+			// Accumulates the total sphere surface area, which is later used to
 			// normalise the angular drag.
-			totalRadius += 4 * Mathf.PI * buoyant.radius * buoyant.radius;
+			totalArea += 4 * Mathf.PI * buoyant.radius * buoyant.radius;
 			// No height characteristics.
 			if (height <= 0)
 			{
@@ -101,8 +101,8 @@ public class BuoyancyPoints : MonoBehaviour
 			
 			if(buoyant.volume > 0)
 			{
-				// Sums the wetted area, not the volume.
-				totalVolume += a;
+				// Sums the wetted area.
+				wetArea += a;
 				// Apply forces on the object
 				buoyancy = Physics.gravity * buoyant.volume * (buoyant.density - waterDensity);
 				if(buoyant.dragInWater > 0 && a > 0)
@@ -111,15 +111,15 @@ public class BuoyancyPoints : MonoBehaviour
 					buoyancy += -_rigidbody.velocity * 0.5f * waterDensity * a * buoyant.dragInWater;
 				}
 				
-				_rigidbody.AddForceAtPosition(buoyancy, f);
+				_rigidbody.AddForceAtPosition(buoyancy, point);
 			}
 		}
 		
-		if(totalVolume > 0)
+		if(wetArea > 0)
 		{
 			//Apply angular drag according to volume
-			totalVolume /= totalRadius;
-			_rigidbody.angularVelocity -= _rigidbody.angularVelocity * totalVolume * submergedAngularDrag * Time.fixedDeltaTime;
+			wetArea /= totalArea;
+			_rigidbody.angularVelocity -= _rigidbody.angularVelocity * wetArea * submergedAngularDrag * Time.fixedDeltaTime;
 		}
 	}
 	   

@@ -113,8 +113,8 @@ public class ColorMorph : MonoBehaviour {
 	/// Per-vertex colours copied from the unmodified shared mesh; every frame starts from these so
 	/// layer blends never accumulate.
 	/// </summary>
-	private Color[]					baseVertices;
-	private Color[]					vertices;
+	private Color[]					baseColors;
+	private Color[]					colors;
 
 	private Mesh					mesh;
 
@@ -168,11 +168,11 @@ public class ColorMorph : MonoBehaviour {
 		}
 
 		// Initialize local sharedMesh
-		vertices			= mesh.colors;
+		colors			= mesh.colors;
 
 		// The original colours come from sharedMesh, so the base stays fixed however often the
 		// instance is rewritten.
-		baseVertices		= sharedMesh.colors;
+		baseColors		= sharedMesh.colors;
 		Validate();
 	}
 
@@ -222,10 +222,10 @@ public class ColorMorph : MonoBehaviour {
 	public void UpdateColors() {
 
 		// Set base values
-		for (int i=0; i<vertices.Length; i++) {
+		for (int i=0; i<colors.Length; i++) {
 			// The base is rebuilt every frame, yet the mesh is only written when something is
 			// dirty, so this work is dropped on clean frames.
-			vertices[i] = baseVertices[i] * baseColorValue;
+			colors[i] = baseColors[i] * baseColorValue;
 		}
 
 		// Check if anything is dirty
@@ -246,7 +246,7 @@ public class ColorMorph : MonoBehaviour {
 		
 			// Writing colours back uploads the whole array to the mesh instance, not to the shared
 			// asset.
-			mesh.colors		= vertices;
+			mesh.colors		= colors;
 		}
 		_dirty = false;
 	}
@@ -259,7 +259,7 @@ public class ColorMorph : MonoBehaviour {
 				if (layer.blendMode == ColorMorphBlendMode.Add) {
 					foreach (var data in layer.colorMorphData.targets[i].data) {
 						// Add blends can push channels above 1, since nothing clamps the sum.
-						vertices[data.index]	+= data.color * layer.values[i].currentValue; 
+						colors[data.index]	+= data.color * layer.values[i].currentValue; 
 					}
 				}
 				else if (layer.blendMode == ColorMorphBlendMode.Multiply) {
@@ -267,7 +267,7 @@ public class ColorMorph : MonoBehaviour {
 						// Lerp from white means a value of 0 leaves the colour unchanged and 1
 						// multiplies by the full target colour; at 0.5 a target of (1,0,0)
 						// multiplies by (1,0.5,0.5).
-						vertices[data.index] *= bbMath.Lerp(Color.white, data.color, layer.values[i].currentValue);
+						colors[data.index] *= bbMath.Lerp(Color.white, data.color, layer.values[i].currentValue);
 					}
 				}
 				

@@ -40,13 +40,13 @@ public class CrumbleCloud : MonoBehaviour, ICrumblable
 			_particleSource.system.GetParticles(particles);
 			
 			var psWorld = _particleSource.system.transform.localToWorldMatrix;
-			var crumb = transform.worldToLocalMatrix;
+			var worldToLocal = transform.worldToLocalMatrix;
 			
 			for (int i = 0; i < particles.Length; ++i)
 			{
 				// The particle position is treated as local to the system's transform, converted
 				// to world space, then into this object's space.
-				if (_bounds.Contains(crumb.MultiplyPoint(psWorld.MultiplyPoint(particles[i].position))))
+				if (_bounds.Contains(worldToLocal.MultiplyPoint(psWorld.MultiplyPoint(particles[i].position))))
 				{
 					// Particles in the bounds die within half a second and fall downward with some
 					// random scatter. Their startLifetime is kept above their lifetime.

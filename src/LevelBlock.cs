@@ -683,9 +683,9 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
 
     if(data.allowProfiles) {
   		if (useRightProfile || useLeftProfile || useDepthProfile || useTopProfile || useBottomProfile) {
-        // Despite its name, this holds the full depth extent. Halving it below gives the distance
+        // This holds the full depth extent. Halving it below gives the distance
         // from the centre to a face.
-        float depthCenter = maxZ-minZ;
+        float depthExtent = maxZ-minZ;
 
         float evalResult = 0;
         float depthEvalResult = 0;
@@ -730,15 +730,15 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
             evalResult = depthProfileCurve.Evaluate(vy);
             depthEvalResult = depthProfileAcrossCurve.Evaluate(hx);
 
-            vertices[i].z -= evalResult * depthProfilePower * Mathf.Clamp01((Mathf.Abs(oldVertices[i].z) + depthProfileSkin) / (depthCenter * 0.5f)) +
-              depthEvalResult * depthProfileAcrossPower * Mathf.Clamp01((Mathf.Abs(oldVertices[i].z) + depthProfileSkin) / (depthCenter * 0.5f));
+            vertices[i].z -= evalResult * depthProfilePower * Mathf.Clamp01((Mathf.Abs(oldVertices[i].z) + depthProfileSkin) / (depthExtent * 0.5f)) +
+              depthEvalResult * depthProfileAcrossPower * Mathf.Clamp01((Mathf.Abs(oldVertices[i].z) + depthProfileSkin) / (depthExtent * 0.5f));
           }
         }
 			}
 		}
 
     if (curveType != CurveType.None) {
-      float evalResult = 0;
+      float curveInput = 0;
       rays.Clear();
 
   		// The curve runs after the profiles and reads the already profiled vertices, so the two
@@ -747,25 +747,25 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
 
   			if (curveType == CurveType.Horizontal) {
   				if (normalizedCurve) {
-  					evalResult = Mathf.InverseLerp(minY, maxPosY, vertices[i].y);
+  					curveInput = Mathf.InverseLerp(minY, maxPosY, vertices[i].y);
   				} else {
-  					evalResult = vertices[i].y;
+  					curveInput = vertices[i].y;
   				}
   			} else {
   				if (normalizedCurve) {
-  					evalResult = Mathf.InverseLerp(minX, maxPosX, vertices[i].x);
+  					curveInput = Mathf.InverseLerp(minX, maxPosX, vertices[i].x);
   				} else {
-  					evalResult = vertices[i].x;
+  					curveInput = vertices[i].x;
   				}
   			}
 
-  			float yexp = curve.Evaluate(evalResult);
+  			float curveOffset = curve.Evaluate(curveInput);
 
   			// Samples the slope over a step of ±0.01 and uses the perpendicular to offset vertices
   			// across the bend. This limits thinning on steep parts of the curve.
   			if (constantCrossSection) {
-  				float x1 = curve.Evaluate(evalResult-0.01f)*curvePower;
-  				float x2 = curve.Evaluate(evalResult+0.01f)*curvePower;
+  				float x1 = curve.Evaluate(curveInput-0.01f)*curvePower;
+  				float x2 = curve.Evaluate(curveInput+0.01f)*curvePower;
 
 					Vector3 a = new Vector3(x2-x1, 0.02f, 0);
 					Vector3 norm = Vector3.Cross(a.normalized, Vector3.forward);
@@ -778,9 +778,9 @@ public class LevelBlock : MonoBehaviour, IMeshBakable {
   			}
 
         if(curveType == CurveType.Horizontal) {
-          vertices[i].x += yexp * curvePower;
+          vertices[i].x += curveOffset * curvePower;
         } else {
-          vertices[i].y += yexp * curvePower;
+          vertices[i].y += curveOffset * curvePower;
         }
   		}
     }

@@ -108,11 +108,11 @@ public class ParticleSource : MonoBehaviour {
                     return 2.35619449f * radius * radius * Mathf.Max( scale.x, scale.y, scale.z );
                 case ParticleSourceShape.Cone:
                     // cone frustum volume 
-                    float R = radius * 2f;
-                    float r = EndRadius * 2f;
+                    float baseDiameter = radius * 2f;
+                    float endDiameter = EndRadius * 2f;
                     // Frustum from diameters: PI*h/12*(D*D + D*d + d*d) equals PI*h/3*(R*R + R*r +
                     // r*r) on the radii.
-                    return ( ( Mathf.PI * depth ) / 12 * ( R*R + R*r + r*r ) ) * Mathf.Max( scale.x, scale.y, scale.z );
+                    return ( ( Mathf.PI * depth ) / 12 * ( baseDiameter*baseDiameter + baseDiameter*endDiameter + endDiameter*endDiameter ) ) * Mathf.Max( scale.x, scale.y, scale.z );
                 case ParticleSourceShape.Box:
                     // Box volume times the largest lossy scale axis, not the product of all three.
                     return size.x * size.y * size.z * Mathf.Max( scale.x, scale.y, scale.z );
@@ -209,8 +209,7 @@ public class ParticleSource : MonoBehaviour {
         if( system==null && !string.IsNullOrEmpty( systemPrototype ) ) {
             // Spawned only when nothing is assigned in the inspector, so an assigned system is
             // never replaced.
-            var o = ObjectFactory.Prefetch( systemPrototype ).Identity().Spawn();
-            system = o.GetComponent<ParticleSystem>();
+            system = ObjectFactory.Prefetch( systemPrototype ).Identity().Spawn().GetComponent<ParticleSystem>();
         }
     }
 
@@ -295,8 +294,8 @@ public class ParticleSource : MonoBehaviour {
         
         if(emission > 0) {
             
-            if(emissionByVolume) _accumulator += (float)emission * deltaTime * Volume;
-            else _accumulator += (float)emission * deltaTime;
+            if(emissionByVolume) _accumulator += emission * deltaTime * Volume;
+            else _accumulator += emission * deltaTime;
 
             // Fractional counts carry over; 30 per second at 0.02 s adds 0.6, so a particle comes
             // every second frame on average.
@@ -392,9 +391,9 @@ public class ParticleSource : MonoBehaviour {
         // direction.
         particleOptions.velocity = velocity - _velocity * inheritVelocity;
         
-        particleOptions.size = (float)startSize * safeScaleMultiplier;
-        particleOptions.startLifetime = (float)startLifetime;
-        particleOptions.lifetime = (float)startLifetime;
+        particleOptions.size = startSize * safeScaleMultiplier;
+        particleOptions.startLifetime = startLifetime;
+        particleOptions.lifetime = startLifetime;
         
         particleOptions.color = (Color)startColor;
         particleOptions.rotation = startRotation;
@@ -496,13 +495,13 @@ public class ParticleSource : MonoBehaviour {
 
         UnityEngine.Random.seed = _seed;
         
-        int _count = 0;
+        int particleCount = 0;
         // With volume 18.85 and count 2, 37 particles are emitted; a zero volume falls back to a
         // plain count.
-        if( byVolume && Volume > 0 ) _count = (int)( count * Volume );
-        else _count = Mathf.CeilToInt(count);
+        if( byVolume && Volume > 0 ) particleCount = (int)( count * Volume );
+        else particleCount = Mathf.CeilToInt(count);
 
-        for(int i=0; i<_count; i++)
+        for(int i=0; i<particleCount; i++)
             Spawn( worldPosition );
 
         _seed = UnityEngine.Random.seed;
@@ -514,10 +513,10 @@ public class ParticleSource : MonoBehaviour {
     void ShapeCone( out Vector3 position, out Vector3 velocity ) {
         Vector3 p = Vector3.zero;
         float theta = UnityEngine.Random.Range( -1f, 1f ) * Mathf.PI;	// circle
-        float EndRadius = this.EndRadius;
-        float d = EndRadius - radius;
+        float endRadius = this.EndRadius;
+        float d = endRadius - radius;
         // Ratio of end to start radius, scaling the base ring up to the far end.
-        float r = EndRadius / radius;
+        float r = endRadius / radius;
         position = Vector3.zero;
         if(emitFrom==ParticleSourceEmitType.BaseShell) {
             p.x = Mathf.Sin( theta );
@@ -608,7 +607,7 @@ public class ParticleSource : MonoBehaviour {
         if(randomDirection>0) velocity += UnityEngine.Random.onUnitSphere * randomDirection;
         // Normalizing keeps speed equal to startSpeed however the direction terms add up; a zero
         // sum gives zero velocity.
-        return ( velocity.normalized * (float)startSpeed );
+        return ( velocity.normalized * startSpeed );
     }
     #endregion
 

@@ -111,8 +111,7 @@ public class SegmentRenderer : MonoBehaviour {
                 if(segmentPoints==null) {
                     segmentPoints = new Vector4[0];
                 }
-                Vector4[] points = (Vector4[])segmentPoints.Clone();
-                return points;
+                return (Vector4[])segmentPoints.Clone();
             }
 
             set {
@@ -403,9 +402,9 @@ public class SegmentRenderer : MonoBehaviour {
                 if(i==0) {
                     prevLength = 0;
                 } else {
-                    float length2 = (point - prevPoint).magnitude;
-                    prevLength = length2;
-                    lastXUv += length2;
+                    float spanLength = (point - prevPoint).magnitude;
+                    prevLength = spanLength;
+                    lastXUv += spanLength;
                 }
                 xUv = lastXUv / segmentWidth / segment.uLength;
 

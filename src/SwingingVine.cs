@@ -136,7 +136,7 @@ public class SwingingVine : MonoBehaviour
             // Physics.gravity.y is negative, so pendFrequency is negative for a positive _speed.
             // With bob 2, gravity -9.81 and speed 1: 6.283 * (2 / -9.81) ≈ -1.28.
             float pendFrequency = (6.28318548f * (_bobDistance / Physics.gravity.y)) / _speed;
-            _phase += (Time.fixedDeltaTime * (3.14159274f / pendFrequency)) * _startingDirection;
+            _phase += (Time.fixedDeltaTime * (Mathf.PI / pendFrequency)) * _startingDirection;
             // Only the Z component is non-zero, so the swing is a rotation about Z of sin(phase)
             // times _maxAngle degrees.
             _origin.eulerAngles = new Vector3(0f, 0f, Mathf.Sin(_phase)) * _maxAngle;

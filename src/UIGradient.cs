@@ -67,9 +67,9 @@ using UnityEngine.UI;
             // The plane's normal points from start to end, so a vertex's signed distance to it is
             // how far along the gradient line it lies.
             Plane plane = new Plane((_endPoint - _startPoint).normalized, _startPoint);
-            // Despite the name this is the plain length, so dFrac is 0 at the start point and 1 at
+            // dFrac is 0 at the start point and 1 at
             // the end point; e.g. length 200 and distance 50 give 0.25.
-            float sqrMagnitude = (_endPoint - _startPoint).magnitude;
+            float lineLength = (_endPoint - _startPoint).magnitude;
 
             float dFrac;
             float distance; 
@@ -77,7 +77,7 @@ using UnityEngine.UI;
                 var vert = verts[i];
                 distance = plane.GetDistanceToPoint(vert.position);
                 
-                dFrac = sqrMagnitude > 0f ? distance / sqrMagnitude : 0f;
+                dFrac = lineLength > 0f ? distance / lineLength : 0f;
                 // Clamp holds colours past either end, Repeat restarts the gradient each line
                 // length, PingPong runs it back and forth; any other type leaves dFrac unclamped
                 // for Lerp, which clamps it.

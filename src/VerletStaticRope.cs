@@ -75,8 +75,8 @@ public class VerletStaticRope : MonoBehaviour
                 return;
 
             var deltaJoint = rope.points[index2].pos - rope.points[index1].pos;
-            var deltaPos = deltaJoint.magnitude;
-            float difference = deltaPos > 0f ? (deltaPos - length) / (deltaPos * (rope.points[index1].mass + rope.points[index2].mass)) : 0f;
+            var distance = deltaJoint.magnitude;
+            float difference = distance > 0f ? (distance - length) / (distance * (rope.points[index1].mass + rope.points[index2].mass)) : 0f;
 
             rope.points[index1].pos += rope.points[index1].mass * deltaJoint * difference;
             rope.points[index2].pos -= rope.points[index2].mass * deltaJoint * difference;
@@ -169,10 +169,10 @@ public class VerletStaticRope : MonoBehaviour
         dependants.Clear();
         for (int i = 0; i < behaviours.Length; i++)
         {
-            var verlet = behaviours[i] as IVerletDependant;
+            var dependant = behaviours[i] as IVerletDependant;
 
-            if (verlet != null)
-                dependants.Add(verlet);
+            if (dependant != null)
+                dependants.Add(dependant);
         }
     }
     
@@ -308,13 +308,13 @@ public class VerletStaticRope : MonoBehaviour
             else
             {
                 Vector3 lastPos = points[i].pos;
-                Vector3 dt = points[i].pos - points[i].lastPos;
+                Vector3 velocity = points[i].pos - points[i].lastPos;
 
                 // Apply friction
-                dt -= dt * Mathf.Clamp01(internalFriction * deltaTime);
+                velocity -= velocity * Mathf.Clamp01(internalFriction * deltaTime);
 
                 // Apply forces
-                points[i].pos += dt + points[i].force * deltaTime * deltaTime;
+                points[i].pos += velocity + points[i].force * deltaTime * deltaTime;
                 points[i].lastPos = lastPos;
             }
         }

@@ -96,12 +96,12 @@ public class VerletStructure : MonoBehaviour
                 return;
 
             var   deltaJoint = verlet.points[index2].pos - verlet.points[index1].pos;
-            var   deltaPos   = deltaJoint.magnitude;
+            var   distance   = deltaJoint.magnitude;
             // Fraction of the stretch each point moves, weighted by mass. Example: length 1,
             // stretched to 2, masses 1 and 1 gives (2-1)/(2*2)=0.25, so each end moves 0.25*2=0.5
             // and the joint returns to 1. A pinned point (mass 0) does not move and the other
             // takes the whole correction. Points at the same position make deltaPos zero.
-            float difference = deltaPos > 0f ? (deltaPos - length) / (deltaPos * (verlet.points[index1].mass + verlet.points[index2].mass)) : 0f;
+            float difference = distance > 0f ? (distance - length) / (distance * (verlet.points[index1].mass + verlet.points[index2].mass)) : 0f;
             
             verlet.points[index1].pos += verlet.points[index1].mass * deltaJoint * difference;
             verlet.points[index2].pos -= verlet.points[index2].mass * deltaJoint * difference;
@@ -305,14 +305,14 @@ public class VerletStructure : MonoBehaviour
             else
             {
                 Vector3 lastPos = points[i].pos;
-                Vector3 dt = points[i].pos - points[i].lastPos;
+                Vector3 velocity = points[i].pos - points[i].lastPos;
                 
                 // Apply friction
                 if (internalFriction > 0f)
-                    dt -= dt * Mathf.Clamp01(internalFriction * deltaTime);
+                    velocity -= velocity * Mathf.Clamp01(internalFriction * deltaTime);
 
                 // Apply forces
-                points[i].pos += dt + points[i].force * deltaTime * deltaTime;
+                points[i].pos += velocity + points[i].force * deltaTime * deltaTime;
                 points[i].lastPos = lastPos;
             }
         }
@@ -332,13 +332,13 @@ public class VerletStructure : MonoBehaviour
             }
         }
 
-        UpdateDependants();
+        UpdateTrackers();
 
         if (onUpdate != null)
             onUpdate();
     }
 
-    void DestroyDependants()
+    void DestroyTrackers()
     {
         // Trackers are searched again only when the list is empty, so components added later are
         // not picked up while the list has entries.
@@ -352,7 +352,7 @@ public class VerletStructure : MonoBehaviour
         }
     }
 
-    void DisableDependants()
+    void DisableTrackers()
     {
         if (_trackers == null || _trackers.Count == 0)
             GetTrackers();
@@ -364,7 +364,7 @@ public class VerletStructure : MonoBehaviour
         }
     }
 
-    void UpdateDependants()
+    void UpdateTrackers()
     {
         if (_trackers == null || _trackers.Count == 0)
             GetTrackers();

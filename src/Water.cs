@@ -90,10 +90,10 @@ public class Water  : PurgeBuffs, ILevelBlockLink
         // them.
         if (rigidbody != null && currentForce > 0f && rigidbody != null && !rigidbody.isKinematic) {
             Vector3 velocity = rigidbody.velocity;
-			float sqrSpeed = velocity.magnitude;
-			// Despite the name this is plain speed. For example, speed 6 with currentSpeed 4 gives
+			float speed = velocity.magnitude;
+			// For example, speed 6 with currentSpeed 4 gives
 			// -0.5, which means the body is over the limit and gets damped.
-			float speedRatio = 1f - sqrSpeed / currentSpeed;
+			float speedRatio = 1f - speed / currentSpeed;
 
 			if (speedRatio < 0) {
 				rigidbody.velocity -= rigidbody.velocity * Mathf.Clamp01 (damping * Mathf.Clamp01 (-speedRatio) * Time.fixedDeltaTime);

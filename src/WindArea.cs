@@ -168,13 +168,13 @@ public class WindArea : MonoBehaviour {
 				float slow = Mathf.Clamp01(1f - speed / windSpeed);
                 Vector3 force = vector * windForce;
 				
-				float angle = Vector3.Dot (velocity.normalized, force.normalized);
+				float dot = Vector3.Dot (velocity.normalized, force.normalized);
 				
 				force *= invOcclusion;
 				
 				// A body moving with the wind gets less push as it nears windSpeed; one moving
 				// against it gets the full force.
-				body.AddForce (Vector3.Lerp(force, force * slow, Mathf.Clamp01(angle)));
+				body.AddForce (Vector3.Lerp(force, force * slow, Mathf.Clamp01(dot)));
 			}
 		}
 	}
@@ -202,14 +202,14 @@ public class WindArea : MonoBehaviour {
 		if (!GetComponent<Collider>().gameObject.activeInHierarchy || !GetComponent<Collider>().enabled)
 			return;
 
-		var allCollidersInPlatformCollider = gameObject.GetComponentsInChildren<Collider>(false);
+		var colliders = gameObject.GetComponentsInChildren<Collider>(false);
 
-		for (int i = 0; i < allCollidersInPlatformCollider.Length; ++i)
+		for (int i = 0; i < colliders.Length; ++i)
 		{
-			if (!allCollidersInPlatformCollider[i].gameObject.activeInHierarchy || !allCollidersInPlatformCollider[i].enabled)
+			if (!colliders[i].gameObject.activeInHierarchy || !colliders[i].enabled)
 				continue;
 
-			Physics.IgnoreCollision(GetComponent<Collider>(), allCollidersInPlatformCollider[i], true);
+			Physics.IgnoreCollision(GetComponent<Collider>(), colliders[i], true);
 		}
 	}
 }

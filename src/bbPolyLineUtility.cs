@@ -492,9 +492,9 @@ public class bbPolyLineUtility
 		}
 		
 		// x components:
-		float TT2x = 3.0f * ( knot1.x - knot0.x );
-		float TT2 = 3.0f * ( knot2.x - knot1.x ) - TT2x;
-		float TT3 = knot3.x - knot0.x - TT2x - TT2;
+		float Tx = 3.0f * ( knot1.x - knot0.x );
+		float T2x = 3.0f * ( knot2.x - knot1.x ) - Tx;
+		float T3x = knot3.x - knot0.x - Tx - T2x;
 		// y components:
 		float Ty = 3.0f * ( knot1.y - knot0.y );
 		float T2y = 3.0f * ( knot2.y - knot1.y ) - Ty;
@@ -516,7 +516,7 @@ public class bbPolyLineUtility
 			float normalisedPositionSq = normalisedPosition * normalisedPosition;
 			float normalisedPositionCube = normalisedPositionSq * normalisedPosition;
 			
-			spline[ startIndex + step ] = new Vector3( TT3 * normalisedPositionCube + TT2 * normalisedPositionSq + TT2x * normalisedPosition + knot0.x, T3y * normalisedPositionCube + T2y * normalisedPositionSq + Ty * normalisedPosition + knot0.y, T3z * normalisedPositionCube + T2z * normalisedPositionSq + Tz * normalisedPosition + knot0.z );
+			spline[ startIndex + step ] = new Vector3( T3x * normalisedPositionCube + T2x * normalisedPositionSq + Tx * normalisedPosition + knot0.x, T3y * normalisedPositionCube + T2y * normalisedPositionSq + Ty * normalisedPosition + knot0.y, T3z * normalisedPositionCube + T2z * normalisedPositionSq + Tz * normalisedPosition + knot0.z );
 		}
 	}
 
@@ -604,7 +604,7 @@ public class bbPolyLineUtility
 		Vector2 knot2 = knots[firstKey + 1 >= count ? count - 1 : firstKey + 1];
 		Vector2 knot3 = knots[firstKey + 2 >= count ? count - 1 : firstKey + 2];
 		
-		float T2x2 = 2.0f * knot1.y;
+		float T2y2 = 2.0f * knot1.y;
 		float Ty = -knot0.y + knot2.y;
 		float T2y = 2.0f * knot0.y - 5.0f * knot1.y + 4.0f * knot2.y - knot3.y;
 		float T3y = -knot0.y + 3.0f * knot1.y - 3.0f * knot2.y + knot3.y;
@@ -613,7 +613,7 @@ public class bbPolyLineUtility
 		float normalisedPositionSq = normalisedPosition * normalisedPosition;
 		float normalisedPositionCube = normalisedPositionSq * normalisedPosition;
 
-		output = 0.5f * ( T2x2 + Ty * normalisedPosition + T2y * normalisedPositionSq + T3y * normalisedPositionCube );
+		output = 0.5f * ( T2y2 + Ty * normalisedPosition + T2y * normalisedPositionSq + T3y * normalisedPositionCube );
 
 		return true;
 	}

@@ -311,7 +311,7 @@ namespace ZENRITOR
 			Vector3[] tan1 = new Vector3[vertices];
 			Vector3[] tan2 = new Vector3[vertices];
 
-			Vector4[] normal = new Vector4[vertices];
+			Vector4[] tangents = new Vector4[vertices];
 
 			int[] t = mesh.triangles;
 			Vector3[] v = mesh.vertices;
@@ -355,16 +355,16 @@ namespace ZENRITOR
 
 			for (int i = 0; i < vertices; ++i)
 			{
-				Vector3 uDir = n[i];
-				Vector3 uDir2 = tan1[i];
+				Vector3 normal = n[i];
+				Vector3 summedTangent = tan1[i];
 				// Gram-Schmidt: removes the part of the summed tangent along the normal before
 				// normalising.
-				Vector3 tangent = (uDir2 - uDir * Vector3.Dot(uDir, uDir2)).normalized;
-				normal[i] = new Vector4(tangent.x, tangent.y, tangent.z);
-				normal[i].w = (Vector3.Dot(Vector3.Cross(uDir, uDir2), tan2[i]) < 0) ? -1.0f : 1.0f;
+				Vector3 tangent = (summedTangent - normal * Vector3.Dot(normal, summedTangent)).normalized;
+				tangents[i] = new Vector4(tangent.x, tangent.y, tangent.z);
+				tangents[i].w = (Vector3.Dot(Vector3.Cross(normal, summedTangent), tan2[i]) < 0) ? -1.0f : 1.0f;
 			}
 
-			mesh.tangents = normal;
+			mesh.tangents = tangents;
 		}
 	}
 }
