@@ -24,9 +24,9 @@ public class AnimationSounds : MonoBehaviour {
 
         // The animator's horizontal movement value acts as both the gate for steps and the
         // footstep volume.
-        float t = animator.GetFloat( character.controller.horizontalMovementName );
+        float movement = animator.GetFloat( character.controller.horizontalMovementName );
 
-        if( Mathf.Abs( t ) > 0.2f && character.controller.Grounded ) {
+        if( Mathf.Abs( movement ) > 0.2f && character.controller.Grounded ) {
             Transform trans = transform;
 
             // An out-of-range foot index falls back to this object's transform.
@@ -38,7 +38,7 @@ public class AnimationSounds : MonoBehaviour {
 
             // Dust is rate limited to one puff per 0.15 seconds, shared with Land; the sound
             // itself is not limited.
-            if (lastSpawn < Time.time && Physics.Raycast(trans.position, Vector3.down, out rcHit, 2f, (int)character.controller.GroundedMask)) {
+            if (lastSpawn < Time.time && Physics.Raycast(trans.position, Vector3.down, out rcHit, 2f, character.controller.GroundedMask)) {
                 if( debug ) {
                     Debug.DrawRay(rcHit.point, rcHit.normal + Random.onUnitSphere * 0.1f, Color.cyan, 2);
                 }
@@ -48,7 +48,7 @@ public class AnimationSounds : MonoBehaviour {
 				lastSpawn = Time.time + 0.15f;
 			}
 
-            SoundFactory.Prefetch( footstepSound ).SetPosition( trans.position, false ).SetVolume( t ).SetPitch( pitch ).Play();
+            SoundFactory.Prefetch( footstepSound ).SetPosition( trans.position, false ).SetVolume( movement ).SetPitch( pitch ).Play();
         }
     }
 
@@ -64,7 +64,7 @@ public class AnimationSounds : MonoBehaviour {
 
 		// The ray starts half a unit up so the ground is still found when the origin sits at or
 		// slightly below the surface.
-		if (lastSpawn < Time.time && Physics.Raycast(trans.position + Vector3.up * 0.5f, Vector3.down, out rcHit, 2f, (int)character.controller.GroundedMask)) {
+		if (lastSpawn < Time.time && Physics.Raycast(trans.position + Vector3.up * 0.5f, Vector3.down, out rcHit, 2f, character.controller.GroundedMask)) {
 			if (debug) {
 				Debug.DrawRay(rcHit.point, rcHit.normal + Random.onUnitSphere * 0.1f, Color.cyan, 2);
 			}

@@ -218,17 +218,17 @@ public class Catapult : MonoBehaviour
 
     private IEnumerator LaunchCatapult(Collider other)
     {
-        float tempHeight = _height;
-        float tempBias = _bias;
-        Transform tempTransform = _target;
+        float launchHeight = _height;
+        float launchBias = _bias;
+        Transform launchTarget = _target;
 
         // An override is matched by the exact collider that entered, not by its body.
         int overrideIndex = _overrides.FindIndex(o => o.collider == other);
         if (overrideIndex >= 0)
         {
-            tempHeight = _overrides[overrideIndex].height;
-            tempBias = _overrides[overrideIndex].bias;
-            tempTransform = _overrides[overrideIndex].targetTransform;
+            launchHeight = _overrides[overrideIndex].height;
+            launchBias = _overrides[overrideIndex].bias;
+            launchTarget = _overrides[overrideIndex].targetTransform;
         }
 
         Rigidbody body = other.attachedRigidbody;
@@ -305,7 +305,7 @@ public class Catapult : MonoBehaviour
 
         // Every path frees the body from _activeBodies: on collision stop, once 80% of the flight
         // is done, or at once if Launch returns false.
-        if (!Launch(other, _origin, tempTransform, tempBias, tempHeight, 
+        if (!Launch(other, _origin, launchTarget, launchBias, launchHeight, 
             () => _activeBodies.RemoveAll(b => b == body), t =>
             {
                 if (t >= 0.8f)
@@ -386,14 +386,14 @@ public class Catapult : MonoBehaviour
             peak = p.y > peak.y ? p : peak;
         }
 
-        float yImpulse = Mathf.Abs(peak.y - origin.y);
+        float fallHeight = Mathf.Abs(peak.y - origin.y);
         // Flight time is the fall time up to the peak plus down to the target, t = sqrt(2h/g).
         // With g = 9.81, a 10 up and 5 down gives about 1.43 + 1.01 = 2.44 s.
-        float time = Mathf.Sqrt(2 * yImpulse / Mathf.Abs(gravityScale * Physics.gravity.y));
+        float time = Mathf.Sqrt(2 * fallHeight / Mathf.Abs(gravityScale * Physics.gravity.y));
 
         p = target.position;
-        yImpulse = Mathf.Abs(peak.y - p.y);
-        time += Mathf.Sqrt(2 * yImpulse / Mathf.Abs(gravityScale * Physics.gravity.y));
+        fallHeight = Mathf.Abs(peak.y - p.y);
+        time += Mathf.Sqrt(2 * fallHeight / Mathf.Abs(gravityScale * Physics.gravity.y));
 
         CollisionEvent colEvt = CollisionEvent.Listen(body, (evt, col) =>
         {
@@ -428,7 +428,7 @@ public class Catapult : MonoBehaviour
 
         // Runs on both stop and end, giving control and surface alignment back and removing the
         // collision listener.
-        BBJuice.JuiceCallback fail = obj =>
+        BBJuice.JuiceCallback endLaunch = obj =>
         {
             Destroy(colEvt);
 
@@ -449,8 +449,8 @@ public class Catapult : MonoBehaviour
         })
         .UseFixedUpdate()
         .Single("Throw")
-        .CallbackStopped(fail)
-        .CallbackEnd(fail);
+        .CallbackStopped(endLaunch)
+        .CallbackEnd(endLaunch);
 
         BBJuice.Juice(colEvt, t =>
         {

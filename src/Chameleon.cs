@@ -176,9 +176,9 @@ public class Chameleon : JBCharacter
 				else if(_attached)
 				{
 					vector = Vector3.ClampMagnitude(vector, _tongueLength);
-					Vector3 position = transform.position - _tongueOrigin.position;
-					Debug.DrawLine(_target.position, _target.position + vector + position);
-					GetComponent<Rigidbody>().position = _target.position + vector + position;
+					Vector3 bodyOffset = transform.position - _tongueOrigin.position;
+					Debug.DrawLine(_target.position, _target.position + vector + bodyOffset);
+					GetComponent<Rigidbody>().position = _target.position + vector + bodyOffset;
 					GetComponent<Rigidbody>().velocity = Vector3.Exclude(vector.normalized, GetComponent<Rigidbody>().velocity);
 				}
 			}

@@ -130,7 +130,7 @@ public class Checkpoint : MonoBehaviour
             {
                 // Markers stack upward by _totemOffset each, e.g. the third at 0.6 with the
                 // default 0.3.
-                totems.Add((GameObject)ObjectFactory.Prefetch(_totemObject)
+                totems.Add(ObjectFactory.Prefetch(_totemObject)
                     .Parent(_totemOrigin).LocalPosition(Vector3.up * i * _totemOffset).LocalScale(Vector3.one)
                     .Spawn().Action<CheckpointTotem>(t =>
                     {

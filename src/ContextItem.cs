@@ -23,8 +23,7 @@ public class ContextItem {
     public JBCharacter ContextCharacter {
         get {
             if(contextObject != null) {
-                JBCharacter owner = contextObject.GetComponentInParent<JBCharacter>();
-                return owner;
+                return contextObject.GetComponentInParent<JBCharacter>();
             }
             return null;
         }

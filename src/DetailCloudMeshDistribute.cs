@@ -74,7 +74,7 @@ public class DetailCloudMeshDistribute : DetailCloud
 				}
 				instanceData.Clear ();
 
-				int i2;
+				int chosen;
 				Vector3 dir;
 				float angleLimitRad = angleLimit * Mathf.Deg2Rad;
 				Vector3 edge0, edge1;
@@ -134,7 +134,7 @@ public class DetailCloudMeshDistribute : DetailCloud
 								RenderTexture.ReleaseTemporary(tempTexture);
 						}
 						int i=0;
-						int safetyFlag;
+						int safetyCount;
 						//sample all pixels from input texture that are in valid range
 						Color[] pixels = _readableSampleTexture.GetPixels ();
 						List<int> indices = new List<int> (pixels.Length);
@@ -153,7 +153,7 @@ public class DetailCloudMeshDistribute : DetailCloud
 						}
 						// The loop always runs once per sample, so this cap is never the first
 						// limit reached.
-						safetyFlag = uvSamplesRequired * 5;
+						safetyCount = uvSamplesRequired * 5;
 						int indicesListIndex = 0;
 						int tw = _readableSampleTexture.width;
 						int th = _readableSampleTexture.height;
@@ -186,7 +186,7 @@ public class DetailCloudMeshDistribute : DetailCloud
 								indicesListIndex = ((indicesListIndex + 1) % indices.Count);
 
 								i++;
-								if ((safetyFlag -= 1) < 0)
+								if ((safetyCount -= 1) < 0)
 								{
 										break;
 								}
@@ -240,9 +240,9 @@ public class DetailCloudMeshDistribute : DetailCloud
 						}
 						else
 						{
-								i2 = UnityEngine.Random.Range (0, triResults.Count);
-								pos = results [i2];
-								triID = triResults [i2];
+								chosen = UnityEngine.Random.Range (0, triResults.Count);
+								pos = results [chosen];
+								triID = triResults [chosen];
 								AddSample (pos, 
 									           triID, 
 									           alphaSamples [i], 

@@ -110,20 +110,20 @@ public class Elephant : JBCharacter
 		controller.animator.SetBool("shoot", true);
 		controller.animator.SetFloat("shootAngle", Vector3.Angle(Vector3.up, position - _head.position));
 
-		Transform e = ObjectFactory.Prefetch("ElephantWindArea").Parent().Position(_spitOrigin.position).Spawn().Action<WindArea>(area => {
+		Transform windArea = ObjectFactory.Prefetch("ElephantWindArea").Parent().Position(_spitOrigin.position).Spawn().Action<WindArea>(area => {
 			area.IgnoreColliders(gameObject);
 		}).GetComponent<Transform>();
 
 		// Z is dropped so the wind area points within the 2D play plane.
-		e.right = Vector3.Scale(position - _spitOrigin.position, new Vector3(1, 1, 0));
+		windArea.right = Vector3.Scale(position - _spitOrigin.position, new Vector3(1, 1, 0));
 
 		// Wind lasts 6 s, following the spit origin each frame while the mouth layer fades to 0.
 		yield return BBJuice.Juice(this, t => {
-			e.position = _spitOrigin.position;
+			windArea.position = _spitOrigin.position;
 			controller.animator.SetLayerWeight(2, bbMath.Lerp(startWeight, 0, t)); 
 		}, 6);
 
-		ObjectFactory.Recycle(e.gameObject);
+		ObjectFactory.Recycle(windArea.gameObject);
 		yield return new WaitForSeconds(0.1f);
 		controller.animator.SetBool("shoot", false);
 		yield return new WaitForSeconds(0.1f);

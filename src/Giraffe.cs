@@ -96,16 +96,16 @@ public class Giraffe : JBCharacter
 		unplank.enabled = !HasBuff<BubbleBuff>() && _isPlanking;
 		return items;
 	}
-	public override void ContextAction (ContextItem contextObject)
+	public override void ContextAction (ContextItem contextItem)
 	{
-		base.ContextAction (contextObject);
-		if(contextObject.type == ContextType.Plank)
+		base.ContextAction (contextItem);
+		if(contextItem.type == ContextType.Plank)
 		{
 			_isPlanking = true;
-			_plankingContext = contextObject.contextObject;
+			_plankingContext = contextItem.contextObject;
 			ValidatePlank(true);
 		}
-		else if(contextObject.type == ContextType.Unplank)
+		else if(contextItem.type == ContextType.Unplank)
 		{
 			_isPlanking = false;
 			ValidatePlank(true);

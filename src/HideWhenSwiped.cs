@@ -52,15 +52,15 @@ public class HideWhenSwiped : MonoBehaviour
     // is interrupted.
     ProfileController<Profiles, Profile>.CurrentProfile.seenComicInstructions = true;
 
-    Vector3 pivot = _panel.transform.localPosition;
+    Vector3 start = _panel.transform.localPosition;
     // Target sits one full UI root height below the current position, so the panel slides fully
     // off screen.
-    Vector3 target = pivot + new Vector3(0f, -UIRoot.list[0].activeHeight);
+    Vector3 target = start + new Vector3(0f, -UIRoot.list[0].activeHeight);
 
     // Quadratic ease-in over half a second; the end callback runs the caller's action only when
     // one was given.
     BBJuice.Juice(this,
-                  delegate(float t) { _panel.transform.localPosition = bbMath.Lerp(pivot, target, t); }, 
+                  delegate(float t) { _panel.transform.localPosition = bbMath.Lerp(start, target, t); }, 
                   0.5f, 
                   BBJuice.Options.TweenQuadIn().
                     CallbackEnd(delegate(object o) { if (action != null) action(); }));

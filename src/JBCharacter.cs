@@ -592,7 +592,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 	{
 		// Only one bubble is spawned. Repeated calls only disable local colliders again.
 		if(_bubble == null)
-			_bubble = (GameObject)ObjectFactory.Prefetch("Bubble",-1).Parent(_bubbleOrigin).LocalPosition(Vector3.zero).LocalScale(Vector3.one).Spawn();
+			_bubble = ObjectFactory.Prefetch("Bubble",-1).Parent(_bubbleOrigin).LocalPosition(Vector3.zero).LocalScale(Vector3.one).Spawn();
 		controller.EnableLocalColliders(false);
 	}
 	
@@ -643,7 +643,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 		
 		// Each character type feeds its own profile counters, which hold cumulative totals, and
 		// tests achievements at the listed thresholds.
-		float metric1 = 0f, metric2 = 0f;
+		float distance = 0f, total = 0f;
 		
 		switch(type)
 		{
@@ -652,69 +652,69 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 			{
 				// Distance is measured from the controller's last grounded position to the current
 				// position, and that amount is added on every ApplyInput call.
-				metric1 = (transform.position-controller.lastGroundedPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("bowalk",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich1000]",metric2,1000f);
+				distance = (transform.position-controller.lastGroundedPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("bowalk",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkbabyostrich1000]",total,1000f);
 			}
 			break;
 			case CharacterType.Elephant:
 			if(controller.Grounded)
 			{
-				metric1 = (transform.position-controller.lastGroundedPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("elewalk",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant1000]",metric2,1000f);
+				distance = (transform.position-controller.lastGroundedPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("elewalk",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkelephant1000]",total,1000f);
 			}
 			if(this.HasBuff<BubbleBuff>())
 			{
-				metric1 = (transform.position-controller.lastPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("elebubble",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo1000]",metric2,1000f);
+				distance = (transform.position-controller.lastPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("elebubble",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[operationdumbo1000]",total,1000f);
 			}
 			break;
 			case CharacterType.Firefly:
 			if(!controller.Grounded)
 			{
-				metric1 = (transform.position-controller.lastAirbornePosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("fffly",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly1000]",metric2,1000f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly5000]",metric2,5000f);
+				distance = (transform.position-controller.lastAirbornePosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("fffly",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly1000]",total,1000f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[flyfirefly5000]",total,5000f);
 			}
 			break;
 			case CharacterType.Frog:
 			if(controller.Grounded)
 			{
-				metric1 = (transform.position-controller.lastGroundedPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("frogwalk",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog1000]",metric2,1000f);
+				distance = (transform.position-controller.lastGroundedPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("frogwalk",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkfrog1000]",total,1000f);
 			}
 			break;
 			case CharacterType.Giraffe:
 			if(controller.Grounded)
 			{
-				metric1 = (transform.position-controller.lastGroundedPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("girwalk",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe1000]",metric2,1000f);
+				distance = (transform.position-controller.lastGroundedPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("girwalk",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkgiraffe1000]",total,1000f);
 			}
 			break;
 			case CharacterType.Monkey:
 			if(controller.Grounded)
 			{
-				metric1 = (transform.position-controller.lastGroundedPosition).magnitude;
-			metric2 = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("monwalk",metric1);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey100]",metric2,100f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey500]",metric2,500f);
-			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey1000]",metric2,1000f);
+				distance = (transform.position-controller.lastGroundedPosition).magnitude;
+			total = ProfileController<Profiles,Profile>.CurrentProfile.metrics.Add("monwalk",distance);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey100]",total,100f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey500]",total,500f);
+			ProfileController<Profiles,Profile>.CurrentProfile.TestAchievement("[walkmonkey1000]",total,1000f);
 			}
 			break;
 		}
@@ -745,7 +745,7 @@ public class JBCharacter : BuffableBehaviour, IDamagable
 	
 	public virtual void Activate()
 	{
-		_indicator = (GameObject)ObjectFactory.Prefetch("CurrentIndicator",-1).Parent(_currentIndicatorOrigin).LocalPosition(Vector3.zero).LocalScale(Vector3.one).LocalRotation(Quaternion.identity).Spawn();
+		_indicator = ObjectFactory.Prefetch("CurrentIndicator",-1).Parent(_currentIndicatorOrigin).LocalPosition(Vector3.zero).LocalScale(Vector3.one).LocalRotation(Quaternion.identity).Spawn();
 		
 		if(levelExit == null && LevelController.Instance != null)
 		{

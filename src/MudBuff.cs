@@ -13,14 +13,14 @@ public class MudBuff : Buff {
 	}
 	
 	public static MudBuff ApplyBuff(BuffableBehaviour buffable) {
-		MudBuff muddyBuff = buffable.GetBuff<MudBuff> ();
+		MudBuff mudBuff = buffable.GetBuff<MudBuff> ();
 	
-		if (muddyBuff == null) {
-			muddyBuff = new MudBuff ();
-			buffable.AddBuff (muddyBuff);
+		if (mudBuff == null) {
+			mudBuff = new MudBuff ();
+			buffable.AddBuff (mudBuff);
 		}
 		
-		return muddyBuff;
+		return mudBuff;
 	}
 	
 	GameObject _mud;
@@ -71,11 +71,10 @@ public class MudBuff : Buff {
 	
 	private void RepositionBlock(float time) {
 		if (_mud == null) {
-			ObjectFactorySpawnHandler handler = ObjectFactory.Prefetch("Mud", -1)
+			_mud = ObjectFactory.Prefetch("Mud", -1)
 				.Parent(Target.transform)
 				.Rotation(Quaternion.identity)
 				.Spawn();
-			_mud = handler;
 		}
 		if (renderers.Count > 0) {
 			Bounds bounds = new Bounds(renderers[0].bounds.center, Vector3.zero);

@@ -72,7 +72,7 @@ public class MultiPointSoundSource : MonoBehaviour
         {
             CurrentPoint = null;
             Vector3 listener        = SoundFactory.Listener.transform.position;
-            float lastDistanceSQ    = float.PositiveInfinity;
+            float nearestDistanceSQ    = float.PositiveInfinity;
             float distanceSQ        = 0;
 
             for (int i = 0; i < points.Count; i++)
@@ -80,9 +80,9 @@ public class MultiPointSoundSource : MonoBehaviour
                 // Squared distances are compared to avoid a square root; the order matches true
                 // distance.
                 distanceSQ = (points[i].position - listener).sqrMagnitude;
-                if (distanceSQ < lastDistanceSQ)
+                if (distanceSQ < nearestDistanceSQ)
                 {
-                    lastDistanceSQ  = distanceSQ;
+                    nearestDistanceSQ  = distanceSQ;
                     CurrentPoint = points[i];
                 }
             }

@@ -342,13 +342,13 @@ public partial class ObjectFactory : MonoBehaviour
 	/// </summary>
 	public static int SortByAge(ObjectFactoryInstance a, ObjectFactoryInstance b)
 	{
-		float acomp = a.timeOfBirth - b.timeOfBirth;
+		float ageDifference = a.timeOfBirth - b.timeOfBirth;
 
-		if(acomp > 0)
+		if(ageDifference > 0)
 		{
 			return 1;
 		}
-		else if (acomp < 0)
+		else if (ageDifference < 0)
 		{
 			return -1;
 		}
@@ -629,17 +629,17 @@ public partial class ObjectFactory : MonoBehaviour
 		if (pool == null)
 			return 0;
 
-		int num = 0;
+		int recycledCount = 0;
 
 		if (pool.ContainsKey(prototypeName))
 		{
-			foreach (ObjectFactoryInstance obj in pool[prototypeName])
+			foreach (ObjectFactoryInstance pooled in pool[prototypeName])
 			{
-				Recycle(obj.gameObject);
-				num++;
+				Recycle(pooled.gameObject);
+				recycledCount++;
 			}
 			
-			// Returns the list size, not num; the two match unless Recycle changes the list while
+			// Returns the list size, not recycledCount; the two match unless Recycle changes the list while
 			// it is looped over.
 			return pool[prototypeName].Count;
 		}

@@ -62,10 +62,10 @@ public class ObjectFactoryInstance : MonoBehaviour
         // Null in, nothing done; a GameObject without an ObjectFactoryInstance is left alone too.
         if ( gameObject == null ) return ;
 
-        ObjectFactoryInstance component = gameObject.GetComponent<ObjectFactoryInstance> () ;
+        ObjectFactoryInstance instance = gameObject.GetComponent<ObjectFactoryInstance> () ;
 
-        if ( component != null )
-            component.spawnables = null ;
+        if ( instance != null )
+            instance.spawnables = null ;
     }
 
     /// <summary>

@@ -290,13 +290,13 @@ public class ObjectRegistry : ScriptableObject
     /// </summary>
     public static void Precache()
     {
-        foreach (ObjectRegister ObjectRegister in _instance.registers)
+        foreach (ObjectRegister register in _instance.registers)
         {
-            foreach (ObjectVariant variant in ObjectRegister.variants)
+            foreach (ObjectVariant variant in register.variants)
             {
 	            if (variant.gameObject == null)
 	            {
-		            Debug.LogWarning(ObjectRegister.name + " has null gameObjects, consider deletion", _instance);
+		            Debug.LogWarning(register.name + " has null gameObjects, consider deletion", _instance);
 	            }
 	            else
 	            {
@@ -329,14 +329,14 @@ public class ObjectRegistry : ScriptableObject
         
         //Hash all the objects
         _registers = new System.Collections.Hashtable();
-        foreach (ObjectRegister ObjectRegister in registers)
+        foreach (ObjectRegister register in registers)
         {
 	        // On duplicate names, only the first register is kept.
-	        if (_registers.Contains(ObjectRegister.name))
+	        if (_registers.Contains(register.name))
 	        {
 		        continue;
 	        }
-            _registers.Add(ObjectRegister.name, ObjectRegister);
+            _registers.Add(register.name, register);
         }
     }
 }

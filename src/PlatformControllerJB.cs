@@ -1134,7 +1134,7 @@ public class PlatformControllerJB : MonoBehaviour
                 Quaternion rotationBasis = transform.rotation;
                 Vector3 velocityBasis = _rigidbody.velocity;
 
-                Vector3 moveDistance = transform.position;
+                Vector3 targetPosition = transform.position;
                 Quaternion rotation = transform.rotation;
 
                 RaycastHit? minHit = null;
@@ -1152,12 +1152,12 @@ public class PlatformControllerJB : MonoBehaviour
                     // its direction and the surface normal point against each other.
                     if (Vector3.Dot(minHit.Value.normal, _rigidbody.velocity.normalized) < 0)
                     {
-                        Vector3 frontGroundNormal = Vector3.Exclude(minHit.Value.normal, _rigidbody.velocity);
+                        Vector3 frontSurfaceVelocity = Vector3.Exclude(minHit.Value.normal, _rigidbody.velocity);
                         // Keeps only the velocity along the surface. The part pushing into the
                         // surface is removed, and the remaining speed is remapped so that 0.1 or
                         // less becomes 0 and 1 stays 1. For example, a dot of 0.55 gives (0.55 -
                         // 0.1) / 0.9 = 0.5.
-                        Vector3 newInertia = frontGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, frontGroundNormal.normalized) - .1f) / 0.9f;
+                        Vector3 newInertia = frontSurfaceVelocity * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, frontSurfaceVelocity.normalized) - .1f) / 0.9f;
                         _rigidbody.velocity = newInertia;
                     }
 
@@ -1180,7 +1180,7 @@ public class PlatformControllerJB : MonoBehaviour
                             this.transform.RotateAround(minHit.Value.point, axis, angle);
                         }
                         rotation = this.transform.rotation;
-                        moveDistance = this.transform.position;
+                        targetPosition = this.transform.position;
                     }
                     else
                     {
@@ -1197,8 +1197,8 @@ public class PlatformControllerJB : MonoBehaviour
 
                     if (Vector3.Dot(minHit.Value.normal, _rigidbody.velocity.normalized) < 0)
                     {
-                        Vector3 backGroundNormal = Vector3.Exclude(minHit.Value.normal, _rigidbody.velocity);
-                        Vector3 newInertia = backGroundNormal * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, backGroundNormal.normalized) - .1f) / 0.9f;
+                        Vector3 backSurfaceVelocity = Vector3.Exclude(minHit.Value.normal, _rigidbody.velocity);
+                        Vector3 newInertia = backSurfaceVelocity * Mathf.Clamp01(Vector3.Dot(velocityBasis.normalized, backSurfaceVelocity.normalized) - .1f) / 0.9f;
                         _rigidbody.velocity = newInertia;
                     }
 
@@ -1216,18 +1216,18 @@ public class PlatformControllerJB : MonoBehaviour
                             this.transform.RotateAround(minHit.Value.point, axis, angle);
                         }
                         rotation = this.transform.rotation;
-                        moveDistance = this.transform.position;
+                        targetPosition = this.transform.position;
                     }
                     else
                     {
-                        moveDistance = _rigidbody.position + BackMoveDistance;
+                        targetPosition = _rigidbody.position + BackMoveDistance;
                         rotation = Quaternion.Euler(0f, 90f * directionX, 0f);
                     }
                 }
 
                 // The verlet structure smooths the target pose. Its points 2, 3 and 4 are read
                 // back as position and facing, so it must have at least five points.
-                alignmentVerlet.transform.position = moveDistance;
+                alignmentVerlet.transform.position = targetPosition;
                 alignmentVerlet.transform.rotation = transform.rotation;
                 // Tilts larger than _maxSurfaceAngle away from the flat facing are not followed,
                 // and the verlet target falls back to the flat rotation.
@@ -1237,7 +1237,7 @@ public class PlatformControllerJB : MonoBehaviour
                     alignmentVerlet.transform.rotation = FlatRotation;
 
                 alignmentVerlet.Integrate(Time.fixedDeltaTime);
-                moveDistance = alignmentVerlet.points[2].pos;
+                targetPosition = alignmentVerlet.points[2].pos;
                 rotation = Quaternion.LookRotation(alignmentVerlet.points[3].pos - alignmentVerlet.points[4].pos, Vector3.up);
 
                 // Restores the pose that was borrowed for measuring. The real move is applied
@@ -1264,13 +1264,13 @@ public class PlatformControllerJB : MonoBehaviour
                     _surfaceNormal = (maxHit.Value.normal + minHit.Value.normal).normalized;
                 }
 
-                Vector3 OffsetMove = moveDistance - basis;
+                Vector3 OffsetMove = targetPosition - basis;
                 // Large corrections snap to the smoothed pose. Small ones only move along the
                 // surface normal, with x zeroed, so the character is not nudged sideways along the
                 // level.
                 if (OffsetMove.magnitude > 0.1f)
                 {
-                    _rigidbody.position = moveDistance;
+                    _rigidbody.position = targetPosition;
                     _rigidbody.rotation = rotation;
                 }
                 else
@@ -1412,9 +1412,7 @@ public class PlatformControllerJB : MonoBehaviour
         float sign = Mathf.Sign( _gravityScale );
         // Uses v = √(2gh), with g scaled by the gravity scale and the sign following gravity. For
         // example, h = 4 with g = 9.81 gives about 8.86.
-        float jumpSpeed = Mathf.Sqrt( height * -2f * Physics.gravity.y * Mathf.Abs( _gravityScale ) ) * sign;
-
-        return jumpSpeed;
+        return Mathf.Sqrt( height * -2f * Physics.gravity.y * Mathf.Abs( _gravityScale ) ) * sign;
     }
 
     public Vector3 CalculateJumpForce( float height )

@@ -51,9 +51,7 @@ public class RegisterObjectSpawner : MonoBehaviour
 				// included.
 				if(propigateLayers)
                 {
-                	Transform[] trans;
-					trans = go.GetComponentsInChildren<Transform>(true);
-					foreach (Transform t in trans) 
+					foreach (Transform t in go.GetComponentsInChildren<Transform>(true)) 
 					{
 						t.gameObject.layer = gameObject.layer;
 					}

@@ -39,7 +39,7 @@ public class RenderQueueModifier : MonoBehaviour
 			return;
 		int newQueue = m_target.drawCall.renderQueue;
 		// FRONT adds 1 and BACK subtracts 1, so 3000 gives 3001 or 2999.
-		newQueue += ((int)m_type == (int)RenderType.FRONT ? 1 : -1);
+		newQueue += (m_type == RenderType.FRONT ? 1 : -1);
 		if (_lastQueue != newQueue)
 		{
 			_lastQueue = newQueue;

@@ -20,8 +20,8 @@ public class ScaleBuff : Buff {
     /// Multiplies rather than adds, so Purge can undo it with 1/Scale. A Scale of 0 cannot be
     /// undone.
     /// </summary>
-    private Vector3 AddScale(Vector3 localScale, float delta) {
-        localScale *= delta;
+    private Vector3 MultiplyScale(Vector3 localScale, float factor) {
+        localScale *= factor;
         return localScale;
     }
 
@@ -33,7 +33,7 @@ public class ScaleBuff : Buff {
 
 		// While shrunk, further scale buffs are ignored so the effects do not stack.
 		Target.ignoreBuffs.Add(Name);
-        Target.transform.localScale = AddScale(Target.transform.localScale, Scale);
+        Target.transform.localScale = MultiplyScale(Target.transform.localScale, Scale);
 	
         SoundFactory.Prefetch ("shrink")
             .SetPosition (target.transform.position, false)
@@ -44,7 +44,7 @@ public class ScaleBuff : Buff {
 		if (Target == null)
 			return;
 		
-        Target.transform.localScale = AddScale(Target.transform.localScale, 1f / Scale);
+        Target.transform.localScale = MultiplyScale(Target.transform.localScale, 1f / Scale);
         controller.groundedTestRadius /= Scale;
 		Target.ignoreBuffs.Remove(Name);
         

@@ -135,26 +135,26 @@ public class SteamVent : MonoBehaviour
 
 	private void OnTriggerStay(Collider other)
 	{
-		Rigidbody component = other.attachedRigidbody;
+		Rigidbody body = other.attachedRigidbody;
 		// Bodies lighter than 1 mass unit are ignored for both weighing and pushing.
-		if (!(component == null) && !(component.mass < 1f))
+		if (!(body == null) && !(body.mass < 1f))
 		{
 			// Only a newly seen non-trigger collider registers its body. On later frames the same
 			// body takes the jet branch and gets pushed.
-			if (!other.isTrigger && !_localBodies.Contains(component))
+			if (!other.isTrigger && !_localBodies.Contains(body))
 			{
 				_localBodies.RemoveAll((Rigidbody l) => l == null);
-				_localBodies.Add(component);
+				_localBodies.Add(body);
 				_localBodies.Sort(SortRigidbodiesByMass);
 				if (_primaryBody == null || primaryBody != _localBodies[0])
 				{
 					primaryBody = _localBodies[0];
 				}
 			}
-			else if (_state == State.Jet && !component.isKinematic)
+			else if (_state == State.Jet && !body.isKinematic)
 			{
-				component = other.attachedRigidbody;
-				component.AddForce(base.transform.up * _force);
+				body = other.attachedRigidbody;
+				body.AddForce(base.transform.up * _force);
 			}
 		}
 	}

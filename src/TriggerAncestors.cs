@@ -26,19 +26,19 @@ public class TriggerAncestors : MonoBehaviour {
 	void OnTriggerEnter(Collider other) 
 	{
 		if(enabled && !string.IsNullOrEmpty(triggerEnter))
-			parent.SendMessage(triggerEnter, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
+			parent.SendMessage(triggerEnter, sendThis ? GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnTriggerExit(Collider other) 
 	{
 		if(enabled && !string.IsNullOrEmpty(triggerExit))
-			parent.SendMessage(triggerExit, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
+			parent.SendMessage(triggerExit, sendThis ? GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnTriggerStay(Collider other) 
 	{
 		if(enabled && !string.IsNullOrEmpty(triggerStay))
-			parent.SendMessage(triggerStay, sendThis ? (Collider)GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
+			parent.SendMessage(triggerStay, sendThis ? GetComponent<Collider>() : other, SendMessageOptions.DontRequireReceiver);
 	}
 
 }

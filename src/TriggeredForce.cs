@@ -71,10 +71,9 @@ public class TriggeredForce : MonoBehaviour
         // Kinematic bodies ignore forces, so they are skipped.
         if (!rb.isKinematic)
         {
-            Rigidbody otherRb = other.attachedRigidbody;
             // Applied every physics step while inside, so the total push grows with the time spent
             // inside.
-            otherRb.AddForce(transform.up * _force);
+            rb.AddForce(transform.up * _force);
         }
     }
 

@@ -14,7 +14,7 @@ public class UICallbackButton : MonoBehaviour
 	{
 		if (button == null)
 		{
-			button = GetComponent<UIButton>() as UIButton;
+			button = GetComponent<UIButton>();
 		}
 	}
 	
