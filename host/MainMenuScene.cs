@@ -332,10 +332,10 @@ public static partial class Scenes
 			fields.Add(new FogOfWar.FogField(i, i * 4, i * 4 + 1, i * 4 + 2, i * 4 + 3));
 		}
 		mesh.vertices = vertices;
-		FogOfWar component = fog.AddComponent<FogOfWar>();
-		Set(component, "_sharedMesh", mesh);
-		Set(component, "fogFields", fields);
-		Set(component, "_panel", panel);
-		return component;
+		FogOfWar fogOfWar = fog.AddComponent<FogOfWar>();
+		Set(fogOfWar, "_sharedMesh", mesh);
+		Set(fogOfWar, "fogFields", fields);
+		Set(fogOfWar, "_panel", panel);
+		return fogOfWar;
 	}
 }

@@ -54,16 +54,16 @@ public class AccountManager : Singleton<AccountManager>
 
         // The path begins with a slash, so it relies on how authenticationURI is joined with it.
         string methodName               = "/oauth/token";
-        JsonObject    loginString     = new JsonObject();
-        loginString.Add("grant_type", "password");
-        loginString.Add("client_id", Singleton<AccountManager>.Instance.clientID);
-        loginString.Add("client_secret", "YOUR_CLIENT_SECRET");
-        loginString.Add("username", username);
-        loginString.Add("password", password);
+        JsonObject    loginBody     = new JsonObject();
+        loginBody.Add("grant_type", "password");
+        loginBody.Add("client_id", Singleton<AccountManager>.Instance.clientID);
+        loginBody.Add("client_secret", "YOUR_CLIENT_SECRET");
+        loginBody.Add("username", username);
+        loginBody.Add("password", password);
 
         HTTP.Request loginRequest       = new HTTP.Request("POST", Singleton<AccountManager>.Instance.authenticationURI + methodName);        
         loginRequest.headers.Add("Content-Type", "application/json");
-        loginRequest.Text               = loginString.ToString();
+        loginRequest.Text               = loginBody.ToString();
         loginRequest.Send();
 
         // Polls once per frame until the request completes; there is no timeout.

@@ -121,17 +121,17 @@ public class AchievementCache {
         if( _entries == null )
             return;
 
-        bool post = false;
+        bool posted = false;
         // Starts at 1 so updates made after this point are scheduled at least one second ahead.
         _updatesThisFrame = 1;
 
         for( int i = 0; i < _entries.Count; ++i ) {
 			// Only the first due entry is posted per call; every later pending entry is delayed by
 			// a second.
-			if( !post && _entries[i].reportTime > 0 && _entries[i].reportTime < Time.unscaledTime ) {
+			if( !posted && _entries[i].reportTime > 0 && _entries[i].reportTime < Time.unscaledTime ) {
                 Post( _entries[i] );
-                post = true;
-            } else if( post && _entries[i].reportTime > 0 ) {
+                posted = true;
+            } else if( posted && _entries[i].reportTime > 0 ) {
                 _entries[i].reportTime++;
             }
         }

@@ -184,9 +184,9 @@ public class ComicViewer : MonoBehaviour {
 		var rectAspect = scale.x / scale.y;
 		var aspect = _parentRect.rect.width / _parentRect.rect.height;
 
-		var a = aspect > rectAspect;
+		var parentWider = aspect > rectAspect;
 
-		if(!a) {
+		if(!parentWider) {
 			scale = Vector3.one / (scale.x / _parentRect.rect.width);
 		}else{
 			scale = Vector3.one / (scale.y / _parentRect.rect.height);

@@ -331,7 +331,7 @@ public class GameController : MonoBehaviour
       {
         items.Add(item);
 
-        CollectedBEATs = CollectedBEATs | 1 << (int) item - 500;
+        CollectedBEATs = CollectedBEATs | 1 << (int) item - (int) PickupItem.BeatBlock_B;
 
         if (CollectedBEATs == 0xF)
         {

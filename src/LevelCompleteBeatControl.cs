@@ -18,37 +18,37 @@ public class LevelCompleteBeatControl : MonoBehaviour
 	/// <summary>
 	/// Returns the coroutine so the caller can yield until every beat is shown.
 	/// </summary>
-	public Coroutine SetControl(int beatString)
+	public Coroutine SetControl(int beatMask)
 	{
-		return StartCoroutine(ShowBeats(beatString));
+		return StartCoroutine(ShowBeats(beatMask));
 	}
 
-	IEnumerator ShowBeats(int beatString)
+	IEnumerator ShowBeats(int beatMask)
 	{
-		if(beatString == -1)
+		if(beatMask == -1)
 		{
 			Debug.LogWarning("Something went wrong");
 		}
 		// Bits 1, 2, 4 and 8 light B, E, A and T. The sound and the 0.34s wait happen for each
 		// letter, lit or not.
-		if ((beatString & 1) != 0)
+		if ((beatMask & 1) != 0)
 			beatB.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
-		if ((beatString & 2) != 0)
+		if ((beatMask & 2) != 0)
 			beatE.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
 
-		if ((beatString & 4) != 0)
+		if ((beatMask & 4) != 0)
 			beatA.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
 
 
-		if ((beatString & 8) != 0)
+		if ((beatMask & 8) != 0)
 			beatT.SetActive(true);
 		SoundFactory.Prefetch("beatBlockCollect").Play();
 		yield return new WaitForSeconds(0.34f);
@@ -56,7 +56,7 @@ public class LevelCompleteBeatControl : MonoBehaviour
 		// Then array element i lights for bit i, with a sound and a wait only for set bits.
 		for (int i = 0; i < beats.Length; i++)
 		{
-			if ((beatString & (1 << i)) != 0)
+			if ((beatMask & (1 << i)) != 0)
 			{
                 beats[i].SetActive(true);
                 SoundFactory.Prefetch("beatBlockCollect").Play();

@@ -16,12 +16,12 @@ public class LevelCompleteScreen : MonoBehaviour
 	[SerializeField]
 	LevelCompleteStarControl starControl;
 
-	public void Initialize(int levelNumber, int beatString, int bananaCount, int totalBananas, int starCount)
+	public void Initialize(int levelNumber, int beatMask, int bananaCount, int totalBananas, int starCount)
     {
-		StartCoroutine(EndOfLevel(levelNumber, beatString, bananaCount, totalBananas, starCount));
+		StartCoroutine(EndOfLevel(levelNumber, beatMask, bananaCount, totalBananas, starCount));
     }
 
-	IEnumerator EndOfLevel(int levelNumber, int beatString, int bananaCount, int totalBananas, int starCount)
+	IEnumerator EndOfLevel(int levelNumber, int beatMask, int bananaCount, int totalBananas, int starCount)
 	{
 		// Levels are numbered from zero internally and shown from one.
 		levelNumberLabel.text = (levelNumber + 1).ToString();
@@ -74,10 +74,10 @@ public class LevelCompleteScreen : MonoBehaviour
 			yield return new WaitForSeconds(0.125f);
 		}
 
-		yield return beatControl.SetControl(beatString);
+		yield return beatControl.SetControl(beatMask);
 
 		// 15 means all four beat bits are set.
-		if (beatString == 15)
+		if (beatMask == 15)
 		{
 			stars++;
 			yield return starControl.ShowStar(stars);

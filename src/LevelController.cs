@@ -309,10 +309,9 @@ public class LevelController : MonoBehaviour
 				{
 					if( bbPolyLineUtility.CatmullRomSplineSample( out pos, knots, i, t, false ) )
 					{
-						Vector3 lastPos2 = pos;
-						cameraFollow.transform.position = lastPos2;
+						cameraFollow.transform.position = pos;
 						
-						lastPos = lastPos2;
+						lastPos = pos;
 						cameraFollow.transform.position = pos;
 						ConstrainCamera();
 					}

@@ -165,7 +165,7 @@ public class LevelExit : MonoBehaviour
 				}
 				else
 				{
-					DisableTutorials t = this.gameObject.AddComponent<DisableTutorials>() as DisableTutorials;
+					DisableTutorials t = this.gameObject.AddComponent<DisableTutorials>();
 					t.DisableTuts();
 				}
 				if( autoExit )

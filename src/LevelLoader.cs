@@ -102,8 +102,7 @@ public class LevelLoader : MonoBehaviour
 
     IEnumerator Unload()
     {
-        AsyncOperation wait = Resources.UnloadUnusedAssets();
-        yield return wait;
+        yield return Resources.UnloadUnusedAssets();
     }
 
     IEnumerator Start()

@@ -131,7 +131,7 @@ public class LevelSelectScreen : ScreenBase
         LevelButton button;
 		// Buttons are only interactive on the main menu scene; elsewhere the map is shown but
 		// buttons stay disabled until EnableButtons runs.
-		bool enabled = Application.loadedLevelName == "MainMenu";
+		bool buttonsEnabled = Application.loadedLevelName == "MainMenu";
 
         // Buttons are built once, one per place, and reused on later enables; places beyond the
         // number of levels get an inactive button so indices stay aligned with levelButtonPlaces.
@@ -147,7 +147,7 @@ public class LevelSelectScreen : ScreenBase
                 button.transform.localRotation = Quaternion.identity;
                 button.transform.localScale = Vector3.one;
                 button.name = "LevelButton - " + levelButtonPlaces[i];
-				button.enabled = enabled;
+				button.enabled = buttonsEnabled;
 
                 if (LevelManager.Instance.levels.Count > i)
                 {
@@ -175,7 +175,7 @@ public class LevelSelectScreen : ScreenBase
             {
                 levelButtons[i].gameObject.SetActive(LevelManager.Instance.levels.Count > i);
             }
-            levelButtons[i].enabled = enabled;
+            levelButtons[i].enabled = buttonsEnabled;
         }
 
         // The template button is kept in the scene only as a prefab source, so it is hidden after
@@ -184,7 +184,7 @@ public class LevelSelectScreen : ScreenBase
 
 		// Already animated or on the main menu: jump to the last level at once, then glide to the
 		// new, next or last level one think later and show all unlocked paths without animation.
-		if (enabled || hasAnimated)
+		if (buttonsEnabled || hasAnimated)
         {
             menuItems.SetActive(true);
             CenterOnLastLevel();
@@ -511,10 +511,9 @@ public class LevelSelectScreen : ScreenBase
                     // The pinch compares current finger spacing with spacing at zoom start. The
                     // result is divided by sensitivity, so e.g. a 0.05 spacing gain at 0.1 adds
                     // 0.5 to zoom before clamping.
-                    float   lastDelta = _downDelta;
                     float   delta     = (_touch1.position     - _touch2.position).magnitude;
 
-                    ZoomLevel = _lastZoom + (delta - lastDelta) / _zoomSensitivity;
+                    ZoomLevel = _lastZoom + (delta - _downDelta) / _zoomSensitivity;
                 }
                 // Scrolling is disabled while two fingers are down so the pinch does not also pan;
                 // it comes back only when both touches end.

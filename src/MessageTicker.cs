@@ -17,7 +17,7 @@ public class MessageTicker : MonoBehaviour {
 	
 	private List<Message>		messageList = new List<Message>();
 	
-	private float				lastTime;
+	private float				scrollTimeLeft;
 
 	#region Registry
 	// Shortcut functions for sending messages without the need of a reference to the current console (note: console still required in Unity)
@@ -86,9 +86,9 @@ public class MessageTicker : MonoBehaviour {
 			messageList.RemoveAt(0);
 		}
 	
-		// lastTime counts down the scroll offset set by each new message.
-		lastTime -= dt;
-		if (lastTime < 0) lastTime = 0;
+		// scrollTimeLeft counts down the scroll offset set by each new message.
+		scrollTimeLeft -= dt;
+		if (scrollTimeLeft < 0) scrollTimeLeft = 0;
 	}
 	
 	void OnDisable() {
@@ -119,18 +119,18 @@ public class MessageTicker : MonoBehaviour {
 		int		i;
 		int		length		= messageList.Count;
 		Rect	scrollRect;
-		float	cf;
+		float	age;
 
-		// New lines start one line lower by lastTime/scrollTime and slide up as it falls to zero.
-		scrollRect = new Rect(2, Screen.height-2 - length * messageHeight + lastTime/scrollTime * messageHeight, Screen.width, messageHeight+5);
+		// New lines start one line lower by scrollTimeLeft/scrollTime and slide up as it falls to zero.
+		scrollRect = new Rect(2, Screen.height-2 - length * messageHeight + scrollTimeLeft/scrollTime * messageHeight, Screen.width, messageHeight+5);
 		for(i = 0; i < length; i++) {
-			cf = messageList[i].age;
+			age = messageList[i].age;
 			// Alpha ramps up over the fade-in time and down over the last fade-out seconds of the
 			// message life.
-			if (cf < messageFadeIn)
-				messageList[i].color.a = cf/messageFadeIn;
-			else if (cf > messageLife - messageFadeOut)
-				messageList[i].color.a = (messageLife-cf)/messageFadeOut;
+			if (age < messageFadeIn)
+				messageList[i].color.a = age/messageFadeIn;
+			else if (age > messageLife - messageFadeOut)
+				messageList[i].color.a = (messageLife-age)/messageFadeOut;
 			else
 				messageList[i].color.a = 1;
 			GUI.contentColor = messageList[i].color;
@@ -147,17 +147,17 @@ public class MessageTicker : MonoBehaviour {
 		foreach(string text in messageSplit) {
 			messageList.Add(new Message(text,messageColor));
 		}
-		lastTime = scrollTime;
+		scrollTimeLeft = scrollTime;
 	}
 	
 	public void AddMessage(string argText, Color argColor) {
 		messageList.Add(new Message(argText,argColor));
-		lastTime = scrollTime;
+		scrollTimeLeft = scrollTime;
 	}
 	
 	public void ClearMessages() {
 		messageList.Clear();
-		lastTime = 0;
+		scrollTimeLeft = 0;
 	}
 
 	private class Message {

@@ -274,11 +274,11 @@ public class Profile : ProfileData {
 		// We know the collectibles are 500-502, so we can easily just convert this to a bit shift
 		// 001(1)(1 -> 500), 010(2)(1 -> 501), 100(4)(1 -> 502), so we can keep storing this uniquely in 
 		// one level.
-		var index = 1 << ((int)type - 500);
+		var bit = 1 << (type - PickupItem.BeatBlock_B);
 		
 		// Get the mask
 		var mask = this.beatCollection.Get(levelName, 0);
-		return (mask & index) > 0;
+		return (mask & bit) > 0;
 	}
 	
 	// Collect the beat and set the mask
@@ -286,9 +286,9 @@ public class Profile : ProfileData {
 	{
 		// Same bit layout as HasBeat. ORing keeps earlier collectibles, e.g. mask 1 plus type 502
 		// gives 5.
-		var index = 1 << ((int)type - 500);
+		var bit = 1 << (type - PickupItem.BeatBlock_B);
 		var mask = this.beatCollection.Get(levelName, 0);
-		this.beatCollection.Set(levelName, mask | index);
+		this.beatCollection.Set(levelName, mask | bit);
 		Profiles.SaveProfile(this);
 	}
 	

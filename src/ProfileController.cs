@@ -493,9 +493,7 @@ public class ProfileData : IJsonSerializable
 
 	public virtual JsonObject ToJsonObject()
 	{
-		JsonObject returnObject = new JsonObject ();
-
-		return returnObject;
+		return new JsonObject ();
 	}
 	#endregion
 }

@@ -40,9 +40,9 @@ public class ProfileSelectScreen : MonoBehaviour
                 profileWidgets[i].transform.localRotation = profileWidgetPrototype.transform.localRotation;
                
                 // Starts each widget off the left edge, matching the slide start in MoveWidgetIn.
-                Vector2 oldWidgetPosition = new Vector2(-1.5f, 1);
-                profileWidgets[i].rectTransform.anchorMax = oldWidgetPosition;
-                profileWidgets[i].rectTransform.anchorMin = oldWidgetPosition;
+                Vector2 offscreenPosition = new Vector2(-1.5f, 1);
+                profileWidgets[i].rectTransform.anchorMax = offscreenPosition;
+                profileWidgets[i].rectTransform.anchorMin = offscreenPosition;
                 
                 profileWidgets[i].ProfileReference = null;
                 profileWidgets[i].ProfileNumber = i;
@@ -70,7 +70,7 @@ public class ProfileSelectScreen : MonoBehaviour
         RectTransform rect = widget.GetComponent<RectTransform>();
         Vector2 start = new Vector2(-1.5f, 1f);
         Vector2 end = new Vector2(position, 1f);
-        BBJuice.Juice(rect, t => { rect.anchorMax = rect.anchorMin = (Vector2)bbMath.Lerp(start, end, t); }, time, BBJuice.Options.TweenAnimationCurve("ProfileWidgetMove").Delay(delay).Single("in"));
+        BBJuice.Juice(rect, t => { rect.anchorMax = rect.anchorMin = bbMath.Lerp(start, end, t); }, time, BBJuice.Options.TweenAnimationCurve("ProfileWidgetMove").Delay(delay).Single("in"));
     }
     
     public void InitializeProfiles()
