@@ -297,10 +297,10 @@ public class BBDecalBase : MonoBehaviour {
         if (uv2.Length != vertices.Length) { uv2 = new Vector2[vertices.Length]; }
         if (colours.Length != vertices.Length) { colours = new Color[vertices.Length]; }
 
-        // Normals and tangents are only logged when unaligned, and they are still indexed per
-        // vertex later.
-        if (normals.Length != vertices.Length) { Debug.LogWarningFormat("Normals array unaligned, got: {0} need {1}", normals.Length, vertices.Length); }
-        if (tangents.Length != vertices.Length) { Debug.LogWarningFormat("Tangents array unaligned, got: {0} need {1}", tangents.Length, vertices.Length); }
+        // Unaligned normals and tangents are logged and, like the channels above, replaced with
+        // zero-filled arrays of full length.
+        if (normals.Length != vertices.Length) { Debug.LogWarningFormat("Normals array unaligned, got: {0} need {1}", normals.Length, vertices.Length); normals = new Vector3[vertices.Length]; }
+        if (tangents.Length != vertices.Length) { Debug.LogWarningFormat("Tangents array unaligned, got: {0} need {1}", tangents.Length, vertices.Length); tangents = new Vector4[vertices.Length]; }
 
         // Receiver vertices go from their object space to world space and then into this decal's
         // local space, so clipping works in decal space.
@@ -590,7 +590,11 @@ public class BBDecalBase : MonoBehaviour {
             for (int i = 0; i < this.fragments.Count; i++) {
                 if (this.fragments[i] == null) { continue; }
 
-                UnityEngine.Object.Destroy(this.fragments[i].gameObject);
+                if (Application.isPlaying) {
+                    UnityEngine.Object.Destroy(this.fragments[i].gameObject);
+                } else {
+                    UnityEngine.Object.DestroyImmediate(this.fragments[i].gameObject);
+                }
             }
             this.fragments.Clear();
         } else {
@@ -628,7 +632,7 @@ public class BBDecalBase : MonoBehaviour {
             case BBDecalUpdateInterval.OnStart:
                 this.update = null; break;
             case BBDecalUpdateInterval.OnUpdate:
-                this.update = this.UpdateDecalStep; break;
+                this.update = this.CalculateDecal; break;
             default:
                 this.update = null; break;
         }
@@ -666,8 +670,9 @@ public class BBDecalBase : MonoBehaviour {
     }
 
     void Update() {
+        // The setters call update to rebuild at once; each frame only a moved transform rebuilds.
         if (this.update != null) {
-            this.update();
+            this.UpdateDecalStep();
         }
     }
 

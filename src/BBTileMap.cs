@@ -364,7 +364,7 @@ public class BBTileMap : MonoBehaviour {
 			dirtyTiles	= new List<BBGridReference>();
 		}
 		// Looks in tileCells, so a cell added while not in edit mode does not trigger a rebuild.
-		BBTileCell cell		= tileCells.Find(t=>t.x == x && t.y == y && t.z == z);
+		BBTileCell cell		= tileCells == null ? null : tileCells.Find(t=>t.x == x && t.y == y && t.z == z);
 		if (cell != null) {
 			dirtyTiles.Add(cell.gridReference);
 		}

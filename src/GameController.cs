@@ -310,7 +310,7 @@ public class GameController : MonoBehaviour
         _bananaJubilation.enabled = true;
       }
 
-      float testValue = CollectedBananas;
+      float testValue = ProfileController<Profiles, Profile>.CurrentProfile.TotalBananas;
       ProfileController<Profiles, Profile>.CurrentProfile.TestAchievement("[collectbananas100]", testValue, 100);
       ProfileController<Profiles, Profile>.CurrentProfile.TestAchievement("[collectbananas250]", testValue, 250);
       ProfileController<Profiles, Profile>.CurrentProfile.TestAchievement("[collectbananas500]", testValue, 500);

@@ -53,10 +53,9 @@ public class ParticleSource : MonoBehaviour {
         get { return _emissionEnabled; }
         set { 
             _emissionEnabled = value;
-            // Re-enabling restarts the clock at the current game time, so bursts are judged
-            // against that time rather than zero.
+            // Re-enabling restarts the cycle clock at zero, as Start does.
             if( _emissionEnabled ) 
-                _simulationTime = Time.time; 
+                _simulationTime = _lastTime = 0; 
         }
     }
 
@@ -255,11 +254,9 @@ public class ParticleSource : MonoBehaviour {
     }
 
     public void UpdateSystem(float deltaTime) {
-        if(!emissionEnabled || system==null) return;
-
-        // Run before the disabled check would matter: this is after it, so a disabled source still
-        // sees a jump in position when re-enabled.
         GetLastPosition( deltaTime );   // recording the position of the emitter does not depend on the actual progess (e.g. Paused etc)
+
+        if(!emissionEnabled || system==null) return;
 
         _simulationTime += deltaTime;
         if( looping ) {

@@ -1188,7 +1188,7 @@ public class PlatformControllerJB : MonoBehaviour
                         _rigidbody.rotation = Quaternion.Euler(0f, 90f * directionX, 0f);
                     }
                 }
-                else if ((FrontCheck && BackCheck && backGround > frontGround) || (!FrontCheck && BackCheck))
+                else if ((FrontCheck && BackCheck && backGround < frontGround) || (!FrontCheck && BackCheck))
                 {
                     minHit = backHit.Value;
                     if (frontHit != null)

@@ -465,9 +465,9 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 
 	public SoundFactoryInstance Play()
 	{
-		// Parsed as !loop || (loops > 0 && activeSelf): finite playback starts a lifetime watcher,
-		// infinite loops only cancel any running one.
-		if(!source.loop || loops > 0 && gameObject.activeSelf)
+		// Finite playback on an active object starts a lifetime watcher; infinite loops, and sounds
+		// on an inactive object, only cancel any running one.
+		if((!source.loop || loops > 0) && gameObject.activeSelf)
 			StartCoroutine(ApplyLifetime());
 		else
 			lifetimeLicense++;
@@ -579,12 +579,6 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 				
 				// If we have a reverb component, wait for the decay too
 				var reverb = GetComponent<AudioReverbFilter>();
-				if(reverb != null)
-				{
-					// The wait is scaled by the reverb decay time rather than extended by it, and
-					// the same scaled length is waited again after the loops.
-					length *= reverb.decayTime;
-				}
 				
 				// loops of 0 still runs the body once; with loop set it exits early only when the
 				// license changes or the sound cuts.
@@ -621,7 +615,7 @@ public class SoundFactoryInstance : MonoBehaviour, ISpawnable
 				}
 
 				if(reverb != null)
-					yield return new WaitForSeconds(length);
+					yield return new WaitForSeconds(reverb.decayTime);
 			}
 		}
 		

@@ -353,7 +353,7 @@ public class VerletStaticRope : MonoBehaviour
         
         for (int i = 0; i < dependants.Count; i++)
         {
-            if (dependants[i].RemoveAfterBake())
+            if (dependants[i].DisableAfterBake())
                 (dependants[i] as MonoBehaviour).enabled = false;
         }
     }

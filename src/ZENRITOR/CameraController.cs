@@ -273,15 +273,13 @@ namespace ZENRITOR
 			// Constrain the zoom and update the camera height from the root position.
 			if(Zoom + _followDolly > _dollyMax)
 			{
-				// Zoom is kept within the range in which followDolly plus Zoom stays inside the
-				// dolly limits, and it never goes negative.
+				// Zooming out stops at the maximum dolly, but never turns into a zoom in.
 				Zoom = Mathf.Max(_dollyMax - _followDolly, 0);
 			}
 			if(Zoom + _followDolly < _dollyMin)
 			{
-				// Because of the Max with zero, zoom cannot pull in below a followDolly that
-				// already exceeds the minimum.
-				Zoom = Mathf.Max(_dollyMin - _followDolly, 0);
+				// Zooming in stops at the minimum dolly.
+				Zoom = _dollyMin - _followDolly;
 			}
 			
 			_dolly = _followDolly + Zoom;

@@ -167,6 +167,15 @@ namespace Game.Tests
 			Assert.All(pa, p => Assert.InRange(p.velocity.magnitude, 5f - Eps, 5f + Eps));
 			// Particles fly from where they were emitted; the newest one is still inside the sphere.
 			Assert.InRange((pa[pa.Length - 1].position - a.transform.position).magnitude, 0f, 2f + 5f / 60f);
+
+			// Switched off and on again, the cycle restarts at zero: the burst comes half a second later.
+			a.emissionEnabled = false;
+			Engine.RunFrames(60);
+			a.emission = 0f;
+			a.emissionEnabled = true;
+			int before = sa.particleCount;
+			Engine.RunFrames(40);
+			Assert.Equal(before + 10, sa.particleCount);
 		}
 
 		[Fact]
@@ -227,6 +236,14 @@ namespace Game.Tests
 			sources["Trail"].transform.position = new Vector3(1f, 0f, 0f);
 			Engine.RunFrames(1);
 			Assert.Equal(new[] { 1f, 0.5f, 0f }, at("Trail").Select(p => p.x));
+
+			// A move made while emission is off is not filled in when it comes back on.
+			sources["Trail"].emissionEnabled = false;
+			sources["Trail"].transform.position = new Vector3(5f, 0f, 0f);
+			Engine.RunFrames(1);
+			sources["Trail"].emissionEnabled = true;
+			Engine.RunFrames(1);
+			Assert.Equal(3, systems["Trail"].particleCount);
 		}
 
 		// --- S13 verlet ---
@@ -304,6 +321,7 @@ namespace Game.Tests
 			VerletStructure structure = null;
 			VerletStaticRope baked = null, destroyed = null;
 			VerletLineRenderer bakedLine = null, destroyedLine = null, structureLine = null;
+			RopeFollower follower = null;
 			Engine.Build(() =>
 			{
 				var go = new GameObject("Structure");
@@ -329,6 +347,7 @@ namespace Game.Tests
 
 				// Ropes settled ahead of time, as the editor bakes them, then baked at Start.
 				baked = Rope(Vector3.zero, new Vector3(10f, 0f, 0f), out bakedLine);
+				follower = bakedLine.gameObject.AddComponent<RopeFollower>();
 				destroyed = Rope(Vector3.zero, new Vector3(10f, 0f, 0f), out destroyedLine);
 				destroyed.destroyOnBuild = true;
 				for (int i = 0; i < 120; i++)
@@ -349,10 +368,20 @@ namespace Game.Tests
 			Assert.InRange(structureLine.lineRenderer.bounds.min.y, 5f, 10f - 0.1f);
 
 			Assert.False(baked.enabled);
+			Assert.False(follower.enabled);
+			Assert.True(bakedLine.enabled);
 			Assert.Equal(sagged, baked.points[5].pos);
 			Assert.True(bakedLine.lineRenderer.bounds.min.y < sagged.y + 0.3f + Eps);
 			Assert.True(destroyed == null);
 			Assert.True(destroyedLine != null && destroyedLine.lineRenderer.bounds.min.y < -2f);
+		}
+
+		// A rope dependant that asks to be switched off, not removed, once the rope is baked.
+		class RopeFollower : MonoBehaviour, IVerletDependant
+		{
+			public void UpdateVerlet(VerletStaticRope rope) { }
+			public bool RemoveAfterBake() { return false; }
+			public bool DisableAfterBake() { return true; }
 		}
 
 		// A joint as the inspector stores it: only its indices are set.

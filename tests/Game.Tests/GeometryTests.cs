@@ -87,6 +87,10 @@ namespace Game.Tests
 			decal.transform.position = new Vector3(1.75f, 0f, 0f);
 			Engine.RunFrames(1);
 			Assert.Equal(0.75f, Area(decal.DecalMesh), 3);
+
+			// In OnUpdate mode a changed setting rebuilds the decal without a move.
+			decal.OffsetDistance = 0.01f;
+			Assert.All(decal.DecalMesh.vertices, p => Assert.Equal(0.49f, p.z, 3));
 		}
 
 		[Fact]
@@ -205,6 +209,11 @@ namespace Game.Tests
 			map.RemoveCell(0, 0, 0);
 			Engine.RunFrames(1);
 			AssertTiles(new[] { "Full@5.5,5.5", "H1@3,0", "H12@2,1", "H2@1,0", "H3@2,0", "H4@3,1", "H8@1,1" }, map);
+
+			// Out of edit mode a cell is still stored, with no rebuild.
+			map.EndEditorMode();
+			map.AddCell(8, 8, 0, 0, 0, 0);
+			Assert.Contains(map.bbTileMap, c => c.x == 8 && c.y == 8);
 		}
 
 		// --- S10 level blocks ---
@@ -539,9 +548,9 @@ namespace Game.Tests
 			}
 		}
 
+		// Receiver meshes have normals but no tangents.
 		static GameObject Receiver(string name, Mesh mesh)
 		{
-			BBDecalBase.SolveTangents(mesh);
 			var go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
 			go.GetComponent<MeshFilter>().sharedMesh = mesh;
 			var receiver = go.AddComponent<BBDecalReceiver>();

@@ -74,6 +74,23 @@ namespace Game.Tests
 			Assert.Equal("Dead", Last(states));
 		}
 
+		[Fact]
+		public void P1_OnAStepDownInFrontTheCharacterPivotsOnTheLowerGround()
+		{
+			JBCharacter hedgehog = null;
+			Play(() =>
+			{
+				GameHud(Services());
+				Box(Obj("High", null, new Vector3(0f, -0.5f, 1f)), new Vector3(100f, 1f, 2f), false);
+				Box(Obj("Low", null, new Vector3(0f, -0.7f, -1f)), new Vector3(100f, 1f, 2f), false);
+				hedgehog = Character<Hedgehog>("Hedgehog", CharacterType.Hedgehog, new Vector3(0f, 0.5f, 0f));
+			});
+			Engine.RunFrames(30);
+			// The idle character faces -z, towards the lower ground, and tilts down to it.
+			Assert.True(hedgehog.transform.forward.y < -0.2f);
+			Assert.True(hedgehog.transform.position.y > 0.3f);
+		}
+
 		// Two characters on the ground; the first one registered is active.
 		static JBCharacter[] TwoCharacters(out ZENRITOR.CameraController follow)
 		{
@@ -169,6 +186,20 @@ namespace Game.Tests
 			Input.SetTouch(1, new Vector2(600f, 300f), TouchPhase.Ended);
 			Engine.RunFrames(2);
 
+			// Closing them zooms in, as far as the camera's nearest dolly (from a character's default
+			// distance of 40).
+			follow.FollowDolly = 40f;
+			Input.SetTouch(0, new Vector2(300f, 300f), TouchPhase.Began);
+			Input.SetTouch(1, new Vector2(600f, 300f), TouchPhase.Began);
+			Engine.RunFrames(1);
+			Input.SetTouch(0, new Vector2(440f, 300f), TouchPhase.Moved);
+			Input.SetTouch(1, new Vector2(460f, 300f), TouchPhase.Moved);
+			Engine.RunFrames(2);
+			Assert.Equal(Get<float>(follow, "_dollyMin") - follow.FollowDolly, follow.Zoom);
+			Input.SetTouch(0, new Vector2(440f, 300f), TouchPhase.Ended);
+			Input.SetTouch(1, new Vector2(460f, 300f), TouchPhase.Ended);
+			Engine.RunFrames(2);
+
 			// A tap on the other character switches to it.
 			Tap(follow, c[1]);
 			Assert.Same(c[1], PlayerControl.Instance.character);
@@ -185,8 +216,11 @@ namespace Game.Tests
 			Assert.Equal(3, game.TotalBananas);
 			Assert.Equal("3", hud.bananaTotalCount.text);
 
+			// Banana achievements count the bananas of every level.
+			ProfileController<Profiles, Profile>.CurrentProfile.bananaCollection.Set("Other", 50);
 			Walk(KeyCode.D, 100);
 			Assert.True(hedgehog.transform.position.x > 14f);
+			Assert.Equal(0.52f, ProfileController<Profiles, Profile>.CurrentProfile.AchievementProgress("[collectbananas100]"), 4);
 			Assert.Equal(2, game.CollectedBananas);
 			Assert.Equal("2", hud.bananaCount.text);
 			Assert.Equal(0xF, game.CollectedBEATs);

@@ -269,6 +269,24 @@ namespace Game.Tests
 			Engine.RunFrames(60);
 			Assert.False(wind.gameObject.activeSelf);
 			Assert.Same(jump.instance, SoundFactory.Prefetch("jump").instance);
+
+			// With a reverb filter the decay is waited out after the clip: 1 s of hum and 0.5 s of tail.
+			SoundFactoryHandle echo = SoundFactory.Prefetch("hum");
+			echo.instance.gameObject.AddComponent<AudioReverbFilter>().decayTime = 0.5f;
+			echo.Play();
+			Engine.RunFrames(75);
+			Assert.True(echo.instance.gameObject.activeSelf);
+			Engine.RunFrames(30);
+			Assert.False(echo.instance.gameObject.activeSelf);
+
+			// Played on an inactive object, a sound starts no lifetime watcher and logs no error.
+			var errors = new List<string>();
+			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Error) errors.Add(text); });
+			SoundFactoryHandle idle = SoundFactory.Prefetch("jump");
+			idle.instance.gameObject.SetActive(false);
+			idle.instance.Play();
+			Application.RegisterLogCallback(null);
+			Assert.Empty(errors);
 		}
 
 		[Fact]
